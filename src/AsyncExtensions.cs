@@ -1,0 +1,27 @@
+using System;
+using System.Diagnostics.CodeAnalysis;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
+using System.Threading;
+
+public static class AsyncExtensions
+{
+	public static async Task RunCancellableAsync(this object obj, CancellationToken cancel)
+	{
+		// Null and objects without IDisposable are left alone; only AsyncWorker receives the
+		// token.
+		if (obj is AsyncWorker)
+		{
+			await ((AsyncWorker)obj).DisposeAsync(cancel);
+		}
+		else
+		{
+			(obj as IDisposable)?.Dispose();
+		}
+	}
+
+	public static async Task RunAsync(this object obj)
+	{
+		await AsyncExtensions.RunCancellableAsync(obj, CancellationToken.None);
+	}
+}

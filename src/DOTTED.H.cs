@@ -1,0 +1,82 @@
+internal static partial class ArrayHelpers {
+	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
+	public static unsafe nint AdvanceByElements<T>(this nint address, int count) {
+		uint offset;
+		// On 64-bit the count is widened to ulong before the multiply, so large counts do not wrap
+		// as the 32-bit int product would.
+		if (sizeof(nint) == 4) {
+			offset = (uint)(count * UnsafeMemory.SizeOf<T>());
+			return (System.IntPtr)(void*)((nuint)(nint)(void*)(System.IntPtr)address + offset);
+		}
+		ulong longOffset = (ulong)count * (ulong)UnsafeMemory.SizeOf<T>();
+		return (System.IntPtr)(void*)((nuint)(nint)(void*)(System.IntPtr)address + (nuint)longOffset);
+	}
+	public static bool ContainsReferences<T>() {
+		return ArrayHelpers.TypeCache<T>.ContainsReferences;
+	}
+	/// <summary>
+	/// Primitives and enums hold no references, and any non-value type counts as one. Structs are
+	/// checked field by field, recursively, after Nullable&lt;T&gt; is unwrapped.
+	/// </summary>
+	private static bool IsReferenceOrContainsReferences(System.Type type) {
+		if (System.Reflection.IntrospectionExtensions.GetTypeInfo(type).IsPrimitive) {
+			return false;
+		}
+		if (!System.Reflection.IntrospectionExtensions.GetTypeInfo(type).IsValueType) {
+			return true;
+		}
+		System.Type underlyingType = System.Nullable.GetUnderlyingType(type);
+		if (underlyingType != (System.Type)null) {
+			type = underlyingType;
+		}
+		if (System.Reflection.IntrospectionExtensions.GetTypeInfo(type).IsEnum) {
+			return false;
+		}
+		foreach (System.Reflection.FieldInfo field in System.Reflection.IntrospectionExtensions.GetTypeInfo(type).DeclaredFields) {
+			if (!field.IsStatic && IsReferenceOrContainsReferences(field.FieldType)) {
+				return true;
+			}
+		}
+		return false;
+	}
+	public static unsafe void ClearMemory(byte* destination, nuint byteCount) {
+		if (sizeof(nuint) == 4) {
+			UnsafeMemory.InitBlock((void*)destination, (byte)0, (uint)(System.UIntPtr)byteCount);
+			return;
+		}
+		ulong remaining = (ulong)(System.UIntPtr)byteCount;
+		// InitBlock takes a uint count, so the block is cleared in pieces. For 5 GiB
+		// (0x1_4000_0000) the pieces are 0x4000_0000 (the low 32 bits), then 0xFFFFFFFF, then 1.
+		uint chunk = (uint)(remaining & 4294967295ul);
+		UnsafeMemory.InitBlock((void*)destination, (byte)0, chunk);
+		remaining -= chunk;
+		destination = (byte*)((nuint)(nint)destination + chunk);
+		while (remaining > 0ul) {
+			chunk = remaining >= 4294967295ul ? uint.MaxValue : (uint)remaining;
+			UnsafeMemory.InitBlock((void*)destination, (byte)0, chunk);
+			destination = (byte*)((nuint)(nint)destination + chunk);
+			remaining -= chunk;
+		}
+	}
+	internal struct ComparerPair<T, TComparer> : System.IComparable<T> where TComparer : System.Collections.Generic.IComparer<T> {
+		private readonly T value;
+		private readonly TComparer comparer;
+		public ComparerPair(T value, TComparer comparer) {
+			this.value = value;
+			this.comparer = comparer;
+		}
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
+		public int CompareTo(T other) {
+			TComparer current = comparer;
+			return current.Compare(value, other);
+		}
+	}
+	public static partial class TypeCache<T> {
+		/// <summary>
+		/// Computed once per T by static initialization and reused.
+		/// </summary>
+		public static readonly bool ContainsReferences = ArrayHelpers.IsReferenceOrContainsReferences(typeof(T));
+		public static readonly T[] EmptyArray = new T[0];
+		public static readonly nint BaseAddress = ArrayHelpers.TypeCache<T>.GetBaseAddress();
+	}
+}

@@ -1,0 +1,11 @@
+using System;
+
+
+
+static class TimeConstants
+{ 
+    /// <summary>
+    /// This is the most negative TimeSpan, not zero.
+    /// </summary>
+    public static readonly TimeSpan MinimumSpan = TimeSpan.MinValue;
+}

@@ -1,0 +1,106 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Threading.Tasks;
+
+public sealed partial class TileNavigator : IDisposable
+{
+    public int? Limit;
+    public String[] Items;
+    public Point Offset;
+    int index;
+    Point cell;
+    IDragTarget tile;
+    public Board grid;
+    public Int32 Position;
+    /// <summary>
+    /// Starts with one entry so that GetHistory's copy of Position + 1 items works at Position 0.
+    /// CopyTo throws once Position + 1 exceeds Count.
+    /// </summary>
+    public readonly System.Collections.Generic.List<Int32> History = new System.Collections.Generic.List<Int32>(new int[] { -1 });
+    Task pending = TaskExtensions.CompletedTrue;
+    public void Dispose()
+    {
+        // DisposeAsync is started but not awaited. The tile is disposed only after the pending
+        // load finishes, which may be after Dispose returns.
+        new Func<Task>(DisposeAsync).Invoke();
+    }
+    public bool IsLimitReached()
+    {
+        // A null limit means no limit.
+        if (Limit == null)
+            return false;
+        return Position >= Limit.Value;
+    }
+    public bool IsLastPosition()
+    {
+        return Position >= (Items.Length - 1);
+    }
+    public System.Collections.Generic.IEnumerable<Int32> GetHistory()
+    {
+        Int32[] result = new Int32[Position + 1];
+        History.CopyTo(0, result, 0, Position + 1);
+        return result;
+    }
+    public Int32 GetIndex()
+    {
+        return index;
+    }
+    public void SetIndex(Int32 value)
+    {
+        index = value;
+        Int32 column;
+        // Row-major order, e.g. value 7 on a grid 3 wide gives row 2, column 1.
+        Int32 row = Math.DivRem(value, grid.Width, out column);
+        SetCell(new Point(column, row));
+    }
+    public Point GetCell()
+    {
+        return cell;
+    }
+    void SetCell(Point point)
+    {
+        cell = point;
+    }
+    public IDragTarget GetTile()
+    {
+        return tile;
+    }
+    void SetTile(IDragTarget value)
+    {
+        tile = value;
+    }
+    public void Advance()
+    {
+        int nextPosition = Position + 1;
+        if (nextPosition >= Items.Length)
+            return;
+        // Preloads the next tile. At the last position nothing is loaded and pending keeps the
+        // previous task.
+        pending = LoadTileAsync(nextPosition);
+    }
+    public Task ComputeOffset()
+    {
+        return grid.Previous.DropAsync(GetTile(), Offset);
+    }
+    public async Task<Boolean> MoveNextAsync()
+    {
+        int nextPosition = Position + 1;
+        if (nextPosition >= Items.Length)
+            return false;
+        // The move must wait for the preload started by the last Advance. Position is updated
+        // before the move is awaited.
+        await pending;
+        Position = nextPosition;
+        await grid.MoveShapeAsync(GetTile(), Offset);
+        grid.History.Push(GetIndex());
+        Advance();
+        DocumentSession.ctx.ApplyStyle();
+        return true;
+    }
+    async Task DisposeAsync()
+    {
+        await pending;
+        GetTile()?.Dispose();
+    }
+}

@@ -1,0 +1,13 @@
+using System.Runtime.InteropServices;
+
+public static class TypeInfo<T>
+{
+	public static readonly int TypeId = UnsafeMemory.GetTypeId<T>();
+
+	public static readonly long TypeIdLong = TypeId;
+
+	/// <summary>
+	/// This is the marshaled size, which can differ from the managed one: bool gives 4.
+	/// </summary>
+	public static readonly int ElementSize = Marshal.SizeOf<T>();
+}

@@ -1,0 +1,14 @@
+using System.Threading;
+using System.Threading.Tasks;
+
+public static class WaitHandleExtensions
+{
+    public static Task WhenSignaled(this WaitHandle handle)
+    {
+        if (handle.WaitOne(0)) return TaskExtensions.CompletedTrue;
+        var tcs = new TaskCompletionSource<bool>();
+        ThreadPool.RegisterWaitForSingleObject(handle,
+            (s, _) => tcs.TrySetResult(true), true, -1, true);
+        return tcs.Task;
+    }
+}

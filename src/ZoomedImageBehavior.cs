@@ -1,0 +1,70 @@
+using System;
+using System.Threading.Tasks;
+using System.Windows.Input;
+
+public sealed partial class ZoomedImageBehavior : SourceBase
+{
+	private sealed partial class MouseUpContext
+	{
+		public MouseButtonEventArgs Args;
+
+		public ZoomedImageBehavior Owner;
+	}
+
+	private UniformStretchPanel _panel;
+
+	/// <summary>
+	/// Maps the size into picture coordinates by removing the layout offset and then dividing by
+	/// the scale. Example: size 300, offset 50, scale 2 gives 125.
+	/// </summary>
+	public override void SetSize(Vector2 size)
+	{
+		if (_panel.Child.Source != null)
+		{
+			Vector2 root = DocumentSession.Current.CreateRootAsync();
+			Vector2 imageSize = new Vector2
+			{
+				X = _panel.Child.Source.Width,
+				Y = _panel.Child.Source.Height
+			};
+			DoubleRect layout = root.Split(imageSize);
+			Region.X = (size.X - layout.First.X) / layout.Second.X;
+			Region.Y = (size.Y - layout.First.Y) / layout.Second.Y;
+		}
+		base.SetSize(size);
+	}
+
+	protected override object View
+	{
+		get
+		{
+			return _panel;
+		}
+	}
+
+	protected override void Setup()
+	{
+		_panel = null;
+	}
+
+	protected override async Task LoadAsync()
+	{
+		_panel = new UniformStretchPanel(this);
+		_panel.Child.PreviewMouseLeftButtonUp += OnImageMouseUp;
+		ScaledImage image = _panel.Child;
+		IDragTarget resource = await Context.FetchResource(FileSystemStringExtensions.CombinePath(StringResolver.ResolveString(-852701566), Names[0] + StringResolver.ResolveString(-852701247)));
+		image.Source = (System.Windows.Media.ImageSource)BitmapConversions.ToBitmapSource((System.Drawing.Bitmap)resource.GetContent());
+	}
+
+	/// <summary>
+	/// The event args are captured in a context object so the handling can run later through the
+	/// queue instead of inside the event.
+	/// </summary>
+	private void OnImageMouseUp(object sender, MouseButtonEventArgs e)
+	{
+		MouseUpContext context = new MouseUpContext();
+		context.Owner = this;
+		context.Args = e;
+		OperationQueue.GetInstance().Enqueue(this, new Func<Task>(context.HandleAsync));
+	}
+}
