@@ -323,11 +323,11 @@ public static class RectExtensions
     {
     public static System.Windows.Rect GetBounds(this DoubleRect rect_)
         {
-        double left = rect_.First.x;
-        double top = rect_.First.y;
+        double left = rect_.First.X;
+        double top = rect_.First.Y;
         // Second is passed as width and height, not as an opposite corner. WPF's Rect throws on a
         // negative size.
-        var rect = new System.Windows.Rect(left, top, rect_.Second.x, rect_.Second.y);
+        var rect = new System.Windows.Rect(left, top, rect_.Second.X, rect_.Second.Y);
         return rect;
         }
     } // static class RectExtensions
