@@ -61,7 +61,7 @@ public class AppHost: Application {
                // Waits on the host's dispatcher before calling Application.GetResourceStream. Any
                // failure faults the returned task.
                dispatcherAwaiter = DispatcherExtensions.GetAwaiter(host.dispatcher);
-               if (!dispatcherAwaiter.IsCompleted()) {
+               if (!dispatcherAwaiter.IsCompleted) {
                   state = 0;
                   awaiter = dispatcherAwaiter;
                   builder.AwaitOnCompleted<DispatcherExtensions.DispatcherAwaiter, ResourceStreamStateMachine>(ref dispatcherAwaiter, ref this);

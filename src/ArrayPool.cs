@@ -10,6 +10,14 @@ internal sealed class ArrayPool<TTokenCreate> : ArrayPoolBase<TTokenCreate>
     private static TTokenCreate[] emptyArray;
     private readonly ArrayPool<TTokenCreate>.Bucket[] buckets;
 
+    // The shared pool keeps arrays of up to 1024 * 1024 elements, 50 of each length.
+    private const int DefaultMaxArrayLength = 1024 * 1024;
+    private const int DefaultMaxArraysPerBucket = 50;
+
+    internal ArrayPool() : this(DefaultMaxArrayLength, DefaultMaxArraysPerBucket)
+    {
+    }
+
     internal ArrayPool(int maxArrayLength, int arraysPerBucket)
     {
         if (maxArrayLength <= 0) throw new ArgumentOutOfRangeException(StringResolver.ResolveString(-852702901));

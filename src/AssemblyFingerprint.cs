@@ -163,7 +163,7 @@ internal static partial class AssemblyFingerprint
 	private sealed partial class KeyState
 	{
 		#region members
-		private int key;
+		private long key;
 		private int test;
 		#endregion
 
@@ -176,6 +176,16 @@ internal static partial class AssemblyFingerprint
 			SetKey(0L);
 		}
 		#endregion
+
+		internal long GetKey()
+		{
+			return key;
+		}
+
+		internal void SetKey(long value)
+		{
+			key = value;
+		}
 	}
 
 	private sealed class TokenHash
@@ -186,6 +196,56 @@ internal static partial class AssemblyFingerprint
 			return TokenMixer.Mix(GetTypeToken(typeof(TokenHash)),
 				TokenMixer.Scramble(TokenMixer.Combine(GetTypeToken(typeof(ModuleInfo)), GetTypeToken(typeof(RuntimeInfo))),
 				TokenMixer.Scramble(GetTypeToken(typeof(MarkerType)) ^ -2056153148, ModuleInfo.GetModuleHash())));
+		}
+	}
+
+	/// <summary>
+	/// The runtime hash is the token hash of the fingerprint's own helper types.
+	/// </summary>
+	private static class RuntimeInfo
+	{
+		internal static int GetRuntimeHash()
+		{
+			return TokenHash.ComputeTokenHash();
+		}
+	}
+
+	private static class ModuleInfo
+	{
+		/// <summary>
+		/// The module's version id changes with every build of the assembly.
+		/// </summary>
+		internal static int GetModuleHash()
+		{
+			return typeof(ModuleInfo).Module.ModuleVersionId.GetHashCode();
+		}
+	}
+
+	/// <summary>
+	/// Only its metadata token is read.
+	/// </summary>
+	private sealed class MarkerType
+	{
+	}
+
+	private static class TokenMixer
+	{
+		internal static int Combine(int left, int right)
+		{
+			return HashMixer.MixHash(left, right);
+		}
+
+		/// <summary>
+		/// Multiplies by the golden-ratio constant 0x9E3779B1 so that close tokens spread apart.
+		/// </summary>
+		internal static int Scramble(int value, int seed)
+		{
+			return unchecked((value ^ seed) * (int)0x9E3779B1);
+		}
+
+		internal static int Mix(int left, int right)
+		{
+			return unchecked((left << 13 | (int)((uint)left >> 19)) ^ right);
 		}
 	}
 }

@@ -31,6 +31,29 @@ public sealed partial class AsyncFileStream : AsyncStreamBase
     public static Task<AsyncFileStream> OpenWriteAsyncDefault(string path, CancellationToken cancel) =>
         OpenWriteAsync(path, FileMode.CreateNew, false, cancel);
 
+    /// <summary>
+    /// Yields through the queue, then opens the file for writing; a temporary file is deleted when
+    /// it is closed. Failures surface as IOException.
+    /// </summary>
+    public static async Task<AsyncFileStream> OpenWriteAsync(string path, FileMode mode, bool temporary, CancellationToken cancel)
+    {
+        await TaskRunner.QueueYield;
+        cancel.ThrowIfCancellationRequested();
+        try
+        {
+            var options = FileOptions.Asynchronous | (temporary ? FileOptions.DeleteOnClose : FileOptions.None);
+            return new AsyncFileStream(new FileStream(path, mode, FileAccess.Write, FileShare.Read, 95232, options));
+        }
+        catch (IOException)
+        {
+            throw;
+        }
+        catch (Exception ex)
+        {
+            throw new IOException(string.Empty, ex);
+        }
+    }
+
     protected override Task WriteCoreAsync(ArraySegment<byte> buffer, CancellationToken cancel)
     {
         return wrapper.WriteAsync(buffer.Array, buffer.Offset, buffer.Count, cancel).

@@ -24,6 +24,20 @@ public sealed partial class AsyncFileStream2: SegmentStream {
    }
 
    /// <summary>
+   /// Opens the file for reading; a missing file faults the task with FileNotFoundException.
+   /// </summary>
+   public static Task<AsyncFileStream2> OpenReadAsync(string path, CancellationToken cancellationToken) {
+      OpenState openState = new OpenState();
+      openState.filePath = path;
+      openState.cancellationToken = cancellationToken;
+      return openState.OpenAsync();
+   }
+
+   protected override Task<int> ReadSegmentCore(ArraySegment<byte> segment, CancellationToken token) {
+      return inner.ReadAsync(segment.Array, segment.Offset, segment.Count, token);
+   }
+
+   /// <summary>
    /// Yields through the queue first. The seek itself then runs synchronously, and the task result
    /// is the inner stream's Position afterwards.
    /// </summary>
@@ -58,6 +72,16 @@ public sealed partial class AsyncFileStream2: SegmentStream {
       public CancellationToken cancellationToken;
       public string filePath;
 
+      [AsyncStateMachine(typeof(OpenStateMachine))]
+      public Task<AsyncFileStream2> OpenAsync() {
+         OpenStateMachine machine = default(OpenStateMachine);
+         machine.builder = AsyncTaskMethodBuilder<AsyncFileStream2>.Create();
+         machine.owner = this;
+         machine.state = -1;
+         machine.builder.Start<OpenStateMachine>(ref machine);
+         return machine.builder.Task;
+      }
+
       [StructLayout(LayoutKind.Auto)]
       internal struct OpenStateMachine: IAsyncStateMachine {
          public int state;
@@ -72,8 +96,8 @@ public sealed partial class AsyncFileStream2: SegmentStream {
                // State -1 means not started or running, 0 means suspended on the yield, and -2
                // means finished. Only state 0 resumes from the stored awaiter.
                if (state != 0) {
-                  yieldAwaiter = TaskRunner.QueueYield.GetAwaiter7();
-                  if (!yieldAwaiter.IsCompleted()) {
+                  yieldAwaiter = TaskRunner.QueueYield.GetAwaiter();
+                  if (!yieldAwaiter.IsCompleted) {
                      state = 0;
                      awaiter = yieldAwaiter;
                      builder.AwaitOnCompleted<TaskRunner.QueueYieldAwaiter, OpenStateMachine>(ref yieldAwaiter, ref this);
@@ -122,6 +146,16 @@ public sealed partial class AsyncFileStream2: SegmentStream {
       public CancellationToken cancellationToken;
       public AsyncFileStream2 stream;
 
+      [AsyncStateMachine(typeof(DisposeStateMachine))]
+      public Task DisposeStreamAsync() {
+         DisposeStateMachine machine = default(DisposeStateMachine);
+         machine.builder = AsyncTaskMethodBuilder.Create();
+         machine.owner = this;
+         machine.state = -1;
+         machine.builder.Start<DisposeStateMachine>(ref machine);
+         return machine.builder.Task;
+      }
+
       [StructLayout(LayoutKind.Auto)]
       internal struct DisposeStateMachine: IAsyncStateMachine {
          public int state;
@@ -133,8 +167,8 @@ public sealed partial class AsyncFileStream2: SegmentStream {
             try {
                TaskRunner.QueueYieldAwaiter yieldAwaiter;
                if (state != 0) {
-                  yieldAwaiter = TaskRunner.QueueYield.GetAwaiter7();
-                  if (!yieldAwaiter.IsCompleted()) {
+                  yieldAwaiter = TaskRunner.QueueYield.GetAwaiter();
+                  if (!yieldAwaiter.IsCompleted) {
                      state = 0;
                      awaiter = yieldAwaiter;
                      builder.AwaitOnCompleted<TaskRunner.QueueYieldAwaiter, DisposeStateMachine>(ref yieldAwaiter, ref this);
@@ -180,8 +214,8 @@ public sealed partial class AsyncFileStream2: SegmentStream {
          try {
             TaskRunner.QueueYieldAwaiter yieldAwaiter;
             if (state != 0) {
-               yieldAwaiter = TaskRunner.QueueYield.GetAwaiter7();
-               if (!yieldAwaiter.IsCompleted()) {
+               yieldAwaiter = TaskRunner.QueueYield.GetAwaiter();
+               if (!yieldAwaiter.IsCompleted) {
                   state = 0;
                   awaiter = yieldAwaiter;
                   builder.AwaitOnCompleted<TaskRunner.QueueYieldAwaiter, SeekStateMachine>(ref yieldAwaiter, ref this);

@@ -67,6 +67,7 @@ public abstract partial class AsyncStreamBase
         }
 
         _buffer = new byte[minimumSize];
+        _writtenWithoutFlushed = true;
 
         return new ArraySegment<byte>(_buffer, 0, minimumSize);
     }
@@ -301,6 +302,20 @@ public abstract partial class AsyncStreamBase
         public bool IsCompleted
         {
             get { return completed; }
+        }
+
+        private void SafeDispose(bool isCompleted)
+        {
+            completed = isCompleted;
+        }
+
+        /// <summary>
+        /// Blocks until the write is done and rethrows its own exception. It does not wait on the
+        /// event, which is set only after the callback that usually calls EndWrite.
+        /// </summary>
+        public void SafeDispose()
+        {
+            task.GetAwaiter().GetResult();
         }
     }
 }

@@ -78,9 +78,19 @@ public partial struct BigFloat
 	/// </summary>
 	public BigFloat.Sign Polarity;
 
-	public static PowerOfTwoScale Logarithms;
+	public static PowerOfTwoScale Logarithms = BuildTable(new PowerOfTwoScale());
 
-	public static PowerOfTwoFactory Exponentials;
+	public static PowerOfTwoFactory Exponentials = BuildTable(new PowerOfTwoFactory());
+
+	/// <summary>
+	/// Samples a table once; 12 bits give 4097 samples, and linear interpolation between them is off
+	/// by under 1e-7.
+	/// </summary>
+	private static T BuildTable<T>(T table) where T : InterpolationTable
+	{
+		table.Build(12);
+		return table;
+	}
 
 	public BigFloat(Log2Fixed value)
 	{
@@ -404,7 +414,7 @@ public partial struct BigFloat
 		}
 		if (value.Polarity < 0)
 		{
-			throw new OverflowFault();
+			throw new OverflowException();
 		}
 		if (value.exponent < -63)
 		{
@@ -413,7 +423,7 @@ public partial struct BigFloat
 		// An exponent of -31 or above means at least 2^32.
 		if (value.exponent > -32)
 		{
-			throw new NegativeFault();
+			throw new OverflowException();
 		}
 		return (uint)(value.mantissa >> -value.exponent);
 	}
@@ -891,7 +901,8 @@ public partial struct BigFloat
 		// Precondition: this magnitude is at least that of other. Halving first leaves room for
 		// the carry. For 1 + 1, two halves of 2^63 sum to 2^63 at exponent -62, which is 2.
 		exponent = checked((short)(exponent + 1));
-		mantissa = (other.mantissa >> exponent - other.exponent) + (mantissa >> 1);
+		// A shift of 64 or more would wrap, so an operand that far below counts as nothing.
+		mantissa = (exponent - other.exponent >= 64 ? 0uL : other.mantissa >> exponent - other.exponent) + (mantissa >> 1);
 		if ((mantissa & 0x8000000000000000uL) == 0)
 		{
 			mantissa <<= 1;
@@ -904,7 +915,7 @@ public partial struct BigFloat
 	{
 		// Same precondition as AddMagnitude. Normalize removes the leading zeros left by
 		// cancellation and turns an exact zero into Sign.Zero.
-		mantissa -= other.mantissa >> exponent - other.exponent;
+		mantissa -= exponent - other.exponent >= 64 ? 0uL : other.mantissa >> exponent - other.exponent;
 		Normalize();
 	}
 
@@ -981,7 +992,7 @@ public partial struct BigFloat
 		// The element stays pinned only inside this block, so the span must not outlive the call.
 		fixed (ushort* start = &text.GetRef())
 		{
-			return Parse<E>(new NativeSpan<ushort>(start, text.Length()));
+			return Parse<E>(new NativeSpan<ushort>(start, text.Length));
 		}
 	}
 
@@ -1042,7 +1053,7 @@ public partial struct BigFloat
 	{
 		fixed (ushort* start = &text.GetRef())
 		{
-			return ParseWithSymbolsRange<E>(new NativeSpan<ushort>(start, text.Length()), zero, one, two, three, four, five, six, seven, eight, nine, decimalPoint, minus);
+			return ParseWithSymbolsRange<E>(new NativeSpan<ushort>(start, text.Length), zero, one, two, three, four, five, six, seven, eight, nine, decimalPoint, minus);
 		}
 	}
 
@@ -1316,6 +1327,16 @@ public partial struct BigFloat
 		stringBuilder.Append('^');
 		stringBuilder.Append(exponent);
 		return stringBuilder.ToString();
+	}
+
+	/// <summary>
+	/// The sign as -1, 0 and +1, so that default(BigFloat) is zero.
+	/// </summary>
+	public enum Sign : sbyte
+	{
+		Negative = -1,
+		Zero = 0,
+		Positive = 1
 	}
 
 	[StructLayout(LayoutKind.Explicit)]

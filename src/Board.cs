@@ -68,8 +68,19 @@ public abstract class Board : Worker
         return MaxCount == 2 ? 0.5 : (double)(index - 1) / (MaxCount - 2);
     }
 
-    protected override async Task Names()
+    protected override async Task LoadAsync()
     {
+        // The step's arguments: prefix, width, height, tile count, clues, order spec, the hint
+        // colours as hex text split by spaces, and the hint flash time in milliseconds.
+        var arguments = Names();
+        Prefix = arguments[0];
+        Width = IntParser.ParseInt(arguments[1], 10);
+        Height = IntParser.ParseInt(arguments[2], 10);
+        MaxCount = IntParser.ParseInt(arguments[3], 10);
+        clues = arguments[4].Length == 0 ? null : arguments[4];
+        orderSpec = arguments[5];
+        SetHints(Array.ConvertAll(arguments[6].Split(' '), hex => new HexColor2(HexColor.ParseHex(hex))));
+        StartIndex = IntParser.ParseInt(arguments[7], 10);
         int count = Width * Height;
         SetCells(new TileNavigator[count]);
         var tasks = new Task[count];
@@ -187,20 +198,20 @@ public abstract class Board : Worker
     }
     private void UpdateCursor()
     {
-        if (DocumentSession.Instance.Metrics.PanelArea.Contains(Size) || DocumentSession.Instance.Metrics.HeaderArea.Contains(Size) || DocumentSession.Instance.Metrics.ToolbarArea.Contains(Size) || DocumentSession.Instance.Metrics.FooterArea.Contains(Size) || DocumentSession.Instance.Metrics.StatusArea.Contains(Size) || DocumentSession.Instance.Metrics.MenuArea.Contains(Size))
+        if (DocumentSession.Current.Metrics.thirdSplit.Contains(Size) || DocumentSession.Current.Metrics.fourthSplit.Contains(Size) || DocumentSession.Current.Metrics.fifthSplit.Contains(Size) || DocumentSession.Current.Metrics.sixthSplit.Contains(Size) || DocumentSession.Current.Metrics.seventhSplit.Contains(Size) || DocumentSession.Current.Metrics.eighthSplit.Contains(Size))
         {
-            DocumentSession.Instance.ApplyPreset(DocumentSession.CursorKind.Hand);
+            DocumentSession.Current.ApplyPreset(DocumentSession.CursorKind.Hand);
             return;
         }
         foreach (var cell in GetCells())
         {
-            if (DocumentSession.Instance.Metrics.GetCellArea(cell).Contains(Size))
+            if (DocumentSession.Current.Metrics.Project(cell).Contains(Size))
             {
-                DocumentSession.Instance.ApplyPreset(DocumentSession.CursorKind.Hand);
+                DocumentSession.Current.ApplyPreset(DocumentSession.CursorKind.Hand);
                 return;
             }
         }
-        DocumentSession.Instance.ApplyPreset(DocumentSession.CursorKind.Default);
+        DocumentSession.Current.ApplyPreset(DocumentSession.CursorKind.Default);
     }
     public abstract void ApplyClue(TileNavigator p0, int p1, HexColor2 p2);
     public HexColor2[] GetHints() => this.hints;

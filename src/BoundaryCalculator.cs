@@ -165,5 +165,8 @@ public sealed class BoundaryCalculator
         public Double Coefficient = (double) 0.1293;
         public Double Numerator = (double) 4 / 3;
         public Double Limit = (double) 4 / 3;
+        public Double Start;
+        public Double End;
+        public Double Position;
     }
 }

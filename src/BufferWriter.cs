@@ -16,11 +16,11 @@ public sealed class BufferWriter<T> where T : unmanaged {
 	}
 
 	public int GetCapacity() {
-		return Segments.Length();
+		return Segments.Length;
 	}
 
 	public int GetFreeSpace() {
-		return Segments.Length() - WrittenCount;
+		return Segments.Length - WrittenCount;
 	}
 
 	public void Reset(Buffers.BufferOptions options) {
@@ -45,7 +45,7 @@ public sealed class BufferWriter<T> where T : unmanaged {
 	}
 
 	public void EnsureCapacity(int size) {
-		Segments.Resize(WrittenCount + size);
+		Segments.EnsureCapacity(WrittenCount + size);
 	}
 
 	public Segment<T> Allocate(int size) {
@@ -118,7 +118,7 @@ public sealed class BufferWriter<T> where T : unmanaged {
 
 	public T Pop<E>() where E : Exception, new() {
 		// Reads at the written count, then moves past it; throws E once no element remains.
-		if (WrittenCount >= Segments.Length())
+		if (WrittenCount >= Segments.Length)
 			throw new E();
 		ResizableList<T> list = Segments;
 		int index = WrittenCount;
@@ -131,6 +131,6 @@ public sealed class BufferWriter<T> where T : unmanaged {
 	}
 
 	public Segment<T> SliceRemaining<Ex>() where Ex : Exception, new() {
-		return Take<Ex>(Segments.Length() - WrittenCount).Merge(null);
+		return Take<Ex>(Segments.Length - WrittenCount).Merge(null);
 	}
 }

@@ -1,15 +1,18 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 
 public sealed class BusyCursorHost : DocumentSession {
-    private Cursor _defaultCursor;
+    private Cursor _defaultCursor = Cursors.Arrow;
 
-    private Cursor _busyCursor;
+    private Cursor _busyCursor = Cursors.Wait;
 
     public override void ApplyPreset(DocumentSession.CursorKind kind) {
-        // OverrideCursor applies to the whole application; every kind except Busy selects the
-        // default cursor.
-        Mouse.OverrideCursor = (kind == DocumentSession.CursorKind.Busy ? _busyCursor : _defaultCursor);
+        // OverrideCursor applies to the whole application; Busy selects the busy cursor, Hand the
+        // hand over what can be tapped, and every other kind the default cursor.
+        Mouse.OverrideCursor = (kind == DocumentSession.CursorKind.Busy ? _busyCursor : kind == DocumentSession.CursorKind.Hand ? Cursors.Hand : _defaultCursor);
     }
 
     public override Vector2 GetViewportSize() {
@@ -31,5 +34,22 @@ public sealed class BusyCursorHost : DocumentSession {
 
     public override SourceBase CreateSource() {
         return new ZoomedImageBehavior();
+    }
+
+    /// <summary>
+    /// Loads a picture from the program's folder, the path relative to it.
+    /// </summary>
+    public override Task<IDragTarget> FetchResource(string path) {
+        string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, path);
+        return Task.Run(() => (IDragTarget)BitmapPiece.Load(file));
+    }
+
+    /// <summary>
+    /// Reads the shipped definition text, definition.txt in the program's folder.
+    /// </summary>
+    public override async Task<string> LoadDefinitionAsync() {
+        using (StreamReader reader = new StreamReader(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "definition.txt"))) {
+            return await reader.ReadToEndAsync();
+        }
     }
 }

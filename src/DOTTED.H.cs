@@ -58,6 +58,21 @@ internal static partial class ArrayHelpers {
 			remaining -= chunk;
 		}
 	}
+	/// <summary>
+	/// Copies sourceLength elements; backwards when the destination starts inside the source, so
+	/// overlapping ranges keep their data. The destination must have room for them.
+	/// </summary>
+	public static void cfl<T>(ref T destination, int destinationLength, ref T source, int sourceLength) {
+		if (System.Runtime.CompilerServices.Unsafe.IsAddressGreaterThan(ref destination, ref source) && System.Runtime.CompilerServices.Unsafe.IsAddressLessThan(ref destination, ref System.Runtime.CompilerServices.Unsafe.Add(ref source, sourceLength))) {
+			for (int i = sourceLength - 1; i >= 0; i--) {
+				System.Runtime.CompilerServices.Unsafe.Add(ref destination, i) = System.Runtime.CompilerServices.Unsafe.Add(ref source, i);
+			}
+			return;
+		}
+		for (int i = 0; i < sourceLength; i++) {
+			System.Runtime.CompilerServices.Unsafe.Add(ref destination, i) = System.Runtime.CompilerServices.Unsafe.Add(ref source, i);
+		}
+	}
 	internal struct ComparerPair<T, TComparer> : System.IComparable<T> where TComparer : System.Collections.Generic.IComparer<T> {
 		private readonly T value;
 		private readonly TComparer comparer;
@@ -78,5 +93,12 @@ internal static partial class ArrayHelpers {
 		public static readonly bool ContainsReferences = ArrayHelpers.IsReferenceOrContainsReferences(typeof(T));
 		public static readonly T[] EmptyArray = new T[0];
 		public static readonly nint BaseAddress = ArrayHelpers.TypeCache<T>.GetBaseAddress();
+		/// <summary>
+		/// Byte offset from a Holder's Data field to element 0 when an array is seen as a Holder.
+		/// </summary>
+		private static nint GetBaseAddress() {
+			T[] probe = new T[1];
+			return System.Runtime.CompilerServices.Unsafe.ByteOffset(ref System.Runtime.CompilerServices.Unsafe.As<Holder<T>>(probe).Data, ref probe[0]);
+		}
 	}
 }

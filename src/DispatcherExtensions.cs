@@ -15,6 +15,15 @@ public static class DispatcherExtensions
             _dispatcher = dispatcher;
         }
 
+        /// <summary>
+        /// Already on the dispatcher's thread, await goes on without queueing.
+        /// </summary>
+        public bool IsCompleted => _dispatcher.CheckAccess();
+
+        public void GetResult()
+        {
+        }
+
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public void OnCompleted(Action continuation)
         {

@@ -15,6 +15,13 @@ public abstract partial class DocumentSession : IRunnable
     public Action<object> StatusChanged;
     public abstract void ApplyPreset(CursorKind kind);
     public abstract Task<IDragTarget> FetchResource(string path);
+    public abstract Task<string> LoadDefinitionAsync();
+    public abstract SourceBase CreateSource();
+    protected abstract ActionSequence CreateActionSequence();
+    /// <summary>
+    /// The size of the shown view, which image pages fit their picture into.
+    /// </summary>
+    public abstract Vector2 GetViewportSize();
     private ConfigLoader optionsMenu = new ConfigLoader();
     private ConfigLoader choiceMenu = new ConfigLoader();
     private ConfigLoader pauseMenu = new ConfigLoader();
@@ -25,6 +32,14 @@ public abstract partial class DocumentSession : IRunnable
     public BoundaryCalculator Metrics = new BoundaryCalculator();
     public Vector2 Request = new Vector2();
     public byte CurrentPage = 1;
+
+    public enum CursorKind
+    {
+        Hand,
+        Default,
+        Arrow,
+        Busy
+    }
 
     /// <summary>
     /// The most recently constructed session becomes Current.
@@ -61,14 +76,14 @@ public abstract partial class DocumentSession : IRunnable
             var router = new ConfigLoader();
             router.Load(Properties[StringResolver.ResolveString(-852702166)]);
             Router = router;
-            Router.Attach(CreateHost());
+            Router.Attach(CreateSource());
             Router.GetHost().Context = this;
             Router.GetHost().Names(new[] { Router.GetName() });
             // Taps on the router host go to HandleRequestAsync.
-            Router.GetHost().ClickHandler = new Func<Vector2, Task>(HandleRequestAsync);
+            Router.GetHost().SaveHandler = new Func<Vector2, Task>(HandleRequestAsync);
             Router.GetHost().ApplyNames();
 
-            this.MainView = this.CreateSequence();
+            this.MainView = this.CreateActionSequence();
 
             this.MainView.IndexChanged = new Action<int>(this.OnIndexChanged);
 
@@ -80,7 +95,7 @@ public abstract partial class DocumentSession : IRunnable
 
             this.MainView.ParseSource();
 
-            this.overlay = this.CreateSequence();
+            this.overlay = this.CreateActionSequence();
 
             this.overlay.ShowProgress = true;
 
@@ -94,31 +109,31 @@ public abstract partial class DocumentSession : IRunnable
 
             this.optionsMenu.actions.Add(new Func<Task>(this.CloseOptionsAsync));
 
-            this.optionsMenu.Attach(this.CreateHost());
+            this.optionsMenu.Attach(this.CreateSource());
 
             this.optionsMenu.GetHost().Context = this;
 
             this.choiceMenu.Load(this.Properties[StringResolver.ResolveString(-852702192)]);
 
-            this.choiceMenu.Attach(this.CreateHost());
+            this.choiceMenu.Attach(this.CreateSource());
 
             this.choiceMenu.GetHost().Context = this;
 
             this.pauseMenu.Load(this.Properties[StringResolver.ResolveString(-852701973)]);
 
-            this.pauseMenu.Attach(this.CreateHost());
+            this.pauseMenu.Attach(this.CreateSource());
 
             this.pauseMenu.GetHost().Context = this;
 
             this.extraMenu.Load(this.Properties[StringResolver.ResolveString(-852701965)]);
 
-            this.extraMenu.Attach(this.CreateHost());
+            this.extraMenu.Attach(this.CreateSource());
 
             this.extraMenu.GetHost().Context = this;
 
             this.pageMenu.Load(this.Properties[StringResolver.ResolveString(-852701995)]);
 
-            this.pageMenu.Attach(this.CreateHost());
+            this.pageMenu.Attach(this.CreateSource());
 
             this.pageMenu.GetHost().Context = this;
 
@@ -328,6 +343,24 @@ public abstract partial class DocumentSession : IRunnable
         public Func<Task> SaveHandler;
         public Func<Task> LoadHandler;
         public Func<Task> CloseHandler;
+
+        /// <summary>
+        /// Does the same as ReturnToSessionAsync, but from the choice menu's context.
+        /// </summary>
+        internal Task SaveAsync()
+        {
+            OperationQueue.GetInstance().EnqueueValue(Owner);
+            return TaskExtensions.CompletedTrue;
+        }
+
+        /// <summary>
+        /// Does the same as OpenPauseMenuAsync, but from the choice menu's context.
+        /// </summary>
+        internal Task CloseAsync()
+        {
+            OperationQueue.GetInstance().EnqueueValue(Owner.pauseMenu.GetHost());
+            return TaskExtensions.CompletedTrue;
+        }
 
         /// <summary>
         /// Does the same as OpenOverlayAsync, but from the choice menu's context.

@@ -8,10 +8,34 @@ using System.Text;
 
 internal static partial class NumberConverter
 {
-    private static readonly ulong[] power10Mantissas;
-    private static readonly sbyte[] power10Exponents;
-    private static readonly ulong[] power10By16Mantissas;
-    private static readonly short[] power10By16Exponents;
+    // Normalized 64-bit mantissas m and binary exponents e of the powers of ten: 10^k = m * 2^(e - 64).
+    // 10^1..10^15 then 10^-1..10^-15; the exponent of 10^-k is 1 - e(10^k).
+    private static readonly ulong[] power10Mantissas = {
+        0xA000000000000000, 0xC800000000000000, 0xFA00000000000000, 0x9C40000000000000,
+        0xC350000000000000, 0xF424000000000000, 0x9896800000000000, 0xBEBC200000000000,
+        0xEE6B280000000000, 0x9502F90000000000, 0xBA43B74000000000, 0xE8D4A51000000000,
+        0x9184E72A00000000, 0xB5E620F480000000, 0xE35FA931A0000000, 0xCCCCCCCCCCCCCCCD,
+        0xA3D70A3D70A3D70A, 0x83126E978D4FDF3B, 0xD1B71758E219652C, 0xA7C5AC471B478423,
+        0x8637BD05AF6C69B6, 0xD6BF94D5E57A42BC, 0xABCC77118461CEFD, 0x89705F4136B4A597,
+        0xDBE6FECEBDEDD5BF, 0xAFEBFF0BCB24AAFF, 0x8CBCCC096F5088CC, 0xE12E13424BB40E13,
+        0xB424DC35095CD80F, 0x901D7CF73AB0ACD9
+    };
+    private static readonly sbyte[] power10Exponents = { 4, 7, 10, 14, 17, 20, 24, 27, 30, 34, 37, 40, 44, 47, 50 };
+    // 10^16, 10^32 .. 10^336, then 10^-16 .. 10^-336.
+    private static readonly ulong[] power10By16Mantissas = {
+        0x8E1BC9BF04000000, 0x9DC5ADA82B70B59E, 0xAF298D050E4395D7, 0xC2781F49FFCFA6D5,
+        0xD7E77A8F87DAF7FC, 0xEFB3AB16C59B14A3, 0x850FADC09923329E, 0x93BA47C980E98CE0,
+        0xA402B9C5A8D3A6E7, 0xB616A12B7FE617AA, 0xCA28A291859BBF93, 0xE070F78D3927556B,
+        0xF92E0C3537826146, 0x8A5296FFE33CC930, 0x9991A6F3D6BF1766, 0xAA7EEBFB9DF9DE8E,
+        0xBD49D14AA79DBC82, 0xD226FC195C6A2F8C, 0xE950DF20247C83FD, 0x81842F29F2CCE376,
+        0x8FCAC257558EE4E6, 0xE69594BEC44DE15B, 0xCFB11EAD453994BA, 0xBB127C53B17EC159,
+        0xA87FEA27A539E9A5, 0x97C560BA6B0919A6, 0x88B402F7FD75539B, 0xF64335BCF065D37D,
+        0xDDD0467C64BCE4A1, 0xC7CABA6E7C5382C9, 0xB3F4E093DB73A093, 0xA21727DB38CB0030,
+        0x91FF83775423CC06, 0x8380DEA93DA4BC60, 0xECE53CEC4A314EBE, 0xD5605FCDCF32E1D7,
+        0xC0314325637A193A, 0xAD1C8EAB5EE43B67, 0x9BECCE62836AC577, 0x8C71DCD9BA0B4926,
+        0xFD00B897478238D1, 0xE3E27A444D8D98B8
+    };
+    private static readonly short[] power10By16Exponents = { 54, 107, 160, 213, 266, 319, 373, 426, 479, 532, 585, 638, 691, 745, 798, 851, 904, 957, 1010, 1064, 1117 };
 
     public static void RoundDigits(ref InlineBuffer number, int position)
     {
@@ -255,11 +279,62 @@ internal static partial class NumberConverter
 }
 public static partial class UIntCodec
 {
-    private static readonly char[] base57Digits;
-    public static readonly char[] base62Digits;
-    private static readonly char[] base64Digits;
-    private static sbyte[] base64Values;
-    private static readonly char[] base36Digits;
+    // 0-9, A-Z and a-z without the look-alikes 0, 1, I, O and l.
+    private static readonly char[] base57Digits = "23456789ABCDEFGHJKLMNPQRSTUVWXYZabcdefghijkmnopqrstuvwxyz".ToCharArray();
+    public static readonly char[] base62Digits = "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz".ToCharArray();
+    // In ASCII order and all below 'z', which ParseBase64 rejects.
+    private static readonly char[] base64Digits = "-.0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZ_abcdefghijklmnopqrstuvwxy".ToCharArray();
+    // Digit value by character code below 'z'; -1 for a character that is not a digit.
+    private static sbyte[] base64Values = DigitValues(base64Digits, 'z');
+    private static readonly char[] base36Digits = "0123456789abcdefghijklmnopqrstuvwxyz".ToCharArray();
+
+    private static sbyte[] DigitValues(char[] digits, int size)
+    {
+        var values = new sbyte[size];
+        for (int i = 0; i < size; i++)
+        {
+            values[i] = -1;
+        }
+        for (int i = 0; i < digits.Length; i++)
+        {
+            values[digits[i]] = (sbyte)i;
+        }
+        return values;
+    }
+
+    /// <summary>
+    /// Reads a varint uint (7 bits a byte, low group first) from the segment's start and moves
+    /// Offset past it; E when the segment ends first or the value passes uint.MaxValue.
+    /// </summary>
+    public static unsafe uint bkk<E>(ref Segment<byte> segment) where E : Exception, new()
+    {
+        fixed (byte* items = segment.Items)
+        {
+            var span = new NativeSpan<byte>(items + segment.Offset, segment.Length);
+            ulong value = NumericEncoding.ReadVarUInt64<E>(ref span);
+            segment.Offset = (int)(span.Start - items);
+            if (value > uint.MaxValue)
+            {
+                throw new E();
+            }
+            return (uint)value;
+        }
+    }
+
+    /// <summary>
+    /// Reads four bytes in machine order at the span's start and moves Start past them; E when
+    /// fewer remain.
+    /// </summary>
+    public static unsafe uint bko<E>(ref NativeSpan<byte> span) where E : Exception, new()
+    {
+        if (span.ByteLength() < sizeof(uint))
+        {
+            throw new E();
+        }
+        uint result = ReadUIntAt(span.Start);
+        span.Start += sizeof(uint);
+        return result;
+    }
 
     public static uint SwapBytes(this uint value)
     {

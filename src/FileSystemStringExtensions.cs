@@ -205,6 +205,41 @@ public static partial class FileSystemStringExtensions {
     return TaskExtensions.CompletedTrue;
   }, state, null, null, null, results, token);
   
+  /// <summary>
+  /// Walks the tree under path after a yield through the queue: each folder goes to folderAction,
+  /// each file that filter accepts to fileAction, and results maps the file's path to selector's
+  /// value (default without one). A folder that cannot be listed fails with IOException.
+  /// </summary>
+  public static async Task ProcessTreeAsync<T>(this string path, Func<FileInfo, object, Task> fileAction, object state, Func<DirectoryInfo, object, Task> folderAction, Func<FileInfo, bool> filter, Func<FileInfo, T> selector, SortedDictionary<string, T> results, CancellationToken token) {
+    await TaskRunner.QueueYield;
+    token.ThrowIfCancellationRequested();
+    if (folderAction != null)
+      await folderAction(new DirectoryInfo(path), state);
+    foreach (string file in path.GetFilePaths()) {
+      token.ThrowIfCancellationRequested();
+      FileInfo info = new FileInfo(file);
+      if (filter != null && !filter(info))
+        continue;
+      await fileAction(info, state);
+      if (results != null)
+        results[file] = selector != null ? selector(info) : default(T);
+    }
+    foreach (string dir in path.GetDirectoryPaths())
+      await dir.ProcessTreeAsync(fileAction, state, folderAction, filter, selector, results, token);
+  }
+  
+  public static byte[] ReadAllBytes<E>(this string path) where E : Exception, new() {
+    try {
+      return File.ReadAllBytes(path);
+    }
+    catch (E) {
+      throw;
+    }
+    catch (Exception) {
+      throw new E();
+    }
+  }
+  
   public static string WithBaseName(this string path, string prefix) => Path.Combine(path.GetParentDirectory(), prefix + path.GetFileName());
   
   public static string AppendToBaseName(this string path, string suffix) {

@@ -39,3 +39,12 @@ public abstract class InterpolationTable: IConverter<BigFloat, BigFloat> {
       return lower + fraction * (upper - lower);
    }
 }
+
+/// <summary>
+/// The Exponentials table of BigFloat: 2^x sampled on [0, 1].
+/// </summary>
+public sealed class PowerOfTwoFactory: InterpolationTable {
+   protected override BigFloat Evaluate(double value) {
+      return BigFloat.FromDouble(MathHelpers.Pow(2d, value));
+   }
+}

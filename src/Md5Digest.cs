@@ -52,10 +52,10 @@ public sealed class Md5Digest : BlockHasher
 	}
 
 	/// <summary>Gets the name of the hash algorithm.</summary>
-	public override string HashName => "MD5";
+	public override string AlgorithmName => "MD5";
 
 	/// <summary>Gets the hash length, 128 bits = 16 bytes.</summary>
-	public override int GetHashLength() {
+	public override int GetDigestSize() {
 		return 16;
 	}
 

@@ -1,6 +1,6 @@
 using Sys = global::System;
 
-public partial struct MemoryBuffer<[Unmanaged] T0>: IIndexedBuffer<T0>, IDataHolder<TypedBuffer<T0>>, IMergeable<TypedBuffer<T0>>, Sys.ICloneable, Sys.IDisposable where T0: struct {
+public partial struct MemoryBuffer<T0>: IIndexedBuffer<T0>, IDataHolder<TypedBuffer<T0>>, IMergeable<TypedBuffer<T0>>, Sys.ICloneable, Sys.IDisposable where T0: unmanaged {
    public ByteBuffer buffer;
    public int offset;
    public int end;
@@ -32,7 +32,7 @@ public partial struct MemoryBuffer<[Unmanaged] T0>: IIndexedBuffer<T0>, IDataHol
       return new MemoryBuffer<T0>.Enumerator(in this);
    }
 
-   public bool ContentEquals<[Unmanaged] V>(MemoryBuffer<V> other) where V: struct {
+   public bool ContentEquals<V>(MemoryBuffer<V> other) where V: unmanaged {
       bool result;
       using (PinnedHolder<TypedBuffer<T0>> pinned = new PinnedHolder<TypedBuffer<T0>>(this)) {
          using (PinnedHolder<TypedBuffer<V>> otherPinned = new PinnedHolder<TypedBuffer<V>>(other)) {
@@ -70,6 +70,17 @@ public partial struct MemoryBuffer<[Unmanaged] T0>: IIndexedBuffer<T0>, IDataHol
    [Sys.Runtime.CompilerServices.SpecialName]
    public int Length() {
       return end - offset;
+   }
+
+   /// <summary>
+   /// Element index of the live slice, read from its bytes; the array bounds are the only check.
+   /// </summary>
+   public T0 GetAt(int index) {
+      return Sys.Runtime.CompilerServices.Unsafe.ReadUnaligned<T0>(ref buffer.GetData()[(offset + index) * TypeInfo<T0>.TypeId]);
+   }
+
+   public void SetAt(int index, T0 value) {
+      Sys.Runtime.CompilerServices.Unsafe.WriteUnaligned<T0>(ref buffer.GetData()[(offset + index) * TypeInfo<T0>.TypeId], value);
    }
 
    public TypedBuffer<T0> GetData() {
@@ -121,5 +132,28 @@ public partial struct MemoryBuffer<[Unmanaged] T0>: IIndexedBuffer<T0>, IDataHol
    /// </summary>
    public void Dispose() {
       buffer?.Dispose();
+   }
+
+   /// <summary>
+   /// Read Current while HasCurrent holds, then call MoveNext, as with Segment's enumerator.
+   /// </summary>
+   public struct Enumerator {
+      private readonly MemoryBuffer<T0> source;
+      private int index;
+
+      public Enumerator(in MemoryBuffer<T0> source) {
+         this.source = source;
+         index = 0;
+      }
+
+      public bool HasCurrent => index < source.Length();
+
+      public T0 Current => source.GetAt(index);
+
+      public void MoveNext() {
+         if (HasCurrent) {
+            index++;
+         }
+      }
    }
 }

@@ -9,6 +9,30 @@ public partial struct NativeSpan<T> : IIndexedBuffer<T> where T : unmanaged {
 		Start = start;
 		End = end;
 	}
+	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
+	public unsafe NativeSpan(T* start, int length) {
+		Start = start;
+		End = start + length;
+	}
+	/// <summary>
+	/// Walks the elements from Start to End with foreach.
+	/// </summary>
+	public unsafe struct PointerRange {
+		private T* current;
+		private readonly T* end;
+		public PointerRange(in NativeSpan<T> span) {
+			current = span.Start - 1;
+			end = span.End;
+		}
+		public bool MoveNext() {
+			return ++current < end;
+		}
+		public T Current {
+			get {
+				return *current;
+			}
+		}
+	}
 	public unsafe int CopyTo(in NativeSpan<T> destination) {
 		int length = destination.Length();
 		// The number of elements copied comes from the destination, so this span must hold at
@@ -101,6 +125,9 @@ public partial struct NativeSpan<T> : IIndexedBuffer<T> where T : unmanaged {
 	}
 	public readonly int Length() {
 		return (int)LongLength();
+	}
+	public readonly long LongLength() {
+		return ByteLength() / TypeInfo<T>.TypeId;
 	}
 	public readonly unsafe long ByteLength() {
 		return (long)((ulong)End - (ulong)Start);

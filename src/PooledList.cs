@@ -33,7 +33,7 @@ public sealed partial class PooledList<T> : IIndexedBuffer<T>, IDisposable where
         EnsureCapacity(Length() + 1, disposeOld);
         var index = Buffer.end;
         Buffer.end = index + 1;
-        SetAt(index, value);
+        SetAt(index - Buffer.offset, value);
     }
 
     /// <summary>
@@ -118,6 +118,17 @@ public sealed partial class PooledList<T> : IIndexedBuffer<T>, IDisposable where
     public void SetAt(int index, T value)
     {
         Buffer.SetAt(index, value);
+    }
+
+    /// <summary>
+    /// Replaces the contents by a copy of data's elements.
+    /// </summary>
+    public void CopyFrom(TypedBuffer<T> data, bool disposeOld)
+    {
+        ResetCursor(0);
+        EnsureCapacity(data.Length, disposeOld);
+        Array.Copy(data.Data, data.Offset * TypeInfo<T>.TypeId, Buffer.buffer.GetData(), Buffer.offset * TypeInfo<T>.TypeId, data.Length * TypeInfo<T>.TypeId);
+        Buffer.end = Buffer.offset + data.Length;
     }
 
     public void Attach(MemoryBuffer<T> source, bool disposeOld)

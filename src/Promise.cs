@@ -41,7 +41,7 @@ public partial class Promise
     /// </summary>
     public static void RunAll(Segment<Action> actions)
     {
-        int count = actions.Length() - 1;
+        int count = actions.Length - 1;
         if (count > 0)
         {
             var tasks = new Promise[count];
@@ -60,8 +60,8 @@ public partial class Promise
     }
     public static Promise StartAll<T>(ThreadPriority priority, Segment<T> items, Func<T, Action> factory)
     {
-        var tasks = new Promise[items.Length()];
-        for (int num = 0; num < items.Length(); num++)
+        var tasks = new Promise[items.Length];
+        for (int num = 0; num < items.Length; num++)
         {
             tasks[num] = Start(priority, factory.Invoke(items.GetAt(num)));
         }
@@ -102,7 +102,7 @@ public partial class Promise
             if (callbacks != null)
             {
                 int num = -1;
-                int count = callbacks.Length();
+                int count = callbacks.Length;
                 while ((num = num + 1) < count)
                 {
                     callbacks.GetAt(num).Invoke(exception);
@@ -193,6 +193,7 @@ public partial class Promise
         private PromiseLink[] links;
         private int count;
         private Exception firstError;
+        private int remaining;
 
         static AllPromise()
         {
@@ -201,13 +202,14 @@ public partial class Promise
         }
         public AllPromise(Segment<Promise> tasks)
         {
-            this.count = tasks.Length();
+            this.count = tasks.Length;
             // With no promises the result completes at once with no error.
             if (this.count <= 0)
             {
                 base.Complete(null);
                 return;
             }
+            this.remaining = this.count;
             this.links = BucketArrayPool<PromiseLink>.Rent(this.count);
             int num = -1;
             while ((num = num + 1) < this.count)
@@ -229,6 +231,20 @@ public partial class Promise
                 this.owner = owner;
                 this.promise = promise;
             }
+            /// <summary>
+            /// Keeps the first error; the last promise to finish completes the owner with it.
+            /// </summary>
+            public void OnCompleted(Exception exception)
+            {
+                if (exception != null)
+                {
+                    Interlocked.CompareExchange(ref owner.firstError, exception, null);
+                }
+                if (Interlocked.Decrement(ref owner.remaining) == 0)
+                {
+                    owner.Complete(owner.firstError);
+                }
+            }
         }
     }
 
@@ -237,5 +253,28 @@ public partial class Promise
         public ThreadPriority priority;
         public Action action;
         public Promise next;
+        /// <summary>
+        /// Runs the action at the given priority and completes next with its exception, if any.
+        /// </summary>
+        public void Run(object state)
+        {
+            Thread thread = Thread.CurrentThread;
+            ThreadPriority previous = thread.Priority;
+            Exception error = null;
+            try
+            {
+                thread.Priority = priority;
+                action();
+            }
+            catch (Exception exception)
+            {
+                error = exception;
+            }
+            finally
+            {
+                thread.Priority = previous;
+            }
+            next.Complete(error);
+        }
     }
 }

@@ -4,6 +4,10 @@ public sealed partial class ResizableList<T> : Buffers, IIndexedBuffer<T>, IMerg
 {
 	public Segment<T> _segment;
 
+	public ResizableList()
+	{
+	}
+
 	public ResizableList(int capacity)
 	{
 		_segment = new Segment<T>(capacity);
@@ -20,6 +24,25 @@ public sealed partial class ResizableList<T> : Buffers, IIndexedBuffer<T>, IMerg
 		{
 			return _segment.Length;
 		}
+	}
+
+	/// <summary>
+	/// Makes room for capacity elements from Offset. A larger array is at least twice the live
+	/// length and gets the live elements at its start.
+	/// </summary>
+	public void EnsureCapacity(int capacity)
+	{
+		if (_segment.Remaining() >= capacity)
+		{
+			return;
+		}
+		int length = Length;
+		T[] items = new T[Math.Max(capacity, length << 1)];
+		if (length > 0)
+		{
+			Array.Copy(_segment.Items, _segment.Offset, items, 0, length);
+		}
+		_segment = new Segment<T>(items, 0, length);
 	}
 
 	/// <summary>

@@ -4,7 +4,7 @@ public static class SearchExtensions {
    /// before it, upper is that item, and -93 marks a missing side.
    /// </summary>
    public static void FindRange<T, C>(this Segment<T> segment, C key, out int lower, out int upper) where T: IRanker<C> {
-      if (segment.Length() <= 0) {
+      if (segment.Length <= 0) {
          lower = -93;
          upper = -93;
          return;
@@ -15,7 +15,7 @@ public static class SearchExtensions {
       // to the last index.
       while (item.Rank(key) <= 0) {
          index++;
-         if (index >= segment.Length()) {
+         if (index >= segment.Length) {
             lower = index - 1;
             upper = -93;
             return;

@@ -79,6 +79,22 @@ public partial struct Segment<T> : IIndexedBuffer<T>, IMergeable<Segment<T>>, IC
 		End = offset + length;
 	}
 
+	/// <summary>
+	/// A segment over a new array of length items.
+	/// </summary>
+	public Segment(int length)
+		: this(new T[length])
+	{
+	}
+
+	/// <summary>
+	/// Reference to the first live element, Items[Offset].
+	/// </summary>
+	public ref T GetRef()
+	{
+		return ref Items[Offset];
+	}
+
 	public static Segment<T> ExtendBy(Segment<T> segment, int extra)
 	{
 		int length = segment.Length;

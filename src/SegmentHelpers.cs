@@ -68,7 +68,7 @@ internal static class SegmentHelpers
     public static IEnumerable<T> ToEnumerable<T>(CacheValue<T> @this)
     {
         // The count and the array are read again on every step.
-        for (var index = 0; index < @this.GetCount(); index++)
+        for (var index = 0; index < @this.Length(); index++)
         {
             yield return @this.AsArray()[index];
         }
@@ -90,6 +90,43 @@ internal static class SegmentHelpers
         return false;
     }
 
+    /// <summary>
+    /// Reads a T from the first bytes of source in machine order; false when source is too short.
+    /// </summary>
+    public static bool TryRead<T>(SpanView<byte> source, out T value) where T : struct
+    {
+        if (UnsafeMemory.SizeOf<T>() > source.GetLength())
+        {
+            value = default(T);
+
+            return false;
+        }
+
+        value = Unsafe.ReadUnaligned<T>(ref source.afd());
+
+        return true;
+    }
+
+    public static void Write<T>(ArraySpan<byte> destination, ref T value) where T : struct
+    {
+        if (!TryWrite(destination, ref value))
+        {
+            ThrowHelper.ThrowArgumentOutOfRange(SpanFieldKind.length);
+        }
+    }
+
+    public static bool TryWrite<T>(ArraySpan<byte> destination, ref T value) where T : struct
+    {
+        if (UnsafeMemory.SizeOf<T>() > destination.Length())
+        {
+            return false;
+        }
+
+        Unsafe.WriteUnaligned(ref destination.csv(), value);
+
+        return true;
+    }
+
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public static BufferCursor<T> AsMemory<T>(T[] composed, int index, int count)
     {
@@ -97,7 +134,7 @@ internal static class SegmentHelpers
         {
             if (index != 0 || count != 0)
             {
-                ThrowHelper.ThrowArgumentOutOfRangeException();
+                ThrowHelper.ThrowArgumentOutOfRange();
             }
 
             return default(BufferCursor<T>);
@@ -107,14 +144,14 @@ internal static class SegmentHelpers
         // object[], since storing into it could throw.
         if (default(T) == null && composed.GetType() != typeof(T[]))
         {
-            ThrowHelper.ThrowArrayTypeMismatchException();
+            ThrowHelper.ThrowArrayTypeMismatch();
         }
 
         // The uint casts also catch negatives: index -1 becomes 4294967295, which is larger than
         // any Length.
         if ((uint)index > (uint)composed.Length || (uint)count > (uint)(composed.Length - index))
         {
-            ThrowHelper.ThrowArgumentOutOfRangeException();
+            ThrowHelper.ThrowArgumentOutOfRange();
         }
 
         // The high bit of the count marks this value as backed by a plain array.

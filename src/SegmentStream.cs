@@ -215,10 +215,35 @@ public abstract partial class SegmentStream
 
       public bool IsCompleted => isCompleted;
 
+      private void Finish(bool completed) => isCompleted = completed;
+
+      /// <summary>
+      /// Blocks until the read is done and gives its byte count or rethrows its own exception.
+      /// </summary>
+      public int Finish() => task.GetAwaiter().GetResult();
+
       internal sealed partial class ReadCallbackState
       {
         public SegmentStream.ReadStreamAdapter.AsyncReadResult Owner;
         public AsyncCallback Callback;
+
+        /// <summary>
+        /// Like WriteAsyncResult: an IOException is stored, the callback runs, then the event is set.
+        /// </summary>
+        internal async Task RunAsync()
+        {
+          try
+          {
+            await Owner.task.ConfigureAwait(false);
+          }
+          catch (System.IO.IOException ioException)
+          {
+            Owner.error = ioException;
+          }
+          Owner.Finish(true);
+          Callback?.Invoke(Owner);
+          Owner.waitHandle.Set();
+        }
       }
     }
   }

@@ -30,7 +30,7 @@ internal readonly partial struct SequenceSlice<T0>
         // the length passes.
         if (startSegment == null || endSegment == null || ((object)startSegment != (object)endSegment && startSegment.GetTimestamp() > endSegment.GetTimestamp() || ((uint)startSegment.GetValue().Length() < (uint)startIndex || ((uint)endSegment.GetValue().Length() < (uint)endIndex || (object)startSegment == (object)endSegment && endIndex < startIndex))))
         {
-            ThrowHelper.ThrowOutOfRange<T0>(startSegment, startIndex, endSegment);
+            ThrowHelper.ThrowSegmentRange<T0>(startSegment, startIndex, endSegment);
         }
         this.start = new TaggedValue(startSegment, PositionHelper.SegmentStart(startIndex));
         this.end = new TaggedValue(endSegment, PositionHelper.SegmentEnd(endIndex));
@@ -43,7 +43,7 @@ internal readonly partial struct SequenceSlice<T0>
     {
         if (array == null)
         {
-            ThrowHelper.ThrowInvalidArgument(SpanFieldKind.array);
+            ThrowHelper.ThrowArgumentNull(SpanFieldKind.array);
         }
         this.start = new TaggedValue(array, PositionHelper.ArrayStart(0));
         this.end = new TaggedValue(array, PositionHelper.ArrayEnd(array.Length));
@@ -60,7 +60,7 @@ internal readonly partial struct SequenceSlice<T0>
         // and start 4 leave 6, so length 7 throws.
         if (array == null || (uint)start > (uint)array.Length || (uint)length > (uint)(array.Length - start))
         {
-            ThrowHelper.ThrowInvalidArgument((Array)array, start);
+            ThrowHelper.ThrowArrayRange((Array)array, start);
         }
         this.start = new TaggedValue(array, PositionHelper.ArrayStart(start));
         this.end = new TaggedValue(array, PositionHelper.ArrayEnd(start + length));
@@ -79,7 +79,7 @@ internal readonly partial struct SequenceSlice<T0>
         if (SegmentHelpers.TryGetManagerSegment<T0, BufferSourceBase<T0>>(value, out manager, out startIndex, out endIndex))
         {
             this.start = new TaggedValue(manager, PositionHelper.ManagerStart(startIndex));
-            this.end = new TaggedValue(manager, PositionHelper.ManagerEnd(endIndex));
+            this.end = new TaggedValue(manager, PositionHelper.ManagerEnd(startIndex + endIndex));
             return;
         }
         ArraySegment<T0> span;
@@ -98,7 +98,7 @@ internal readonly partial struct SequenceSlice<T0>
             int length;
             if (!SegmentHelpers.TryGetString((CacheValue<char>)(object)value, out text, out offset, out length))
             {
-                ThrowHelper.ThrowUnexpectedSegmentType();
+                ThrowHelper.ThrowInvalidOperation();
             }
             this.start = new TaggedValue(text, PositionHelper.StringStart(offset));
             this.end = new TaggedValue(text, PositionHelper.StringEnd(offset + length));
@@ -106,7 +106,7 @@ internal readonly partial struct SequenceSlice<T0>
         }
         // A struct constructor must assign every field on every path the compiler sees, so these
         // defaults follow the throw helper call.
-        ThrowHelper.ThrowUnexpectedSegmentType();
+        ThrowHelper.ThrowInvalidOperation();
         this.start = default(TaggedValue);
         this.end = default(TaggedValue);
         return;
@@ -198,7 +198,7 @@ internal readonly partial struct SequenceSlice<T0>
     {
         if (number < 0L)
         {
-            ThrowHelper.ThrowInvalidArgument(number);
+            ThrowHelper.ThrowStartOrLength(number);
         }
         if (number == 0L)
         {
@@ -230,7 +230,7 @@ internal readonly partial struct SequenceSlice<T0>
         // origin is not checked against this range here; only Seek's bounds checks apply.
         if (offset < 0L)
         {
-            ThrowHelper.ThrowNegativeOffset();
+            ThrowHelper.ThrowArgumentOutOfRange(SpanFieldKind.offset);
         }
         return this.Seek(in origin, in this.end, offset, SpanFieldKind.offset);
     }
@@ -272,7 +272,7 @@ internal readonly partial struct SequenceSlice<T0>
                 // A negative count means the index lies past the segment's length.
                 if (available < 0)
                 {
-                    ThrowHelper.ThrowInvalidSegment();
+                    ThrowHelper.ThrowInvalidOperation();
                 }
                 return SequenceSlice<T0>.SeekMultiSegment(segment.GetNext(), endObject, endIndex, number - available, argument);
             }
@@ -281,7 +281,7 @@ internal readonly partial struct SequenceSlice<T0>
         {
             // Within one object the move must fit in endIndex - startIndex, which also keeps the
             // int cast below exact.
-            ThrowHelper.ThrowOutOfRange(argument);
+            ThrowHelper.ThrowArgumentOutOfRange(argument);
         }
         return new TaggedValue(startObject, startIndex + (int)number);
     }
@@ -306,7 +306,7 @@ internal readonly partial struct SequenceSlice<T0>
         }
         if (segment == null || endIndex < remaining)
         {
-            ThrowHelper.ThrowOutOfRange(argument);
+            ThrowHelper.ThrowArgumentOutOfRange(argument);
         }
         return new TaggedValue(segment, (int)remaining);
     }
@@ -325,7 +325,7 @@ internal readonly partial struct SequenceSlice<T0>
         }
         if (available < 0)
         {
-            ThrowHelper.ThrowInvalidSegment();
+            ThrowHelper.ThrowInvalidOperation();
         }
         return SequenceSlice<T0>.SeekMultiSegment(segment.GetNext(), endObject, endIndex, count - available, SpanFieldKind.length);
     }
@@ -354,6 +354,158 @@ internal readonly partial struct SequenceSlice<T0>
         var num = value - start;
         var result = num <= end - start;
         return result;
+    }
+
+    /// <summary>
+    /// Items between start and end: one object gives the index difference; segments count by their
+    /// timestamps, which are their running start indexes.
+    /// </summary>
+    private long ComputeLength()
+    {
+        return (long)Running(this.end.GetValue(), (uint)GetIndex(in this.end)) - (long)Running(this.start.GetValue(), (uint)GetIndex(in this.start));
+    }
+
+    private static ulong Running(object position, uint index)
+    {
+        var segment = position as CacheNode<T0>;
+        return segment == null ? index : (ulong)segment.GetTimestamp() + index;
+    }
+
+    /// <summary>
+    /// The memory of position's object from index on: to endIndex when that object is the end
+    /// object, else to the end of its segment.
+    /// </summary>
+    private CacheValue<T0> MemoryAt(object position, int index)
+    {
+        int endIndex = SequenceSlice<T0>.GetIndex(in this.end);
+        var segment = position as CacheNode<T0>;
+        if (segment != null)
+        {
+            CacheValue<T0> value = segment.GetValue();
+            int stop = position == this.end.GetValue() ? endIndex : value.Length();
+            return value.Slice(index, stop - index);
+        }
+        if (position is BufferSourceBase<T0>)
+        {
+            return new CacheValue<T0>(position, index | int.MinValue, endIndex - index);
+        }
+        return new CacheValue<T0>(position, index, endIndex - index);
+    }
+
+    private CacheValue<T0> GetFirstSpan()
+    {
+        return MemoryAt(this.start.GetValue(), SequenceSlice<T0>.GetIndex(in this.start));
+    }
+
+    /// <summary>
+    /// The range from start to end, both given as positions in this range; the kind flags of this
+    /// range's tags are kept.
+    /// </summary>
+    private SequenceSlice<T0> SliceBetween(in TaggedValue start, in TaggedValue end)
+    {
+        return new SequenceSlice<T0>(start.GetValue(), SequenceSlice<T0>.GetIndex(in start) | (this.start.GetTag() & int.MinValue), end.GetValue(), SequenceSlice<T0>.GetIndex(in end) | (this.end.GetTag() & int.MinValue));
+    }
+
+    private SequenceSlice<T0> SliceCore(long start, long length)
+    {
+        if (start < 0L || length < 0L)
+        {
+            ThrowHelper.ThrowStartOrLength(start);
+        }
+        var from = Seek(in this.start, in this.end, start, SpanFieldKind.start);
+        return SliceBetween(in from, Seek(in from, in this.end, length, SpanFieldKind.length));
+    }
+
+    private SequenceSlice<T0> SliceCore(long start, TaggedValue end)
+    {
+        ValidatePosition(in end);
+        if (start < 0L)
+        {
+            ThrowHelper.ThrowStartOrLength(start);
+        }
+        return SliceBetween(Seek(in this.start, in end, start, SpanFieldKind.start), in end);
+    }
+
+    private SequenceSlice<T0> SliceCore(TaggedValue start, long length)
+    {
+        ValidatePosition(in start);
+        if (length < 0L)
+        {
+            ThrowHelper.ThrowStartOrLength(length);
+        }
+        return SliceBetween(in start, Seek(in start, in this.end, length, SpanFieldKind.length));
+    }
+
+    private void ValidatePosition(in TaggedValue position)
+    {
+        var index = (uint)SequenceSlice<T0>.GetIndex(in position);
+        ValidateBounds(index, position.GetValue(), index, position.GetValue());
+    }
+
+    /// <summary>
+    /// Throws unless start and end lie in this range with start not after end.
+    /// </summary>
+    private void ValidateBounds(uint startIndex, object startObject, uint endIndex, object endObject)
+    {
+        object first = this.start.GetValue();
+        ulong low = Running(first, (uint)GetIndex(in this.start));
+        ulong high = Running(this.end.GetValue(), (uint)GetIndex(in this.end));
+        ulong to = Running(endObject, endIndex);
+        bool foreign = !(first is CacheNode<T0>) && (startObject != first || endObject != first);
+        if (startObject == null || endObject == null || foreign || !InRange(to, low, high) || !InRange(Running(startObject, startIndex), low, to))
+        {
+            ThrowHelper.ThrowArgumentOutOfRange();
+        }
+    }
+
+    /// <summary>
+    /// The memory at position up to the end of its segment (or of the range); next is the start of
+    /// the following segment, or default after the end object.
+    /// </summary>
+    private bool TryGetCore(in TaggedValue position, out CacheValue<T0> memory, out TaggedValue next)
+    {
+        object current = position.GetValue();
+        if (current == null)
+        {
+            memory = default(CacheValue<T0>);
+            next = default(TaggedValue);
+            return false;
+        }
+        memory = MemoryAt(current, SequenceSlice<T0>.GetIndex(in position));
+        var segment = current as CacheNode<T0>;
+        next = segment == null || current == this.end.GetValue() ? default(TaggedValue) : new TaggedValue(segment.GetNext(), 0);
+        return true;
+    }
+
+    internal bool cim()
+    {
+        return this.start.GetValue() == this.end.GetValue();
+    }
+
+    internal bool cjo(out CacheNode<T0> startNode, out int startIndex, out CacheNode<T0> endNode, out int endIndex)
+    {
+        startNode = this.start.GetValue() as CacheNode<T0>;
+        endNode = this.end.GetValue() as CacheNode<T0>;
+        bool found = startNode != null;
+        startIndex = found ? SequenceSlice<T0>.GetIndex(in this.start) : 0;
+        endIndex = found ? SequenceSlice<T0>.GetIndex(in this.end) : 0;
+        return found;
+    }
+
+    internal bool cjp(out ArraySegment<T0> segment)
+    {
+        var array = this.start.GetValue() as T0[];
+        int startIndex = SequenceSlice<T0>.GetIndex(in this.start);
+        segment = array == null ? default(ArraySegment<T0>) : new ArraySegment<T0>(array, startIndex, SequenceSlice<T0>.GetIndex(in this.end) - startIndex);
+        return array != null;
+    }
+
+    internal bool cjq(out string text, out int start, out int length)
+    {
+        text = this.start.GetValue() as string;
+        start = text == null ? 0 : SequenceSlice<T0>.GetIndex(in this.start);
+        length = text == null ? 0 : SequenceSlice<T0>.GetIndex(in this.end) - start;
+        return text != null;
     }
 
     /// <summary>

@@ -16,5 +16,25 @@ public readonly ref partial struct SpanView<T>
 			// advance.
 			index = -1;
 		}
+
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		public bool MoveNext()
+		{
+			int next = index + 1;
+			if (next < span.GetLength())
+			{
+				index = next;
+				return true;
+			}
+			return false;
+		}
+
+		public T Current
+		{
+			get
+			{
+				return span[index];
+			}
+		}
 	}
 }

@@ -18,17 +18,63 @@ public readonly ref partial struct SpanView<T>
 		// are refused here.
 		if (ArrayHelpers.ContainsReferences<T>())
 		{
-			ThrowHelper.bel(typeof(T));
+			ThrowHelper.ThrowInvalidType(typeof(T));
 		}
 		// Only negative lengths are rejected; zero gives an empty view.
 		if (length < 0)
 		{
-			ThrowHelper.bem(SpanFieldKind.start);
+			ThrowHelper.ThrowArgumentOutOfRange(SpanFieldKind.start);
 		}
 		this.length = length;
 		// Pointer-based views have no holder; the address alone locates the data.
 		owner = null;
 		this.pointer = new IntPtr(pointer);
+	}
+
+	public SpanView(T[] array)
+	{
+		this = new ArraySpan<T>(array);
+	}
+
+	/// <summary>
+	/// Elements start to start + length of array; a null array gives an empty view when both are 0.
+	/// </summary>
+	public SpanView(T[] array, int start, int length)
+	{
+		if (array == null)
+		{
+			if (start != 0 || length != 0)
+			{
+				ThrowHelper.ThrowArgumentOutOfRange();
+			}
+			this = default;
+			return;
+		}
+		this = new ArraySpan<T>(array, start, length);
+	}
+
+	public T this[int index]
+	{
+		get
+		{
+			if ((uint)index >= (uint)length)
+			{
+				ThrowHelper.ThrowIndexOutOfRange();
+			}
+			return Unsafe.Add(ref afd(), index);
+		}
+	}
+
+	/// <summary>
+	/// Reference to the first element (to where it would be when the view is empty).
+	/// </summary>
+	internal unsafe ref T afd()
+	{
+		if (owner == null)
+		{
+			return ref Unsafe.AsRef<T>((void*)pointer);
+		}
+		return ref Unsafe.AddByteOffset(ref owner.Data, pointer);
 	}
 
 	/// <summary>
@@ -99,7 +145,7 @@ public readonly ref partial struct SpanView<T>
 	{
 		if (!TryCopyTo(destination))
 		{
-			ThrowHelper.bem();
+			ThrowHelper.ThrowArgumentOutOfRange();
 		}
 	}
 
@@ -141,7 +187,7 @@ public readonly ref partial struct SpanView<T>
 		// an empty view.
 		if ((uint)start > (uint)length)
 		{
-			ThrowHelper.bem(SpanFieldKind.start);
+			ThrowHelper.ThrowArgumentOutOfRange(SpanFieldKind.start);
 		}
 		// The slice keeps the same owner, so it still refers to the parent's backing holder.
 		return new SpanView<T>(owner, ArrayHelpers.AdvanceByElements<T>(pointer, start), length - start);
@@ -154,7 +200,7 @@ public readonly ref partial struct SpanView<T>
 		// 2, so 3 throws.
 		if ((uint)start > (uint)length || (uint)count > (uint)(length - start))
 		{
-			ThrowHelper.bem(SpanFieldKind.start);
+			ThrowHelper.ThrowArgumentOutOfRange(SpanFieldKind.start);
 		}
 		return new SpanView<T>(owner, ArrayHelpers.AdvanceByElements<T>(pointer, start), count);
 	}

@@ -92,4 +92,38 @@ public sealed partial class StreamWrapper<TException> : Stream where TException 
 	{
 		this.inner = inner;
 	}
+
+	public override void Flush()
+	{
+		inner.Flush();
+	}
+
+	public override int Read(byte[] buffer, int offset, int count)
+	{
+		return inner.Read(buffer, offset, count);
+	}
+
+	public override long Seek(long offset, SeekOrigin origin)
+	{
+		return inner.Seek(offset, origin);
+	}
+
+	public override void SetLength(long value)
+	{
+		inner.SetLength(value);
+	}
+
+	public override void Write(byte[] buffer, int offset, int count)
+	{
+		inner.Write(buffer, offset, count);
+	}
+
+	protected override void Dispose(bool disposing)
+	{
+		if (disposing)
+		{
+			inner.Dispose();
+		}
+		base.Dispose(disposing);
+	}
 }

@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 public static class SynchronizationContextExtensions
 {
     // Gets an awaiter used to await this SynchronizationContext
-    public static SynchronizationContextAwaiter GetAwaiter2(this SynchronizationContext @this)
+    public static SynchronizationContextAwaiter GetAwaiter(this SynchronizationContext @this)
     {
         return new SynchronizationContextAwaiter(@this);
     }
@@ -85,6 +85,8 @@ public static class SynchronizationContextExtensions
         }
 
         public bool IsOnContext() { return SynchronizationContext.Current == context; }
+
+        public bool IsCompleted => IsOnContext();
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public void GetResult() { }

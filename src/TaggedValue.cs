@@ -1,7 +1,6 @@
 using Sys = global::System;
 
-[ReadOnlyRef]
-internal struct TaggedValue: Sys.IEquatable<TaggedValue> {
+internal readonly struct TaggedValue: Sys.IEquatable<TaggedValue> {
    private readonly object value;
    private readonly int tag;
 

@@ -34,7 +34,7 @@ public static class TaskExtensions
         public TaskAwaitable(Task task) => awaiter = new TaskAwaiter2(task);
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
-        public TaskAwaiter2 GetAwaiter3() => awaiter;
+        public TaskAwaiter2 GetAwaiter() => awaiter;
 
         public struct TaskAwaiter2 : System.Runtime.CompilerServices.INotifyCompletion
         {
@@ -42,6 +42,11 @@ public static class TaskExtensions
 
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
             public TaskAwaiter2(Task task) => this.task = task;
+
+            public bool IsCompleted => task.IsCompleted;
+
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
+            public void GetResult() => task.GetAwaiter().GetResult();
 
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
             public void OnCompleted(Action continuation)
@@ -64,7 +69,7 @@ public static class TaskExtensions
         public TaskAwaitable2(Task<T> task) => awaiter = new TaskAwaiter2(task);
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
-        public TaskAwaiter2 GetAwaiter4() => awaiter;
+        public TaskAwaiter2 GetAwaiter() => awaiter;
 
         public struct TaskAwaiter2 : System.Runtime.CompilerServices.INotifyCompletion
         {
@@ -73,14 +78,14 @@ public static class TaskExtensions
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
             public TaskAwaiter2(Task<T> task) => this.task = task;
 
-            public bool IsTaskCompleted() => task.IsCompleted;
+            public bool IsCompleted => task.IsCompleted;
 
             /// <summary>
             /// Blocks if the task is unfinished, and throws the task's own exception rather than an
             /// AggregateException.
             /// </summary>
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
-            public T GetResult2() => task.GetAwaiter().GetResult();
+            public T GetResult() => task.GetAwaiter().GetResult();
 
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
             public void OnCompleted(Action continuation)
@@ -137,6 +142,27 @@ public static class TaskExtensions
         // callback.
         any.ContinueWith(_ => register.Dispose(), CancellationToken.None, TaskContinuationOptions.ExecuteSynchronously, TaskScheduler.Default);
         return any;
+    }
+
+    /// <summary>
+    /// The task's own outcome, or a new TException when it is not done within ms milliseconds. The
+    /// token cancels the wait, not the task.
+    /// </summary>
+    public static async Task WithTimeout2<TException>(this Task task, int ms, CancellationToken cancel) where TException : Exception, new()
+    {
+        if (!task.IsCompleted)
+        {
+            using (var timer = CancellationTokenSource.CreateLinkedTokenSource(cancel))
+            {
+                if (await Task.WhenAny(task, Task.Delay(ms, timer.Token)).ConfigureAwait(false) != task)
+                {
+                    cancel.ThrowIfCancellationRequested();
+                    throw new TException();
+                }
+                timer.Cancel();
+            }
+        }
+        await task.ConfigureAwait(false);
     }
 
     public static async Task AwaitEachTask(Task[] array)

@@ -262,7 +262,7 @@ internal static class ThrowHelper
 		}
 		// The unsigned cast makes a negative start index look huge, so it is blamed on startIndex
 		// just like one past the segment's length.
-		if ((uint)startSegment.GetValue().GetLength() < (uint)startIndex)
+		if ((uint)startSegment.GetValue().Length() < (uint)startIndex)
 		{
 			return CreateArgumentOutOfRangeException(SpanFieldKind.startIndex);
 		}

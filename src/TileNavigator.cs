@@ -95,8 +95,32 @@ public sealed partial class TileNavigator : IDisposable
         await grid.MoveShapeAsync(GetTile(), Offset);
         grid.History.Push(GetIndex());
         Advance();
-        DocumentSession.ctx.ApplyStyle();
+        DocumentSession.Current.ApplyStyle();
         return true;
+    }
+    /// <summary>
+    /// Moves to the position and loads its tile.
+    /// </summary>
+    public Task SeekAsync(int position)
+    {
+        Position = position;
+        return LoadTileAsync(position);
+    }
+    /// <summary>
+    /// Loads the tile at the position in place of the current one, which is disposed.
+    /// </summary>
+    async Task LoadTileAsync(int position)
+    {
+        var loaded = await grid.LoadPieceAsync(Items[position]);
+        GetTile()?.Dispose();
+        SetTile(loaded);
+    }
+    /// <summary>
+    /// Whether a hint can be shown: there is a position after the current one.
+    /// </summary>
+    public Task<bool> RefreshAsync()
+    {
+        return Task.FromResult(Position + 1 < Items.Length);
     }
     async Task DisposeAsync()
     {

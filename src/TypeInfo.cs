@@ -2,7 +2,7 @@ using System.Runtime.InteropServices;
 
 public static class TypeInfo<T>
 {
-	public static readonly int TypeId = UnsafeMemory.GetTypeId<T>();
+	public static readonly int TypeId = UnsafeMemory.SizeOf<T>();
 
 	public static readonly long TypeIdLong = TypeId;
 

@@ -9,6 +9,14 @@ public sealed partial class ZoomedImageBehavior : SourceBase
 		public MouseButtonEventArgs Args;
 
 		public ZoomedImageBehavior Owner;
+
+		/// <summary>
+		/// Hands the tap to the page's handler at the picture point the pointer was mapped to.
+		/// </summary>
+		public Task HandleAsync()
+		{
+			return Owner.SaveHandler(Owner.Region);
+		}
 	}
 
 	private UniformStretchPanel _panel;
@@ -21,7 +29,7 @@ public sealed partial class ZoomedImageBehavior : SourceBase
 	{
 		if (_panel.Child.Source != null)
 		{
-			Vector2 root = DocumentSession.Current.CreateRootAsync();
+			Vector2 root = DocumentSession.Current.GetViewportSize();
 			Vector2 imageSize = new Vector2
 			{
 				X = _panel.Child.Source.Width,
@@ -52,7 +60,7 @@ public sealed partial class ZoomedImageBehavior : SourceBase
 		_panel = new UniformStretchPanel(this);
 		_panel.Child.PreviewMouseLeftButtonUp += OnImageMouseUp;
 		ScaledImage image = _panel.Child;
-		IDragTarget resource = await Context.FetchResource(FileSystemStringExtensions.CombinePath(StringResolver.ResolveString(-852701566), Names[0] + StringResolver.ResolveString(-852701247)));
+		IDragTarget resource = await Context.FetchResource(FileSystemStringExtensions.CombinePath(StringResolver.ResolveString(-852701566), Names()[0] + StringResolver.ResolveString(-852701247)));
 		image.Source = (System.Windows.Media.ImageSource)BitmapConversions.ToBitmapSource((System.Drawing.Bitmap)resource.GetContent());
 	}
 

@@ -124,12 +124,12 @@ public static partial class TaskRunner
     /// <summary>
     /// Always false, so every await reaches OnCompleted.
     /// </summary>
-    public bool IsCompleted()
+    public bool IsCompleted
     {
-      return false;
+      get { return false; }
     }
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public InlineYieldAwaiter GetAwaiter5()
+    public InlineYieldAwaiter GetAwaiter()
     {
       return this;
     }
@@ -153,7 +153,10 @@ public static partial class TaskRunner
     }
     internal sealed partial class CallbackHolder
     {
-      public Action Callback;
+      public Action Callback;      internal void bvm(object state)
+      {
+        Callback();
+      }
     }
   }
   private sealed class ResultRunState<TResult>
@@ -179,12 +182,12 @@ public static partial class TaskRunner
     {
       this.threadId = threadId;
     }
-    public bool IsCompleted()
+    public bool IsCompleted
     {
-      return false;
+      get { return false; }
     }
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public SameThreadAwaiter GetAwaiter6()
+    public SameThreadAwaiter GetAwaiter()
     {
       return this;
     }
@@ -211,7 +214,10 @@ public static partial class TaskRunner
     }
     internal sealed partial class ThreadCallbackHolder
     {
-      public Action Callback;
+      public Action Callback;      internal void bvy(object state)
+      {
+        Callback();
+      }
     }
   }
   private sealed class ArgActionRunState<TArg>
@@ -234,12 +240,12 @@ public static partial class TaskRunner
   }
   public partial struct QueueYieldAwaiter : INotifyCompletion
   {
-    public bool IsCompleted()
+    public bool IsCompleted
     {
-      return false;
+      get { return false; }
     }
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public QueueYieldAwaiter GetAwaiter7()
+    public QueueYieldAwaiter GetAwaiter()
     {
       return this;
     }
@@ -257,7 +263,10 @@ public static partial class TaskRunner
     }
     internal sealed partial class QueueCallbackHolder
     {
-      public Action Callback;
+      public Action Callback;      internal void bwf(object state)
+      {
+        Callback();
+      }
     }
   }
   private sealed class FuncRunState<TResult>
@@ -318,6 +327,17 @@ public static partial class TaskRunner
   private sealed partial class ActionRunState
   {
     public Action Work;
-    public TaskCompletionSource<bool> Completion;
+    public TaskCompletionSource<bool> Completion;    internal void bwz(object state)
+    {
+      try
+      {
+        Work();
+        Completion.TrySetResult(false);
+      }
+      catch (Exception exception)
+      {
+        Completion.TrySetException(exception);
+      }
+    }
   }
 }

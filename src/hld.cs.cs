@@ -15,6 +15,17 @@ public sealed class XorShiftRandom : IBinaryCombiner<ulong>, IBinaryCombiner<uin
   {
     Seed(seed);
   }
+  /// <summary>
+  /// Seeds from a new Guid, so each instance draws its own sequence.
+  /// </summary>
+  public unsafe XorShiftRandom()
+  {
+    byte[] seed = System.Guid.NewGuid().ToByteArray();
+    fixed (byte* start = seed)
+    {
+      Seed(new NativeSpan<byte>(start, seed.Length));
+    }
+  }
   private unsafe void Seed(NativeSpan<byte> seed)
   {
     // The first three words come from calls that take the span by ref. The fourth is read at the
@@ -106,12 +117,12 @@ public sealed class XorShiftRandom : IBinaryCombiner<ulong>, IBinaryCombiner<uin
     if (value > max)
     {
       ulong range = 1ul + max - min;
-      return value - range * (NumericEncoding.DivRem(value - max, range, out var remainder) + (remainder == 0ul ? 0ul : 1ul));
+      return value - range * (NumberFormat.DivideWithRemainder64(value - max, range, out var remainder) + (remainder == 0ul ? 0ul : 1ul));
     }
     else if (value < min)
     {
       var range = max - (min - 1ul);
-      return value + range * (NumericEncoding.DivRem(min - value, range, out var remainder) + (remainder == 0ul ? 0ul : 1ul));
+      return value + range * (NumberFormat.DivideWithRemainder64(min - value, range, out var remainder) + (remainder == 0ul ? 0ul : 1ul));
     }
     return value;
   }

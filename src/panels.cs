@@ -1,21 +1,23 @@
 public sealed class VideoPlayerView : ILogWriter {
 	private System.Windows.Controls.MediaElement player;
 	private System.Windows.Controls.Border frame;
-	protected override object GetFrameBorder() {
-		return frame;
+	protected override object View {
+		get {
+			return frame;
+		}
 	}
-	protected override void ClearReferences() {
+	protected override void Setup() {
 		frame = null;
 		player = null;
 	}
 	/// <summary>
 	/// Play must be called explicitly because LoadedBehavior is Manual.
 	/// </summary>
-	public override async System.Threading.Tasks.Task OpenAsync() {
-		await base.OpenAsync();
+	public override async System.Threading.Tasks.Task ProcessAsync() {
+		await base.ProcessAsync();
 		player.Play();
 	}
-	protected override System.Threading.Tasks.Task InitializeAsync() {
+	protected override System.Threading.Tasks.Task LoadAsync() {
 		frame = new System.Windows.Controls.Border();
 		frame.Background = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Black);
 		player = new System.Windows.Controls.MediaElement();
@@ -26,6 +28,8 @@ public sealed class VideoPlayerView : ILogWriter {
 		player.Source = UriFactory.ToAbsoluteUri(FileSystemStringExtensions.CombinePath(AppExtensions.GetBaseDirectory(), Names()[0]));
 		frame.Child = player;
 		player.MediaEnded += OnMediaEnded;
+		// Nothing on a clip can be tapped: once loaded, the pointer shows the default cursor.
+		Completed = () => Context.ApplyPreset(DocumentSession.CursorKind.Default);
 		return TaskExtensions.CompletedTrue;
 	}
 	private void OnMediaEnded(object sender, System.Windows.RoutedEventArgs e) {
@@ -33,12 +37,12 @@ public sealed class VideoPlayerView : ILogWriter {
 		OperationQueue.GetInstance().Enqueue(this, new System.Action(CompletePlayback));
 	}
 	private void CompletePlayback() {
-		Options.Complete();
+		Options.Finish();
 	}
 }
 public sealed class PowerOfTwoScale : InterpolationTable {
 	protected override BigFloat Evaluate(double value) {
-		// The scale is 2^(value+1), so 0 gives 2, 1 gives 4 and -1 gives 1.
-		return BigFloat.FromDouble(MathHelpers.Pow(2d, value + 1d));
+		// The scale is log2(value+1), the inverse of 2^x, so 0 gives 0, 1 gives 1 and 3 gives 2.
+		return BigFloat.FromDouble(System.Math.Log(value + 1d, 2d));
 	}
 }

@@ -1,0 +1,77 @@
+using System;
+using System.Drawing;
+using System.Threading.Tasks;
+
+/// <summary>
+/// The concrete board. Its view is an OverlayPanel that shows the board picture; a left click on
+/// a cell advances it, a right click flashes its hint, and a click on the pause slot (sixthSplit,
+/// shown while the sequence has a NextStep) opens the pause menu.
+/// </summary>
+public sealed class ImageViewPage : Board
+{
+    private OverlayPanel panel;
+
+    protected override object View
+    {
+        get { return panel; }
+    }
+
+    protected override async Task LoadAsync()
+    {
+        panel = new OverlayPanel();
+        panel.MouseLeftButtonUp += (sender, e) => Tap(ApplyCellAsync);
+        panel.MouseRightButtonUp += (sender, e) => Tap(ProcessHintAsync);
+        await base.LoadAsync();
+    }
+
+    protected override void Setup()
+    {
+        base.Setup();
+        panel = null;
+    }
+
+    /// <summary>
+    /// Runs the action in the queue at the pointer's last position, mapped into the board
+    /// picture's [0,1]² co-ordinates.
+    /// </summary>
+    private void Tap(Func<Vector2, Task> action)
+    {
+        BoundaryCalculator metrics = DocumentSession.Current.Metrics;
+        if (metrics.sixthSplit.Contains(Size))
+        {
+            OperationQueue.GetInstance().Enqueue(this, () => OperationQueue.GetInstance().EnqueueValue(Options.NextStep));
+        }
+        else if (metrics.result.Contains(Size))
+        {
+            Vector2 position = new Vector2
+            {
+                X = (Size.X - metrics.result.First.X) / metrics.result.Second.X,
+                Y = (Size.Y - metrics.result.First.Y) / metrics.result.Second.Y
+            };
+            OperationQueue.GetInstance().Enqueue(this, () => action(position));
+        }
+    }
+
+    public override Task<IDragTarget> LoadPieceAsync(string path)
+    {
+        return Context.FetchResource(path);
+    }
+
+    public override IDragTarget CreatePiece(Point size)
+    {
+        return new BitmapPiece(size);
+    }
+
+    /// <summary>
+    /// Shows the current board picture in the panel's middle.
+    /// </summary>
+    public override void ClearPieces()
+    {
+        panel.Tile1.Source = BitmapConversions.ToBitmapSource((Bitmap)Current.GetContent());
+    }
+
+    public override void ApplyClue(TileNavigator cell, int durationMilliseconds, HexColor2 color)
+    {
+        ((ISurfaceHandler)panel).Handle(cell, durationMilliseconds, color);
+    }
+}
