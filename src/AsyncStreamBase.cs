@@ -254,6 +254,7 @@ public abstract partial class AsyncStreamBase
             if (completedSynchronously)
             {
                 SafeDispose(true);
+                callback?.Invoke(this);
             }
             else
             {

@@ -198,6 +198,7 @@ public abstract partial class SegmentStream
         if (completedSynchronously)
         {
           Finish(true);
+          callback?.Invoke(this);
         }
         else
         {

@@ -12,4 +12,16 @@ public class ShellTests
         Assert.True(uri.IsFile);
         Assert.True(new FileInfo(uri.LocalPath).Length > 0);
     }
+
+    [Fact]
+    public void BoardRectangleIsPlacedAtFirstWithSecondAsItsSize()
+    {
+        var area = new DoubleRect();
+        area.First.X = 10;
+        area.First.Y = 20;
+        area.Second.X = 30;
+        area.Second.Y = 40;
+        System.Windows.Rect bounds = RectExtensions.GetBounds(area);
+        Assert.Equal(new[] { 10d, 20d, 40d, 60d }, new[] { bounds.Left, bounds.Top, bounds.Right, bounds.Bottom });
+    }
 }

@@ -12,7 +12,7 @@ using Xunit;
 /// shipped definition.txt from the test's output folder.
 /// </summary>
 [Collection("Game")]
-public class SessionTests
+public partial class SessionTests
 {
     sealed class Page : SourceBase
     {
@@ -320,25 +320,6 @@ public class SessionTests
         Assert.Equal(new[] { "start", "process" }, b.Calls);
         Assert.Equal(new[] { "outer", "inner" }, order);
         Assert.IsType<InvalidOperationException>(Assert.Single(errors));
-    }
-
-    [Fact]
-    public async Task ExceptionReportingFactory_PrintsQueueErrorsOnTheConsole()
-    {
-        var console = Console.Out;
-        var text = new StringWriter();
-        Inline();
-        new ExceptionReportingFactory();
-        Console.SetOut(text);
-        try
-        {
-            await Queue.Enqueue(Queue.SyncRoot, () => throw new InvalidDataException("broken"));
-        }
-        finally
-        {
-            Console.SetOut(console);
-        }
-        Assert.Contains("broken", text.ToString());
     }
 
     [Fact]
