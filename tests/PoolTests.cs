@@ -8,6 +8,8 @@ public class PoolTests
 {
     static int[] Items(ResizableList<int> list) => Enumerable.Range(0, list.Length).Select(list.GetAt).ToArray();
 
+    static int[] Items(PooledList<int> list) => Enumerable.Range(0, list.Length()).Select(list.GetAt).ToArray();
+
     // Job 1: shared array pool with size buckets.
     [Fact]
     public void ArrayPoolRentsFromSizeBuckets()
@@ -121,6 +123,80 @@ public class PoolTests
         Assert.Null(list._segment.Items);
         var copy = (ResizableList<int>)new ResizableList<int>(new[] { 1, 2 }).Clone();
         Assert.Equal(new[] { 1, 2 }, Items(copy));
+    }
+
+    // Job 6: BufferWriter over a Segment.
+    [Fact]
+    public void BufferWriterReadsLittleEndianThenPopsThenThrows()
+    {
+        var writer = new BufferWriter<byte>(new Segment<byte>(new byte[] { 0x34, 0x12, 0xFF }));
+        Assert.Equal(0x1234, UShortExtensions.ReadUShort<EndOfStreamException>(writer));
+        Assert.Equal(255, writer.Pop<EndOfStreamException>());
+        Assert.Throws<EndOfStreamException>(() => writer.Pop<EndOfStreamException>());
+    }
+
+    [Fact]
+    public void BufferWriterTakesOnlyWhatIsFree()
+    {
+        var writer = new BufferWriter<byte>(new Segment<byte>(new byte[] { 1, 2, 3, 4, 5 }, 1, 3));
+        Assert.Throws<InvalidDataException>(() => writer.Take<InvalidDataException>(4));
+        Assert.Equal(0, writer.WrittenCount);
+        var taken = writer.TakeUpTo<InvalidDataException>(2);
+        Assert.Equal(new byte[] { 2, 3 }, taken.Merge(null).Items);
+        Assert.Equal(new byte[] { 4 }, writer.TakeUpTo<InvalidDataException>(8).Merge(null).Items);
+        Assert.Equal(0, writer.GetFreeSpace());
+    }
+
+    [Fact]
+    public void BufferWriterGrowsOnAppend()
+    {
+        var writer = new BufferWriter<int>();
+        for (int i = 1; i <= 5; i++) writer.Append(i);
+        Assert.Equal(new[] { 1, 2, 3, 4, 5 }, Items(writer.Segments));
+        writer.Reset(Buffers.BufferOptions.Clear);
+        var region = writer.AllocateGrowing(3);
+        Assert.Equal(3, region.Length);
+    }
+
+    // Job 7: PooledList / MemoryBuffer over ByteBuffer / TypedBuffer.
+    [Fact]
+    public void PooledListAppendsAndGrows()
+    {
+        var list = PooledList<int>.Create(2);
+        list.Append(7, true);
+        list.Append(8, true);
+        list.Append(9, true);
+        Assert.Equal(new[] { 7, 8, 9 }, Items(list));
+        list.Dispose();
+    }
+
+    [Fact]
+    public void PooledListAppendsAfterTheSliceOfAWrappedBuffer()
+    {
+        var list = new PooledList<int>(MemoryBuffer<int>.Wrap(2, ByteBuffer.Wrap(new byte[32]), 4));
+        list.SetAt(0, 11);
+        list.SetAt(1, 12);
+        list.Append(13, false);
+        Assert.Equal(new[] { 11, 12, 13 }, Items(list));
+        list.ResetCursor(1);
+        Assert.Equal(new[] { 11 }, Items(list));
+    }
+
+    [Fact]
+    public void MemoryBufferCopiesAndViewsItsSliceAsBytes()
+    {
+        var buffer = MemoryBuffer<int>.Wrap(1, ByteBuffer.Wrap(new byte[16]), 3);
+        buffer.SetAt(0, 0x01020304);
+        buffer.SetAt(1, 5);
+        var bytes = buffer.AsBytes();
+        Assert.Equal(8, bytes.Length());
+        Assert.Equal(4, bytes.GetAt(0));
+        var copy = buffer.Merge(null);
+        Assert.Equal(new byte[] { 4, 3, 2, 1, 5, 0, 0, 0 }, copy.Data);
+        Assert.Null(MemoryBuffer<int>.Create(4).Merge(null).Data);
+        var list = PooledList<int>.Create(1);
+        list.Attach(buffer, true);
+        Assert.Equal(new[] { 0x01020304, 5 }, Items(list));
     }
 
     // Job 16: SortedKeySet and ListExtensions.CopyAndReset.

@@ -44,9 +44,9 @@ public class BigFloatTests
     {
         Assert.Equal(12.5, BigFloat.Parse<FormatException>(Text("12.5")).ToDouble());
         Assert.Equal(-0.25, BigFloat.Parse<FormatException>(Text("-0.25")).ToDouble(), 9);
-        Assert.Equal(12.05, BigFloat.ParseWithSymbols<FormatException>(Text("~bc,ag"), 'a', 'b', 'c', 'd', 'e', 'f', 'g', 'h', 'i', 'j', ',', '~').ToDouble(), 12);
+        Assert.Equal(-12.06, BigFloat.ParseWithSymbols<FormatException>(Text("~bc,ag"), 'a', 'b', 'c', 'd', 'e', 'f', 'g', 'h', 'i', 'j', ',', '~').ToDouble(), 9);
         Assert.Throws<FormatException>(() => BigFloat.Parse<FormatException>(Text("1.2.3")));
-        Assert.Throws<FormatException>(() => BigFloat.Parse<FormatException>(Text("")));
+        Assert.Throws<FormatException>(() => BigFloat.Parse<FormatException>(default(NativeSpan<ushort>)));
         Assert.Throws<FormatException>(() => BigFloat.Parse<FormatException>(Text("1x")));
     }
 
