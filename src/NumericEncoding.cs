@@ -104,14 +104,4 @@ public static class NumericEncoding
         Buffer.MemoryCopy(bytes, &result, sizeof(ulong), sizeof(ulong));
         return result;
     }
-
-    /// <summary>
-    /// Quotient of x / y with the remainder; the same as NumberFormat.DivideWithRemainder64.
-    /// </summary>
-    public static ulong DivRem(ulong x, ulong y, out ulong remainder)
-    {
-        ulong quotient = x / y;
-        remainder = x - quotient * y;
-        return quotient;
-    }
 }
