@@ -72,11 +72,6 @@ public abstract class ActionSequence : IRunnable
         return NextStep != null;
     }
 
-    public int GetIndex()
-    {
-        return index;
-    }
-
     public void SetIndex(int value)
     {
         index = value;

@@ -39,7 +39,8 @@ public sealed class ImageViewPage : Board
         BoundaryCalculator metrics = DocumentSession.Current.Metrics;
         if (metrics.sixthSplit.Contains(Size))
         {
-            OperationQueue.GetInstance().Enqueue(this, () => OperationQueue.GetInstance().EnqueueValue(Options.NextStep));
+            // A block, not an expression: a job that awaited the switch queued behind it would never end.
+            OperationQueue.GetInstance().Enqueue(this, () => { OperationQueue.GetInstance().EnqueueValue(Options.NextStep); });
         }
         else if (metrics.result.Contains(Size))
         {

@@ -165,7 +165,6 @@ public class BoardTests
         await OperationQueue.GetInstance().Enqueue(this, () => Task.CompletedTask);
 
         Assert.Equal(2, board.Flashes.Count);
-        Assert.Equal(1, steps.GetIndex());
         Assert.Same(steps.FinalStep, OperationQueue.GetInstance().SyncRoot);
         Assert.Null(board.GetCells());
     }

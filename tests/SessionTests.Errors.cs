@@ -3,7 +3,6 @@ using System.IO;
 using System.Threading.Tasks;
 using Xunit;
 
-// Goes live (rename to .cs) once MainWindow.xaml.cs (ExceptionReportingFactory) is built.
 public partial class SessionTests
 {
     [Fact]

@@ -254,7 +254,7 @@ public partial class SessionTests
         Assert.Equal(1, ((Clip)main.Items[1]).Releases);
 
         await Queue.EnqueueValue(main);
-        Assert.Equal(0, main.GetIndex());
+        Assert.Equal(0, s.CurrentPage);
         Assert.Equal(2, first.Loads);
     }
 
