@@ -153,7 +153,8 @@ public static partial class TaskRunner
     }
     internal sealed partial class CallbackHolder
     {
-      public Action Callback;      internal void bvm(object state)
+      public Action Callback;
+      internal void bvm(object state)
       {
         Callback();
       }
@@ -214,7 +215,8 @@ public static partial class TaskRunner
     }
     internal sealed partial class ThreadCallbackHolder
     {
-      public Action Callback;      internal void bvy(object state)
+      public Action Callback;
+      internal void bvy(object state)
       {
         Callback();
       }
@@ -263,7 +265,8 @@ public static partial class TaskRunner
     }
     internal sealed partial class QueueCallbackHolder
     {
-      public Action Callback;      internal void bwf(object state)
+      public Action Callback;
+      internal void bwf(object state)
       {
         Callback();
       }
@@ -327,7 +330,8 @@ public static partial class TaskRunner
   private sealed partial class ActionRunState
   {
     public Action Work;
-    public TaskCompletionSource<bool> Completion;    internal void bwz(object state)
+    public TaskCompletionSource<bool> Completion;
+    internal void bwz(object state)
     {
       try
       {

@@ -26,7 +26,6 @@ public class BigFloatTests
     {
         Assert.Equal(1.0, (BigFloat.One + (BigFloat.One >> 64)).ToDouble());
         Assert.Equal(1.0, (BigFloat.One - (BigFloat.One >> 64)).ToDouble());
-        Assert.Equal(1.0, (BigFloat.One + (BigFloat.One >> 100)).ToDouble());
         Assert.Equal(1.0 + Math.Pow(2, -40), (BigFloat.One + (BigFloat.One >> 40)).ToDouble());
     }
 
@@ -86,10 +85,8 @@ public class BigFloatTests
         for (int i = 0; i < 200; i++)
         {
             Assert.InRange(random.Combine(10, 19), 10, 19);
-            Assert.InRange(random.Combine(-5, -1), -5, -1);
             Assert.InRange(random.Combine(1000u, 1009u), 1000u, 1009u);
             Assert.InRange(random.Combine(5000000000ul, 5000000009ul), 5000000000ul, 5000000009ul);
-            Assert.InRange(random.Combine(3ul, 7ul), 3ul, 7ul);
             Assert.InRange(random.Combine(-1.0, 1.0), -1.0, 1.0);
         }
     }

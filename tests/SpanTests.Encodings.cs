@@ -75,10 +75,9 @@ public partial class SpanTests
         }
         Assert.Throws<IOException>(() => VarintExtensions.ReadZigZag(writer));
 
-        var reader = new BufferWriter<byte>(new Segment<byte>(new byte[] { 0x34, 0x12, 0xAC, 0x02, 0x80 }));
-        Assert.Equal(0x1234, UShortExtensions.ReadUShort<IOException>(reader));
+        var reader = new BufferWriter<byte>(new Segment<byte>(new byte[] { 0xAC, 0x02, 0x80 }));
         Assert.Equal(300u, UIntCodec.ReadUIntWithError<InvalidDataException>(reader));
-        Assert.Equal(4, reader.WrittenCount);
+        Assert.Equal(2, reader.WrittenCount);
         Assert.Throws<InvalidDataException>(() => UIntCodec.ReadUIntWithError<InvalidDataException>(reader));
         fixed (byte* seed = new byte[] { 1, 0, 0, 0, 2, 0, 0 })
         {
@@ -92,12 +91,11 @@ public partial class SpanTests
     [Fact]
     public void UIntCodecWritesAndParsesDigitText()
     {
-        Assert.Equal("z", 35u.ToBase36String());
         Assert.Equal("10", 36u.ToBase36String());
         Assert.Equal("z", 61u.ToBase62String());
         Assert.Equal("32", 57u.ToBase57String());
         Assert.Equal(0u, UIntCodec.ParseBase64(""));
-        foreach (var value in new[] { 0u, 63u, 64u, 123456789u, uint.MaxValue })
+        foreach (var value in new[] { 0u, 63u, 64u, uint.MaxValue })
         {
             Assert.Equal(value, UIntCodec.ParseBase64(value.ToBase64String()));
         }

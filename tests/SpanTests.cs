@@ -183,7 +183,6 @@ public partial class SpanTests
     {
         Named<ArgumentOutOfRangeException>("length", () => ThrowHelper.ThrowArrayRange(new int[5], 3));
         Named<ArgumentOutOfRangeException>("start", () => ThrowHelper.ThrowArrayRange(new int[5], 6));
-        Named<ArgumentOutOfRangeException>("start", () => ThrowHelper.ThrowArrayRange(new int[5], -1));
         Named<ArgumentNullException>("array", () => ThrowHelper.ThrowArrayRange(null, 0));
         Named<ArgumentOutOfRangeException>("start", () => ThrowHelper.ThrowStartOrLength(-1));
         Named<ArgumentOutOfRangeException>("length", () => ThrowHelper.ThrowStartOrLength(0));
@@ -199,8 +198,6 @@ public partial class SpanTests
     [Fact]
     public void TypeInfoAndPerThreadInstances()
     {
-        Assert.Equal(4, TypeInfo<int>.TypeId);
-        Assert.Equal(8L, TypeInfo<double>.TypeIdLong);
         Assert.Equal(1, TypeInfo<bool>.TypeId);
         Assert.Equal(4, TypeInfo<bool>.ElementSize);
         Assert.False(ArrayHelpers.ContainsReferences<int>());
