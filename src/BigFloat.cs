@@ -976,8 +976,10 @@ public partial struct BigFloat
 		{
 			bits <<= 1;
 			power--;
+			// The bit shifted out of the top still counts: then the remainder exceeds any denominator.
+			bool carry = (numerator & 0x8000000000000000uL) != 0;
 			numerator <<= 1;
-			if (numerator >= denominator)
+			if (carry || numerator >= denominator)
 			{
 				bits++;
 				numerator -= denominator;

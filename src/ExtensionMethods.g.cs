@@ -147,7 +147,7 @@ internal static partial class NumberConverter
 
         remaining -= count;
 
-        ulong value = ParseDigits(digits, count);
+        ulong value = ParseDigits(digits.Slice(start), count);
         
         if (remaining > 0)
         {
@@ -156,7 +156,7 @@ internal static partial class NumberConverter
 
             uint multiplier = (uint)(power10Mantissas[count - 1] >> (64 - power10Exponents[count - 1]));
 
-            value = Mul32x32((uint)value, multiplier) + ParseDigits(digits.Slice(9), count);
+            value = Mul32x32((uint)value, multiplier) + ParseDigits(digits.Slice(start + 9), count);
         }
         int scale = number.Count - (total - remaining);
 

@@ -35,7 +35,7 @@ public abstract partial class SegmentStream
 
   public async Task SeekAsync(long offset, SeekOrigin origin)
   {
-    await SeekCore(offset, origin).ConfigureAwait(false);
+    SetPosition(await SeekCore(offset, origin).ConfigureAwait(false));
   }
 
   protected virtual Task<long> SeekCore(long offset, SeekOrigin origin) => throw new IOException();

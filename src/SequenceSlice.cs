@@ -431,7 +431,7 @@ internal readonly partial struct SequenceSlice<T0>
         ValidatePosition(in start);
         if (length < 0L)
         {
-            ThrowHelper.ThrowStartOrLength(length);
+            ThrowHelper.ThrowArgumentOutOfRange(SpanFieldKind.length);
         }
         return SliceBetween(in start, Seek(in start, in this.end, length, SpanFieldKind.length));
     }

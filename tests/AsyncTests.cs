@@ -114,6 +114,7 @@ public class AsyncTests : IDisposable
         ArraySegment<byte> first = await Within(stream.ReadCountAsync(3, none));
         Assert.Equal(new byte[] { 0x0A, 0x14, 0x1E }, first.ToArray());
         await Within(stream.SeekAsync(4, SeekOrigin.Begin));
+        Assert.Equal(4, stream.GetPosition());
         Assert.Equal(0x32, await Within(stream.ReadByteAsync(none)));
         await Within(stream.FlushAsync(none));
         await Assert.ThrowsAsync<FileNotFoundException>(() => Within(AsyncFileStream2.OpenReadAsync(Path.Combine(dir, "missing"), none)));

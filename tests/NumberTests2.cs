@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using System.Threading.Tasks;
 using Xunit;
 
 public class BigFloatTests
@@ -10,10 +11,13 @@ public class BigFloatTests
     }
 
     [Fact]
-    public void BigFloatComputesAndCasts()
+    public async Task BigFloatComputesAndCasts()
     {
         Assert.Equal(12, (int)(new BigFloat(3) * new BigFloat(4)));
         Assert.Equal(2.5, BigFloat.Divide(10, 4).ToDouble());
+        // A denominator above 2^63 once lost the remainder's top bit, and the division never ended.
+        Task<double[]> wide = Task.Run(() => new[] { BigFloat.Divide(1, (1uL << 63) + 3).ToDouble(), BigFloat.Divide(ulong.MaxValue - 1, ulong.MaxValue).ToDouble() });
+        Assert.True(await Task.WhenAny(wide, Task.Delay(10000)) == wide && Math.Abs((await wide)[0] - 1.0842021724855044E-19) < 1E-34 && Math.Abs((await wide)[1] - 1) < 1E-15);
         Assert.Equal(-3.0, (new BigFloat(7) - new BigFloat(10)).ToDouble());
         Assert.Equal(3, BigFloat.FromDouble(2.5).ToInt32());
         Assert.Equal(-3, BigFloat.FromDouble(-2.5).ToInt32());

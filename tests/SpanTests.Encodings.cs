@@ -122,6 +122,9 @@ public partial class SpanTests
         number = Digits("1234567890123", 13);
         NumberConverter.TryGetDouble(ref number, out value);
         Assert.Equal(1234567890123.0, value);
+        number = Digits("001234567890123", 15);
+        NumberConverter.TryGetDouble(ref number, out value);
+        Assert.Equal(1234567890123.0, value);
         number = Digits("15", 42);
         NumberConverter.TryGetDouble(ref number, out value);
         Assert.InRange(value / 1.5e41, 1 - 1e-15, 1 + 1e-15);

@@ -117,6 +117,7 @@ public partial class SpanTests
 
         Assert.Throws<ArgumentOutOfRangeException>(() => chain.GetPosition(7));
         Named<ArgumentOutOfRangeException>("length", () => chain.Slice(1, 6));
+        Named<ArgumentOutOfRangeException>("length", () => chain.Slice(position, -1));
         Named<ArgumentOutOfRangeException>("offset", () => chain.GetPosition(-1));
         Named<ArgumentNullException>("endSegment", () => new SequenceSlice<int>(first, 0, null, 0));
         Named<ArgumentOutOfRangeException>("endSegment", () => new SequenceSlice<int>(last, 0, first, 0));
