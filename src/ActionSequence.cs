@@ -21,10 +21,7 @@ public abstract class ActionSequence : IRunnable
     public bool RepeatEnabled;
     private int index;
 
-    public virtual Board CreateBoard()
-    {
-        throw new NotSupportedException();
-    }
+    public abstract Board CreateBoard();
 
     protected abstract ILogWriter CreateFormatter();
 

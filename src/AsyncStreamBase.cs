@@ -11,8 +11,8 @@ public abstract partial class AsyncStreamBase
     private byte[] _buffer;
     long _position;
     /// <summary>
-    /// Set only by a write that carries data, so FlushBufferAsync returns at once after a flush
-    /// with no new writes.
+    /// Set by a write that carries data or by handing out a buffer, so FlushBufferAsync returns at
+    /// once after a flush with no new writes.
     /// </summary>
     bool _writtenWithoutFlushed;
 

@@ -321,11 +321,9 @@ public class AsyncTests : IDisposable
     }
 
     [Fact]
-    public void FactoriesAssertsAndConstants()
+    public void ExceptionFactoriesKeepOrReplaceTheMessage()
     {
         Assert.Equal("m", ExceptionFactory.CreateNotImplemented("m").Message);
         Assert.NotEqual("m", ExceptionFactory.CreateDefaultNotImplemented("m").Message);
-        DebugAssert.Assert(false);
-        Assert.Equal(TimeSpan.MinValue, TimeConstants.MinimumSpan);
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 public class NumberTests
@@ -76,12 +77,12 @@ public class NumberTests
     }
 
     [Fact]
-    public void AssemblyKeyIsGivenOnlyInsideTheAssembly()
+    public async Task AssemblyKeyIsGivenOnlyInsideTheAssembly()
     {
         var context = new SynchronizationContext();
-        long key = context.PostFunc(AssemblyFingerprint.ComputeAssemblyKey).Result;
+        long key = await context.PostFunc(AssemblyFingerprint.ComputeAssemblyKey);
         Assert.NotEqual(0L, key);
-        Assert.Equal(key, context.PostFunc(AssemblyFingerprint.ComputeAssemblyKey).Result);
+        Assert.Equal(key, await context.PostFunc(AssemblyFingerprint.ComputeAssemblyKey));
         Assert.Equal(0L, AssemblyFingerprint.ComputeAssemblyKey());
     }
 
