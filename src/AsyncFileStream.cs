@@ -73,7 +73,7 @@ public sealed partial class AsyncFileStream : AsyncStreamBase
         {
             await TaskRunner.GetSameThreadAwaiter(threadId);
             cancel.ThrowIfCancellationRequested();
-            wrapper.Dispose();
+            wrapper.Flush();
         };
         await disposeOnThread().WithTimeout2<IOException>(9300, cancel).AwaitWithoutContext2();
     }

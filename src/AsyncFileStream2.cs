@@ -180,10 +180,9 @@ public sealed partial class AsyncFileStream2: SegmentStream {
                   state = -1;
                }
                yieldAwaiter.GetResult();
-               // A cancelled token faults the task before Dispose runs, which leaves the inner
-               // stream open.
+               // A cancelled token faults the task before the inner stream is flushed.
                disposeState.cancellationToken.ThrowIfCancellationRequested();
-               disposeState.stream.inner.Dispose();
+               disposeState.stream.inner.Flush();
             } catch (Exception exception) {
                state = -2;
                builder.SetException(exception);

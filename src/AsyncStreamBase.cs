@@ -68,6 +68,7 @@ public abstract partial class AsyncStreamBase
 
         _buffer = new byte[minimumSize];
         _writtenWithoutFlushed = true;
+        _position += minimumSize;
 
         return new ArraySegment<byte>(_buffer, 0, minimumSize);
     }
@@ -186,7 +187,7 @@ public abstract partial class AsyncStreamBase
 
         protected override void Dispose(bool disposing)
         {
-            throw new Exception();
+            base.Dispose(disposing);
         }
 
         public override long Length
@@ -264,10 +265,11 @@ public abstract partial class AsyncStreamBase
                     {
                         await this.task.ConfigureAwait(false);
                     }
-                    catch (IOException ioException)
+                    catch (Exception failure)
                     {
-                        // An IOException is stored here instead of escaping from Await.
-                        exception = ioException;
+                        // The fault is kept in the task for EndWrite instead of escaping from
+                        // Await; an IOException is also stored here.
+                        exception = failure as IOException;
                     }
 
                     SafeDispose(true);

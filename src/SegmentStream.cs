@@ -13,7 +13,7 @@ public abstract partial class SegmentStream
   }
 
   /// <summary>
-  /// ReadChunkAsync, ReadChunkInternalAsync and WriteAsync lead back into this method, so a derived
+  /// ReadChunkAsync, ReadChunkInternalAsync and ReadAsync2 lead back into this method, so a derived
   /// class must override this method or ReadChunkAsync to end the cycle. Only chunk.Count bytes are
   /// copied, and the rest of the segment keeps its old contents.
   /// </summary>
@@ -75,14 +75,14 @@ public abstract partial class SegmentStream
   public virtual Task FlushAsync(CancellationToken token) => TaskExtensions.CompletedTrue;
 
   /// <summary>
-  /// The returned Count is always the requested count, because the byte count from WriteAsync is
-  /// dropped.
+  /// The returned Count is the number of bytes read, which is below the requested count near the
+  /// end of the data.
   /// </summary>
   public async Task<ArraySegment<byte>> ReadChunkInternalAsync(int count, CancellationToken token)
   {
     ArraySegment<byte> chunk = new ArraySegment<byte>(BucketArrayPool<byte>.Rent(count), 0, count);
-    await WriteAsync(chunk, token).ConfigureAwait(false);
-    return chunk;
+    int read = await ReadAsync2(chunk, token).ConfigureAwait(false);
+    return new ArraySegment<byte>(chunk.Array, 0, read);
   }
 
   public async Task WriteAsync(ArraySegment<byte> segment, CancellationToken token)
@@ -123,7 +123,7 @@ public abstract partial class SegmentStream
 
     public override bool CanWrite => false;
 
-    protected override void Dispose(bool disposing) => throw new Exception();
+    protected override void Dispose(bool disposing) => base.Dispose(disposing);
 
     public override long Length => throw new NotSupportedException();
 
@@ -173,7 +173,7 @@ public abstract partial class SegmentStream
 
     public override void Write(byte[] buffer, int offset, int count) => throw new NotSupportedException();
 
-    public override void Flush() => throw new NotSupportedException();
+    public override void Flush() { }
 
     internal sealed partial class AsyncReadResult : IAsyncResult
     {
@@ -229,7 +229,8 @@ public abstract partial class SegmentStream
         public AsyncCallback Callback;
 
         /// <summary>
-        /// Like WriteAsyncResult: an IOException is stored, the callback runs, then the event is set.
+        /// Like WriteAsyncResult: any fault stays in the task for EndRead, an IOException is also
+        /// stored, the callback runs, then the event is set.
         /// </summary>
         internal async Task RunAsync()
         {
@@ -237,9 +238,9 @@ public abstract partial class SegmentStream
           {
             await Owner.task.ConfigureAwait(false);
           }
-          catch (System.IO.IOException ioException)
+          catch (Exception failure)
           {
-            Owner.error = ioException;
+            Owner.error = failure as System.IO.IOException;
           }
           Owner.Finish(true);
           Callback?.Invoke(Owner);

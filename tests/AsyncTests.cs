@@ -69,7 +69,10 @@ public class AsyncTests : IDisposable
         await Within(stream.WriteByteAsync(9, none));
         Assert.Equal(4, stream.GetPosition());
         await Within(stream.FlushAsync2(none));
-        Assert.Equal(new byte[] { 1, 2, 3, 9 }, File.ReadAllBytes(file));
+        await Within(stream.WriteByteAsync(8, none));
+        await Within(stream.FlushAsync2(none));
+        stream.CreateStream().Dispose();
+        Assert.Equal(new byte[] { 1, 2, 3, 9, 8 }, File.ReadAllBytes(file));
         await Assert.ThrowsAnyAsync<IOException>(() => Within(AsyncFileStream.OpenWriteAsyncDefault(file, none)));
     }
 
@@ -91,6 +94,14 @@ public class AsyncTests : IDisposable
         Assert.True(await Within(called.Task));
         Assert.Equal(new byte[] { 1, 2, 3 }, channel.Written);
         Assert.Equal(3, view.Position);
+
+        var failed = new TaskCompletionSource<Exception>();
+        gate = new TaskCompletionSource<bool>();
+        channel.Gate = gate.Task;
+        view.BeginWrite(new byte[] { 4 }, 0, 1, ar => failed.SetResult(Record.Exception(() => view.EndWrite(ar))), null);
+        gate.SetException(new InvalidOperationException());
+        Assert.IsType<InvalidOperationException>(await Within(failed.Task));
+        view.Dispose();
     }
 
     [Fact]
@@ -116,7 +127,11 @@ public class AsyncTests : IDisposable
         await Within(stream.SeekAsync(4, SeekOrigin.Begin));
         Assert.Equal(4, stream.GetPosition());
         Assert.Equal(0x32, await Within(stream.ReadByteAsync(none)));
+        Assert.Equal(0, (await Within(stream.ReadChunkAsync(4, none))).Count);
         await Within(stream.FlushAsync(none));
+        await Within(stream.SeekAsync(0, SeekOrigin.Begin));
+        Assert.Equal(0x0A, await Within(stream.ReadByteAsync(none)));
+        stream.AsStream().Dispose();
         await Assert.ThrowsAsync<FileNotFoundException>(() => Within(AsyncFileStream2.OpenReadAsync(Path.Combine(dir, "missing"), none)));
     }
 
@@ -134,6 +149,14 @@ public class AsyncTests : IDisposable
         gate.SetResult(true);
         Assert.Equal(2, await Within(read.Task));
         Assert.Equal(new byte[] { 1, 2, 3, 4 }, buffer);
+
+        var failed = new TaskCompletionSource<Exception>();
+        gate = new TaskCompletionSource<bool>();
+        segments.Gate = gate.Task;
+        view.BeginRead(buffer, 0, 1, ar => failed.SetResult(Record.Exception(() => view.EndRead(ar))), null);
+        gate.SetException(new InvalidOperationException());
+        Assert.IsType<InvalidOperationException>(await Within(failed.Task));
+        view.Dispose();
     }
 
     [Fact]
