@@ -121,7 +121,7 @@ internal sealed class ArrayPool<TTokenCreate> : ArrayPoolBase<TTokenCreate>
 
         ArrayPoolEventSource events = ArrayPoolEventSource.Instance;
         // This event is logged for every non-empty return, whether or not the array was kept.
-        if (events.IsEnabled()) events.LogBufferTrimmed(array.GetHashCode(), array.Length, this.GetId());
+        if (events.IsEnabled()) events.LogBufferReturned(array.GetHashCode(), array.Length, this.GetId());
     }
 
     /// <summary>

@@ -32,7 +32,7 @@ internal sealed class ArrayPoolEventSource : EventSource
     }
 
     [Event(3, Level = EventLevel.Informational)]
-    internal void LogBufferTrimmed(int bufferId, int bufferSize, int poolId)
+    internal void LogBufferReturned(int bufferId, int bufferSize, int poolId)
     {
         WriteEvent(3, bufferId, bufferSize, poolId);
     }

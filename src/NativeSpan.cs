@@ -108,8 +108,7 @@ public partial struct NativeSpan<T> : IIndexedBuffer<T> where T : unmanaged {
 		ulong* left = (ulong*)Start;
 		ulong* right = (ulong*)other.Start;
 		byte* leftBytes, rightBytes;
-		ulong* lastWord = (ulong*)((byte*)End - 8);
-		while ((nuint)(nint)left <= (nuint)(nint)lastWord) {
+		while ((byte*)End - (byte*)left >= 8) {
 			if (*left++ != *right++) {
 				return false;
 			}

@@ -33,6 +33,7 @@ public partial class SpanTests
                 Assert.True(one.ContentEquals(new NativeSpan<byte>(b, 4)));
                 Assert.False(one.ContentEquals(new NativeSpan<byte>(b, 5)));
                 Assert.False(new NativeSpan<int>(s + 1, 1).ContentEquals(new NativeSpan<byte>(b, 4)));
+                Assert.True(default(NativeSpan<int>).ContentEquals(default(NativeSpan<byte>)));
             }
         }
         Assert.Equal(new[] { 5, 6, 7, 8, 1, 2, 3, 4, 0, 0 }, target);
