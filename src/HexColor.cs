@@ -56,8 +56,8 @@ public static class HexColor
 	public static System.Drawing.Color ScaleBrightness(this System.Drawing.Color color, float amount)
 	{
 		// R, G and B are divided and truncated, and alpha is kept: R = 255 with amount 3 gives 85.
-		// Amounts above 1 darken.
-		return System.Drawing.Color.FromArgb(color.A, (byte)(color.R / amount), (byte)(color.G / amount), (byte)(color.B / amount));
+		// Amounts above 1 darken, and below 1 lighten up to 255.
+		return System.Drawing.Color.FromArgb(color.A, (byte)Math.Min(255f, color.R / amount), (byte)Math.Min(255f, color.G / amount), (byte)Math.Min(255f, color.B / amount));
 	}
 
 	/// <summary>

@@ -118,6 +118,7 @@ public class NumberTests
         var color = HexColor.ParseHex("#80FF10CC");
         Assert.Equal(new[] { 128, 255, 16, 204 }, new int[] { color.A, color.R, color.G, color.B });
         Assert.Equal("1234AB", System.Drawing.Color.FromArgb(18, 52, 171).ToHex());
+        Assert.Equal("FF8040", System.Drawing.Color.FromArgb(200, 64, 32).ScaleBrightness(0.5f).ToHex());
         Assert.Throws<FormatException>(() => HexColor.ParseHex("12345"));
         Assert.Throws<FormatException>(() => HexColor.ParseHex("GG0000"));
     }
