@@ -62,7 +62,7 @@ internal static partial class ArrayHelpers {
 	/// Copies sourceLength elements; backwards when the destination starts inside the source, so
 	/// overlapping ranges keep their data. The destination must have room for them.
 	/// </summary>
-	public static void cfl<T>(ref T destination, int destinationLength, ref T source, int sourceLength) {
+	public static void CopyElements<T>(ref T destination, int destinationLength, ref T source, int sourceLength) {
 		if (System.Runtime.CompilerServices.Unsafe.IsAddressGreaterThan(ref destination, ref source) && System.Runtime.CompilerServices.Unsafe.IsAddressLessThan(ref destination, ref System.Runtime.CompilerServices.Unsafe.Add(ref source, sourceLength))) {
 			for (int i = sourceLength - 1; i >= 0; i--) {
 				System.Runtime.CompilerServices.Unsafe.Add(ref destination, i) = System.Runtime.CompilerServices.Unsafe.Add(ref source, i);

@@ -29,7 +29,7 @@ public static class ArraySegmentExtensions
   public static bool ContentEquals<T>(this ArraySegment<T> segment, ArraySegment<T> other) where T : IEquatable<T>
   {
     // Segments with different counts are unequal without comparing any items.
-    return segment.Count != other.Count ? false : MemoryComparer.clw<T>(segment, other);
+    return segment.Count != other.Count ? false : MemoryComparer.ItemsEqual<T>(segment, other);
   }
   [MethodImpl(MethodImplOptions.AggressiveInlining)]
   public static void CopyTo<T>(this ArraySegment<T> segment, byte[] target, int offset)

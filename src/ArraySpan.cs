@@ -79,14 +79,14 @@ public readonly ref struct ArraySpan<T>
             {
                 ThrowHelper.ThrowIndexOutOfRange();
             }
-            return ref Unsafe.Add(ref csv(), index);
+            return ref Unsafe.Add(ref GetFirstRef(), index);
         }
     }
 
     /// <summary>
     /// Reference to the first element (to where it would be when the span is empty).
     /// </summary>
-    internal unsafe ref T csv()
+    internal unsafe ref T GetFirstRef()
     {
         if (owner == null)
         {
@@ -99,7 +99,7 @@ public readonly ref struct ArraySpan<T>
     {
         for (int i = 0; i < length; i++)
         {
-            Unsafe.Add(ref csv(), i) = default(T);
+            Unsafe.Add(ref GetFirstRef(), i) = default(T);
         }
     }
 

@@ -102,7 +102,7 @@ internal static class SegmentHelpers
             return false;
         }
 
-        value = Unsafe.ReadUnaligned<T>(ref source.afd());
+        value = Unsafe.ReadUnaligned<T>(ref source.GetFirstRef());
 
         return true;
     }
@@ -122,7 +122,7 @@ internal static class SegmentHelpers
             return false;
         }
 
-        Unsafe.WriteUnaligned(ref destination.csv(), value);
+        Unsafe.WriteUnaligned(ref destination.GetFirstRef(), value);
 
         return true;
     }

@@ -477,12 +477,12 @@ internal readonly partial struct SequenceSlice<T0>
         return true;
     }
 
-    internal bool cim()
+    internal bool IsSingleSegment()
     {
         return this.start.GetValue() == this.end.GetValue();
     }
 
-    internal bool cjo(out CacheNode<T0> startNode, out int startIndex, out CacheNode<T0> endNode, out int endIndex)
+    internal bool TryGetRange(out CacheNode<T0> startNode, out int startIndex, out CacheNode<T0> endNode, out int endIndex)
     {
         startNode = this.start.GetValue() as CacheNode<T0>;
         endNode = this.end.GetValue() as CacheNode<T0>;
@@ -492,7 +492,7 @@ internal readonly partial struct SequenceSlice<T0>
         return found;
     }
 
-    internal bool cjp(out ArraySegment<T0> segment)
+    internal bool TryGetArraySegment(out ArraySegment<T0> segment)
     {
         var array = this.start.GetValue() as T0[];
         int startIndex = SequenceSlice<T0>.GetIndex(in this.start);
@@ -500,7 +500,7 @@ internal readonly partial struct SequenceSlice<T0>
         return array != null;
     }
 
-    internal bool cjq(out string text, out int start, out int length)
+    internal bool TryGetText(out string text, out int start, out int length)
     {
         text = this.start.GetValue() as string;
         start = text == null ? 0 : SequenceSlice<T0>.GetIndex(in this.start);

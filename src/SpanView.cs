@@ -61,14 +61,14 @@ public readonly ref partial struct SpanView<T>
 			{
 				ThrowHelper.ThrowIndexOutOfRange();
 			}
-			return Unsafe.Add(ref afd(), index);
+			return Unsafe.Add(ref GetFirstRef(), index);
 		}
 	}
 
 	/// <summary>
 	/// Reference to the first element (to where it would be when the view is empty).
 	/// </summary>
-	internal unsafe ref T afd()
+	internal unsafe ref T GetFirstRef()
 	{
 		if (owner == null)
 		{
@@ -163,9 +163,7 @@ public readonly ref partial struct SpanView<T>
 		{
 			return false;
 		}
-		ref T reference = ref afd();
-		ref T reference2 = ref destination.csv();
-		ArrayHelpers.cfl(ref reference2, num2, ref reference, num);
+		ArrayHelpers.CopyElements(ref destination.GetFirstRef(), num2, ref GetFirstRef(), num);
 		return true;
 	}
 
@@ -174,7 +172,7 @@ public readonly ref partial struct SpanView<T>
 		// Views of different lengths are unequal without looking at any element.
 		if (left.length == right.length)
 		{
-			return UnsafeMemory.cen(ref left.afd(), ref right.afd());
+			return UnsafeMemory.cen(ref left.GetFirstRef(), ref right.GetFirstRef());
 		}
 		return false;
 	}

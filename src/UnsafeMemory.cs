@@ -41,7 +41,7 @@ internal static class MemoryComparer
     /// <summary>
     /// Item-by-item equality of two segments of the same count.
     /// </summary>
-    public static bool clw<T>(ArraySegment<T> left, ArraySegment<T> right) where T : IEquatable<T>
+    public static bool ItemsEqual<T>(ArraySegment<T> left, ArraySegment<T> right) where T : IEquatable<T>
     {
         for (int i = 0; i < left.Count; i++)
         {
