@@ -5,10 +5,10 @@ internal static partial class ArrayHelpers {
 		// On 64-bit the count is widened to ulong before the multiply, so large counts do not wrap
 		// as the 32-bit int product would.
 		if (sizeof(nint) == 4) {
-			offset = (uint)(count * UnsafeMemory.SizeOf<T>());
+			offset = (uint)(count * System.Runtime.CompilerServices.Unsafe.SizeOf<T>());
 			return (System.IntPtr)(void*)((nuint)(nint)(void*)(System.IntPtr)address + offset);
 		}
-		ulong longOffset = (ulong)count * (ulong)UnsafeMemory.SizeOf<T>();
+		ulong longOffset = (ulong)count * (ulong)System.Runtime.CompilerServices.Unsafe.SizeOf<T>();
 		return (System.IntPtr)(void*)((nuint)(nint)(void*)(System.IntPtr)address + (nuint)longOffset);
 	}
 	public static bool ContainsReferences<T>() {
@@ -41,19 +41,19 @@ internal static partial class ArrayHelpers {
 	}
 	public static unsafe void ClearMemory(byte* destination, nuint byteCount) {
 		if (sizeof(nuint) == 4) {
-			UnsafeMemory.InitBlock((void*)destination, (byte)0, (uint)(System.UIntPtr)byteCount);
+			System.Runtime.CompilerServices.Unsafe.InitBlockUnaligned((void*)destination, (byte)0, (uint)(System.UIntPtr)byteCount);
 			return;
 		}
 		ulong remaining = (ulong)(System.UIntPtr)byteCount;
 		// InitBlock takes a uint count, so the block is cleared in pieces. For 5 GiB
 		// (0x1_4000_0000) the pieces are 0x4000_0000 (the low 32 bits), then 0xFFFFFFFF, then 1.
 		uint chunk = (uint)(remaining & 4294967295ul);
-		UnsafeMemory.InitBlock((void*)destination, (byte)0, chunk);
+		System.Runtime.CompilerServices.Unsafe.InitBlockUnaligned((void*)destination, (byte)0, chunk);
 		remaining -= chunk;
 		destination = (byte*)((nuint)(nint)destination + chunk);
 		while (remaining > 0ul) {
 			chunk = remaining >= 4294967295ul ? uint.MaxValue : (uint)remaining;
-			UnsafeMemory.InitBlock((void*)destination, (byte)0, chunk);
+			System.Runtime.CompilerServices.Unsafe.InitBlockUnaligned((void*)destination, (byte)0, chunk);
 			destination = (byte*)((nuint)(nint)destination + chunk);
 			remaining -= chunk;
 		}

@@ -11,7 +11,7 @@ internal sealed class PooledBufferManager<T0>: SlotCache<T0> {
       if (size == -1) {
          // ceil(4096 / element size) elements, so at least 4096 bytes and at least one element. A
          // 4-byte element gives 1024.
-         size = 1 + 4095 / UnsafeMemory.SizeOf<T0>();
+         size = 1 + 4095 / Unsafe.SizeOf<T0>();
       } else if (size < 0) {
          ThrowHelper.ThrowArgumentOutOfRange(SpanFieldKind.minimumBufferSize);
       }

@@ -95,7 +95,7 @@ internal static class SegmentHelpers
     /// </summary>
     public static bool TryRead<T>(SpanView<byte> source, out T value) where T : struct
     {
-        if (UnsafeMemory.SizeOf<T>() > source.GetLength())
+        if (Unsafe.SizeOf<T>() > source.GetLength())
         {
             value = default(T);
 
@@ -117,7 +117,7 @@ internal static class SegmentHelpers
 
     public static bool TryWrite<T>(ArraySpan<byte> destination, ref T value) where T : struct
     {
-        if (UnsafeMemory.SizeOf<T>() > destination.Length())
+        if (Unsafe.SizeOf<T>() > destination.Length())
         {
             return false;
         }

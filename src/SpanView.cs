@@ -172,7 +172,7 @@ public readonly ref partial struct SpanView<T>
 		// Views of different lengths are unequal without looking at any element.
 		if (left.length == right.length)
 		{
-			return UnsafeMemory.cen(ref left.GetFirstRef(), ref right.GetFirstRef());
+			return Unsafe.AreSame(ref left.GetFirstRef(), ref right.GetFirstRef());
 		}
 		return false;
 	}

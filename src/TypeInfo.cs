@@ -1,8 +1,9 @@
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 public static class TypeInfo<T>
 {
-	public static readonly int TypeId = UnsafeMemory.SizeOf<T>();
+	public static readonly int TypeId = Unsafe.SizeOf<T>();
 
 	public static readonly long TypeIdLong = TypeId;
 

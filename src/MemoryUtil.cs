@@ -1,29 +1,4 @@
 using System;
-using System.Runtime.CompilerServices;
-
-/// <summary>
-/// Raw memory helpers; hands on to System.Runtime.CompilerServices.Unsafe.
-/// </summary>
-internal static class UnsafeMemory
-{
-    public static int SizeOf<T>()
-    {
-        return Unsafe.SizeOf<T>();
-    }
-
-    public static unsafe void InitBlock(void* destination, byte value, uint byteCount)
-    {
-        Unsafe.InitBlockUnaligned(destination, value, byteCount);
-    }
-
-    /// <summary>
-    /// True when both references point at the same place.
-    /// </summary>
-    public static bool cen<T>(ref T left, ref T right)
-    {
-        return Unsafe.AreSame(ref left, ref right);
-    }
-}
 
 internal static class MemoryUtil
 {
