@@ -53,7 +53,6 @@ public partial class SpanTests
         Assert.Equal(name, Assert.Throws<E>(action).ParamName);
     }
 
-    // Job 5
     [Fact]
     public void SegmentSlicesMergesAndConcatenates()
     {
@@ -68,7 +67,6 @@ public partial class SpanTests
         Assert.NotSame(other.Items, new Segment<int>(new int[0]).Append(other).Items);
     }
 
-    // Job 9
     [Fact]
     public void SpanViewSlicesComparesAndCopies()
     {
@@ -91,7 +89,6 @@ public partial class SpanTests
         Assert.Equal(new[] { 1, 1, 2, 3 }, array);
     }
 
-    // Job 10
     [Fact]
     public void SequenceSliceMeasuresSeeksAndSlices()
     {
@@ -128,7 +125,6 @@ public partial class SpanTests
         Named<ArgumentNullException>("array", () => new SequenceSlice<int>(null));
     }
 
-    // Job 11
     [Fact]
     public void MemoryGivesBackItsArrayOrManager()
     {
@@ -157,7 +153,6 @@ public partial class SpanTests
         Assert.Throws<ArgumentOutOfRangeException>(() => SegmentHelpers.AsMemory(array, 4, 2));
     }
 
-    // Job 12
     [Fact]
     public void EndianConverterSwapsReadsAndWrites()
     {
@@ -178,7 +173,6 @@ public partial class SpanTests
         Assert.Throws<ArgumentOutOfRangeException>(() => EndianBitConverter.WriteLittleEndian(new byte[7], 1L));
     }
 
-    // Job 18
     [Fact]
     public void ThrowHelperBlamesTheRightArgument()
     {
@@ -195,7 +189,6 @@ public partial class SpanTests
         public string Text;
     }
 
-    // Job 19
     [Fact]
     public void TypeInfoAndPerThreadInstances()
     {
