@@ -6,9 +6,9 @@ public partial struct MemoryBuffer<T0>: IIndexedBuffer<T0>, IDataHolder<TypedBuf
    public int end;
 
    public MemoryBuffer(int count) {
-      // TypeId acts as the per-element byte width throughout. For example, count 4 with TypeId 8
+      // Size acts as the per-element byte width throughout. For example, count 4 with Size 8
       // allocates 32 bytes.
-      buffer = ByteBuffer.Allocate<T0>(count * TypeInfo<T0>.TypeId);
+      buffer = ByteBuffer.Allocate<T0>(count * TypeInfo<T0>.Size);
       offset = 0;
       end = count;
    }
@@ -17,7 +17,7 @@ public partial struct MemoryBuffer<T0>: IIndexedBuffer<T0>, IDataHolder<TypedBuf
    /// Allocates capacity but leaves Length at 0. The bool only selects this overload.
    /// </summary>
    private MemoryBuffer(int count, bool empty) {
-      buffer = ByteBuffer.Allocate<T0>(count * TypeInfo<T0>.TypeId);
+      buffer = ByteBuffer.Allocate<T0>(count * TypeInfo<T0>.Size);
       offset = 0;
       end = 0;
    }
@@ -63,8 +63,8 @@ public partial struct MemoryBuffer<T0>: IIndexedBuffer<T0>, IDataHolder<TypedBuf
          return 0;
       }
       // Capacity from offset to the end of the buffer, not Length. For example, 64 bytes with
-      // TypeId 4 and offset 2 gives 14.
-      return buffer.Length() / TypeInfo<T0>.TypeId - offset;
+      // Size 4 and offset 2 gives 14.
+      return buffer.Length() / TypeInfo<T0>.Size - offset;
    }
 
    [Sys.Runtime.CompilerServices.SpecialName]
@@ -76,11 +76,11 @@ public partial struct MemoryBuffer<T0>: IIndexedBuffer<T0>, IDataHolder<TypedBuf
    /// Element index of the live slice, read from its bytes; the array bounds are the only check.
    /// </summary>
    public T0 GetAt(int index) {
-      return Sys.Runtime.CompilerServices.Unsafe.ReadUnaligned<T0>(ref buffer.GetData()[(offset + index) * TypeInfo<T0>.TypeId]);
+      return Sys.Runtime.CompilerServices.Unsafe.ReadUnaligned<T0>(ref buffer.GetData()[(offset + index) * TypeInfo<T0>.Size]);
    }
 
    public void SetAt(int index, T0 value) {
-      Sys.Runtime.CompilerServices.Unsafe.WriteUnaligned<T0>(ref buffer.GetData()[(offset + index) * TypeInfo<T0>.TypeId], value);
+      Sys.Runtime.CompilerServices.Unsafe.WriteUnaligned<T0>(ref buffer.GetData()[(offset + index) * TypeInfo<T0>.Size], value);
    }
 
    public TypedBuffer<T0> GetData() {
@@ -96,8 +96,8 @@ public partial struct MemoryBuffer<T0>: IIndexedBuffer<T0>, IDataHolder<TypedBuf
 
    public MemoryBuffer<byte> AsBytes() {
       // Shares the same ByteBuffer and rescales the element indices to bytes. For example, offset
-      // 3 and end 5 with TypeId 4 become 12 and 20.
-      return new MemoryBuffer<byte>(offset * TypeInfo<T0>.TypeId, buffer, end * TypeInfo<T0>.TypeId);
+      // 3 and end 5 with Size 4 become 12 and 20.
+      return new MemoryBuffer<byte>(offset * TypeInfo<T0>.Size, buffer, end * TypeInfo<T0>.Size);
    }
 
    /// <summary>
@@ -112,7 +112,7 @@ public partial struct MemoryBuffer<T0>: IIndexedBuffer<T0>, IDataHolder<TypedBuf
       TypedBuffer<T0> result = new TypedBuffer<T0>(length);
       PinnedHolder<TypedBuffer<T0>> pinned = new PinnedHolder<TypedBuffer<T0>>(this);
       try {
-         Sys.Array.Copy(pinned.Value.Data, offset * TypeInfo<T0>.TypeId, result.Data, 0, length * TypeInfo<T0>.TypeId);
+         Sys.Array.Copy(pinned.Value.Data, offset * TypeInfo<T0>.Size, result.Data, 0, length * TypeInfo<T0>.Size);
       } finally {
          pinned.Dispose();
       }

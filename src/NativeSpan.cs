@@ -37,7 +37,7 @@ public partial struct NativeSpan<T> : IIndexedBuffer<T> where T : unmanaged {
 		int length = destination.Length();
 		// The number of elements copied comes from the destination, so this span must hold at
 		// least that many.
-		MemoryUtil.CopyMemory((void*)destination.Start, (void*)Start, (long)(length * TypeInfo<T>.TypeId));
+		MemoryUtil.CopyMemory((void*)destination.Start, (void*)Start, (long)(length * TypeInfo<T>.Size));
 		return length;
 	}
 	public PointerRange GetEnumerator() {
@@ -126,7 +126,7 @@ public partial struct NativeSpan<T> : IIndexedBuffer<T> where T : unmanaged {
 		return (int)LongLength();
 	}
 	public readonly long LongLength() {
-		return ByteLength() / TypeInfo<T>.TypeId;
+		return ByteLength() / TypeInfo<T>.Size;
 	}
 	public readonly unsafe long ByteLength() {
 		return (long)((ulong)End - (ulong)Start);
@@ -136,7 +136,7 @@ public partial struct NativeSpan<T> : IIndexedBuffer<T> where T : unmanaged {
 	}
 	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
 	public unsafe NativeSpan<V> Cast<V>() where V : unmanaged {
-		int count = Length() * TypeInfo<T>.TypeId / TypeInfo<V>.TypeId;
+		int count = Length() * TypeInfo<T>.Size / TypeInfo<V>.Size;
 		return new NativeSpan<V>((V*)Start, count);
 	}
 	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
@@ -172,7 +172,7 @@ public partial struct NativeSpan<T> : IIndexedBuffer<T> where T : unmanaged {
 	/// is copied. rowLength must not be 0.
 	/// </summary>
 	public unsafe void CopyStrided(NativeSpan<T> target, int rowLength) {
-		int rowBytes = rowLength * TypeInfo<T>.TypeId;
+		int rowBytes = rowLength * TypeInfo<T>.Size;
 		long stride = rowBytes;
 		long lastRowOffset = rowBytes * (target.Length() / rowLength - 1);
 		long sourceAddress = (long)Start;

@@ -68,18 +68,18 @@ public sealed partial class PooledList<T> : IIndexedBuffer<T>, IDisposable where
                 using (var pinned = new PinnedHolder<TypedBuffer<T>>(Buffer))
                 {
                     var data = pinned.Value.Data;
-                    Array.Copy(data, Buffer.offset * TypeInfo<T>.TypeId, data, 0, length * TypeInfo<T>.TypeId);
+                    Array.Copy(data, Buffer.offset * TypeInfo<T>.Size, data, 0, length * TypeInfo<T>.Size);
                 }
             }
             else
             {
                 // Grows to at least double the current count, e.g. count 8 and capacity 9 rent 16
-                // elements, each TypeInfo<T>.TypeId bytes.
-                var rented = BucketArrayPool<byte>.Rent(Math.Max(capacity, count << 1) * TypeInfo<T>.TypeId);
+                // elements, each TypeInfo<T>.Size bytes.
+                var rented = BucketArrayPool<byte>.Rent(Math.Max(capacity, count << 1) * TypeInfo<T>.Size);
                 using (var pinned = new PinnedHolder<TypedBuffer<T>>(Buffer))
                 {
                     var data = pinned.Value.Data;
-                    Array.Copy(data, Buffer.offset * TypeInfo<T>.TypeId, rented, 0, length * TypeInfo<T>.TypeId);
+                    Array.Copy(data, Buffer.offset * TypeInfo<T>.Size, rented, 0, length * TypeInfo<T>.Size);
                 }
                 if (disposeOld)
                 {
@@ -127,7 +127,7 @@ public sealed partial class PooledList<T> : IIndexedBuffer<T>, IDisposable where
     {
         ResetCursor(0);
         EnsureCapacity(data.Length, disposeOld);
-        Array.Copy(data.Data, data.Offset * TypeInfo<T>.TypeId, Buffer.buffer.GetData(), Buffer.offset * TypeInfo<T>.TypeId, data.Length * TypeInfo<T>.TypeId);
+        Array.Copy(data.Data, data.Offset * TypeInfo<T>.Size, Buffer.buffer.GetData(), Buffer.offset * TypeInfo<T>.Size, data.Length * TypeInfo<T>.Size);
         Buffer.end = Buffer.offset + data.Length;
     }
 

@@ -3,9 +3,9 @@ using System.Runtime.InteropServices;
 
 public static class TypeInfo<T>
 {
-	public static readonly int TypeId = Unsafe.SizeOf<T>();
+	public static readonly int Size = Unsafe.SizeOf<T>();
 
-	public static readonly long TypeIdLong = TypeId;
+	public static readonly long LongSize = Size;
 
 	/// <summary>
 	/// This is the marshaled size, which can differ from the managed one: bool gives 4.

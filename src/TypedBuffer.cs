@@ -1,6 +1,6 @@
 /// <summary>
 /// A typed view of a byte array: Length elements of T starting at element Offset of Data, each
-/// TypeInfo&lt;T&gt;.TypeId bytes wide. Data is the whole array, not only the viewed part.
+/// TypeInfo&lt;T&gt;.Size bytes wide. Data is the whole array, not only the viewed part.
 /// </summary>
 public struct TypedBuffer<T>
 {
@@ -10,7 +10,7 @@ public struct TypedBuffer<T>
 
     public TypedBuffer(int length)
     {
-        Data = new byte[length * TypeInfo<T>.TypeId];
+        Data = new byte[length * TypeInfo<T>.Size];
         Offset = 0;
         Length = length;
     }

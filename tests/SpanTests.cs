@@ -192,7 +192,7 @@ public partial class SpanTests
     [Fact]
     public void TypeInfoAndPerThreadInstances()
     {
-        Assert.Equal(1, TypeInfo<bool>.TypeId);
+        Assert.Equal(1, TypeInfo<bool>.Size);
         Assert.Equal(4, TypeInfo<bool>.ElementSize);
         Assert.False(ArrayHelpers.ContainsReferences<int>());
         Assert.True(ArrayHelpers.ContainsReferences<string>());
