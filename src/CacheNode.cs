@@ -4,37 +4,37 @@
 /// <typeparam name="T">The value</typeparam>
 internal abstract class CacheNode<T>
 {
-    private CacheValue<T> _previousResult;
-    private CacheNode<T> _previous;
-    private long _generation;
+    private CacheValue<T> _value;
+    private CacheNode<T> _next;
+    private long _runningIndex;
 
     public CacheValue<T> GetValue()
     {
-        return _previousResult;
+        return _value;
     }
 
     protected void SetValue(CacheValue<T> value)
     {
-        _previousResult = value;
+        _value = value;
     }
 
     public CacheNode<T> GetNext()
     {
-        return _previous;
+        return _next;
     }
 
     protected void SetNext(CacheNode<T> value)
     {
-        _previous = value;
+        _next = value;
     }
 
-    public long GetTimestamp()
+    public long GetRunningIndex()
     {
-        return _generation;
+        return _runningIndex;
     }
 
-    protected void SetTimestamp(long value)
+    protected void SetRunningIndex(long value)
     {
-        _generation = value;
+        _runningIndex = value;
     }
 }

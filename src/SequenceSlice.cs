@@ -24,11 +24,11 @@ internal readonly partial struct SequenceSlice<T0>
     /// <param name="endIndex">The exclusive end of the range.</param>
     public SequenceSlice(CacheNode<T0> startSegment, int startIndex, CacheNode<T0> endSegment, int endIndex)
     {
-        // Rejects a null segment, a start segment with a later timestamp than a different end
+        // Rejects a null segment, a start segment with a later running index than a different end
         // segment, an index past its segment's length, and end before start within one segment.
         // The uint casts turn -1 into a huge value, so it fails the length test; an index equal to
         // the length passes.
-        if (startSegment == null || endSegment == null || ((object)startSegment != (object)endSegment && startSegment.GetTimestamp() > endSegment.GetTimestamp() || ((uint)startSegment.GetValue().Length() < (uint)startIndex || ((uint)endSegment.GetValue().Length() < (uint)endIndex || (object)startSegment == (object)endSegment && endIndex < startIndex))))
+        if (startSegment == null || endSegment == null || ((object)startSegment != (object)endSegment && startSegment.GetRunningIndex() > endSegment.GetRunningIndex() || ((uint)startSegment.GetValue().Length() < (uint)startIndex || ((uint)endSegment.GetValue().Length() < (uint)endIndex || (object)startSegment == (object)endSegment && endIndex < startIndex))))
         {
             ThrowHelper.ThrowSegmentRange<T0>(startSegment, startIndex, endSegment);
         }
@@ -358,7 +358,7 @@ internal readonly partial struct SequenceSlice<T0>
 
     /// <summary>
     /// Items between start and end: one object gives the index difference; segments count by their
-    /// timestamps, which are their running start indexes.
+    /// running start indexes.
     /// </summary>
     private long ComputeLength()
     {
@@ -368,7 +368,7 @@ internal readonly partial struct SequenceSlice<T0>
     private static ulong Running(object position, uint index)
     {
         var segment = position as CacheNode<T0>;
-        return segment == null ? index : (ulong)segment.GetTimestamp() + index;
+        return segment == null ? index : (ulong)segment.GetRunningIndex() + index;
     }
 
     /// <summary>

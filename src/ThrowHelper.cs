@@ -256,7 +256,7 @@ internal static class ThrowHelper
 		}
 		// Segment order is compared only for two distinct segments; one segment used as both start
 		// and end always passes this step.
-		if (!ReferenceEquals(startSegment, endSegment) && startSegment.GetTimestamp() > endSegment.GetTimestamp())
+		if (!ReferenceEquals(startSegment, endSegment) && startSegment.GetRunningIndex() > endSegment.GetRunningIndex())
 		{
 			return CreateArgumentOutOfRangeException(SpanFieldKind.endSegment);
 		}

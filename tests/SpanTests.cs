@@ -12,12 +12,12 @@ public partial class SpanTests
         public Node(int[] items, long runningIndex)
         {
             SetValue(SegmentHelpers.AsMemory(items, 0, items.Length));
-            SetTimestamp(runningIndex);
+            SetRunningIndex(runningIndex);
         }
 
         public Node Add(int[] items)
         {
-            var next = new Node(items, GetTimestamp() + GetValue().Length());
+            var next = new Node(items, GetRunningIndex() + GetValue().Length());
             SetNext(next);
             return next;
         }
