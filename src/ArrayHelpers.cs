@@ -92,11 +92,11 @@ internal static partial class ArrayHelpers {
 		/// </summary>
 		public static readonly bool ContainsReferences = ArrayHelpers.IsReferenceOrContainsReferences(typeof(T));
 		public static readonly T[] EmptyArray = new T[0];
-		public static readonly nint BaseAddress = ArrayHelpers.TypeCache<T>.GetBaseAddress();
+		public static readonly nint ArrayDataOffset = ArrayHelpers.TypeCache<T>.GetArrayDataOffset();
 		/// <summary>
 		/// Byte offset from a Holder's Data field to element 0 when an array is seen as a Holder.
 		/// </summary>
-		private static nint GetBaseAddress() {
+		private static nint GetArrayDataOffset() {
 			T[] probe = new T[1];
 			return System.Runtime.CompilerServices.Unsafe.ByteOffset(ref System.Runtime.CompilerServices.Unsafe.As<Holder<T>>(probe).Data, ref probe[0]);
 		}

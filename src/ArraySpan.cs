@@ -35,7 +35,7 @@ public readonly ref struct ArraySpan<T>
             ThrowHelper.ThrowArrayTypeMismatch();
         }
         owner = Unsafe.As<Holder<T>>(array);
-        pointer = ArrayHelpers.TypeCache<T>.BaseAddress;
+        pointer = ArrayHelpers.TypeCache<T>.ArrayDataOffset;
         length = array.Length;
     }
 

@@ -79,7 +79,7 @@ public readonly struct CacheValue<T>
     /// <summary>
     /// The source object with the raw index and count, flags included.
     /// </summary>
-    internal object AsManager(out int index, out int count)
+    internal object GetSource(out int index, out int count)
     {
         index = this.index;
         count = this.count;
@@ -89,7 +89,7 @@ public readonly struct CacheValue<T>
     /// <summary>
     /// The elements as a span; a manager source is asked for its buffer.
     /// </summary>
-    public SpanView<T> AsArray()
+    public SpanView<T> AsSpan()
     {
         if (source == null)
         {

@@ -6,7 +6,7 @@ internal static class SegmentHelpers
 {
     public static bool TryGetSegment<T>(CacheValue<T> @this, out ArraySegment<T> arraySegment)
     {
-        var source = @this.AsManager(out var index, out var count);
+        var source = @this.GetSource(out var index, out var count);
 
         // A negative index means the high bit flags a manager source. Masking gives the real
         // offset: int.MinValue | 5 becomes 5.
@@ -44,13 +44,13 @@ internal static class SegmentHelpers
     public static bool TryGetManager<T, TManager>(CacheValue<T> @this, out TManager manager)
         where TManager : BufferSourceBase<T>
     {
-        return (manager = @this.AsManager(out _, out _) as TManager) != null;
+        return (manager = @this.GetSource(out _, out _) as TManager) != null;
     }
 
     public static bool TryGetManagerSegment<T, TManager>(CacheValue<T> @this, out TManager manager, out int index, out int count)
         where TManager : BufferSourceBase<T>
     {
-        manager = @this.AsManager(out index, out count) as TManager;
+        manager = @this.GetSource(out index, out count) as TManager;
 
         index &= int.MaxValue;
 
@@ -70,13 +70,13 @@ internal static class SegmentHelpers
         // The count and the array are read again on every step.
         for (var index = 0; index < @this.Length(); index++)
         {
-            yield return @this.AsArray()[index];
+            yield return @this.AsSpan()[index];
         }
     }
 
     public static bool TryGetString(CacheValue<char> composed, out string text, out int index, out int count)
     {
-        if (composed.AsManager(out index, out count) is string value)
+        if (composed.GetSource(out index, out count) is string value)
         {
             text = value;
 

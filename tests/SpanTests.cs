@@ -43,7 +43,7 @@ public partial class SpanTests
         var items = new List<int>();
         for (var cursor = slice.GetEnumerator(); cursor.MoveNext();)
         {
-            items.AddRange(cursor.Current().AsArray().ToArray());
+            items.AddRange(cursor.Current().AsSpan().ToArray());
         }
         return items.ToArray();
     }
@@ -143,7 +143,7 @@ public partial class SpanTests
         Assert.Same(manager, back);
         Assert.True(SegmentHelpers.TryGetSegment(owned, out segment));
         Assert.Equal((manager.Items, 1, 2), (segment.Array, segment.Offset, segment.Count));
-        Assert.Equal(new[] { 20, 30 }, owned.AsArray().ToArray());
+        Assert.Equal(new[] { 20, 30 }, owned.AsSpan().ToArray());
         var slice = new SequenceSlice<int>(owned);
         Assert.Equal(2L, slice.Length());
         Assert.Equal(new[] { 20, 30 }, Items(slice));
