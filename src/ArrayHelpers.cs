@@ -6,10 +6,10 @@ internal static partial class ArrayHelpers {
 		// as the 32-bit int product would.
 		if (sizeof(nint) == 4) {
 			offset = (uint)(count * System.Runtime.CompilerServices.Unsafe.SizeOf<T>());
-			return (System.IntPtr)(void*)((nuint)(nint)(void*)(System.IntPtr)address + offset);
+			return (nint)((nuint)address + offset);
 		}
 		ulong longOffset = (ulong)count * (ulong)System.Runtime.CompilerServices.Unsafe.SizeOf<T>();
-		return (System.IntPtr)(void*)((nuint)(nint)(void*)(System.IntPtr)address + (nuint)longOffset);
+		return (nint)((nuint)address + (nuint)longOffset);
 	}
 	public static bool ContainsReferences<T>() {
 		return ArrayHelpers.TypeCache<T>.ContainsReferences;
@@ -26,7 +26,7 @@ internal static partial class ArrayHelpers {
 			return true;
 		}
 		System.Type underlyingType = System.Nullable.GetUnderlyingType(type);
-		if (underlyingType != (System.Type)null) {
+		if (underlyingType != null) {
 			type = underlyingType;
 		}
 		if (System.Reflection.IntrospectionExtensions.GetTypeInfo(type).IsEnum) {
@@ -41,20 +41,20 @@ internal static partial class ArrayHelpers {
 	}
 	public static unsafe void ClearMemory(byte* destination, nuint byteCount) {
 		if (sizeof(nuint) == 4) {
-			System.Runtime.CompilerServices.Unsafe.InitBlockUnaligned((void*)destination, (byte)0, (uint)(System.UIntPtr)byteCount);
+			System.Runtime.CompilerServices.Unsafe.InitBlockUnaligned(destination, 0, (uint)byteCount);
 			return;
 		}
-		ulong remaining = (ulong)(System.UIntPtr)byteCount;
+		ulong remaining = byteCount;
 		// InitBlock takes a uint count, so the block is cleared in pieces. For 5 GiB
 		// (0x1_4000_0000) the pieces are 0x4000_0000 (the low 32 bits), then 0xFFFFFFFF, then 1.
-		uint chunk = (uint)(remaining & 4294967295ul);
-		System.Runtime.CompilerServices.Unsafe.InitBlockUnaligned((void*)destination, (byte)0, chunk);
+		uint chunk = (uint)(remaining & uint.MaxValue);
+		System.Runtime.CompilerServices.Unsafe.InitBlockUnaligned(destination, 0, chunk);
 		remaining -= chunk;
-		destination = (byte*)((nuint)(nint)destination + chunk);
+		destination = (byte*)((nuint)destination + chunk);
 		while (remaining > 0ul) {
-			chunk = remaining >= 4294967295ul ? uint.MaxValue : (uint)remaining;
-			System.Runtime.CompilerServices.Unsafe.InitBlockUnaligned((void*)destination, (byte)0, chunk);
-			destination = (byte*)((nuint)(nint)destination + chunk);
+			chunk = remaining >= uint.MaxValue ? uint.MaxValue : (uint)remaining;
+			System.Runtime.CompilerServices.Unsafe.InitBlockUnaligned(destination, 0, chunk);
+			destination = (byte*)((nuint)destination + chunk);
 			remaining -= chunk;
 		}
 	}
@@ -82,8 +82,7 @@ internal static partial class ArrayHelpers {
 		}
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
 		public int CompareTo(T other) {
-			TComparer current = comparer;
-			return current.Compare(value, other);
+			return comparer.Compare(value, other);
 		}
 	}
 	public static partial class TypeCache<T> {
