@@ -28,7 +28,7 @@ internal readonly partial struct SequenceSlice<T0>
         // segment, an index past its segment's length, and end before start within one segment.
         // The uint casts turn -1 into a huge value, so it fails the length test; an index equal to
         // the length passes.
-        if (startSegment == null || endSegment == null || ((object)startSegment != (object)endSegment && startSegment.GetRunningIndex() > endSegment.GetRunningIndex() || ((uint)startSegment.GetValue().Length() < (uint)startIndex || ((uint)endSegment.GetValue().Length() < (uint)endIndex || (object)startSegment == (object)endSegment && endIndex < startIndex))))
+        if (startSegment == null || endSegment == null || (startSegment != endSegment && startSegment.GetRunningIndex() > endSegment.GetRunningIndex() || ((uint)startSegment.GetValue().Length() < (uint)startIndex || ((uint)endSegment.GetValue().Length() < (uint)endIndex || startSegment == endSegment && endIndex < startIndex))))
         {
             ThrowHelper.ThrowSegmentRange<T0>(startSegment, startIndex, endSegment);
         }
@@ -60,7 +60,7 @@ internal readonly partial struct SequenceSlice<T0>
         // and start 4 leave 6, so length 7 throws.
         if (array == null || (uint)start > (uint)array.Length || (uint)length > (uint)(array.Length - start))
         {
-            ThrowHelper.ThrowArrayRange((Array)array, start);
+            ThrowHelper.ThrowArrayRange(array, start);
         }
         this.start = new TaggedValue(array, PositionHelper.ArrayStart(start));
         this.end = new TaggedValue(array, PositionHelper.ArrayEnd(start + length));
@@ -150,7 +150,7 @@ internal readonly partial struct SequenceSlice<T0>
     /// <param name="length">The length of the range.</param>
     public SequenceSlice<T0> Slice(int start, int length)
     {
-        return this.SliceCore((long)start, length);
+        return this.SliceCore(start, length);
     }
 
     /// <summary>
@@ -159,7 +159,7 @@ internal readonly partial struct SequenceSlice<T0>
     /// <param name="end">The exclusive end of the range.</param>
     public SequenceSlice<T0> Slice(int start, TaggedValue end)
     {
-        return this.SliceCore((long)start, end);
+        return this.SliceCore(start, end);
     }
 
     /// <summary>
@@ -294,7 +294,7 @@ internal readonly partial struct SequenceSlice<T0>
     [MethodImpl(MethodImplOptions.NoInlining)]
     private static TaggedValue SeekMultiSegment(CacheNode<T0> segment, object endObject, int endIndex, long remaining, SpanFieldKind argument)
     {
-        for (; segment != null && (object)segment != endObject; segment = segment.GetNext())
+        for (; segment != null && segment != endObject; segment = segment.GetNext())
         {
             CacheValue<T0> value = segment.GetValue();
             int length = value.Length();
@@ -334,8 +334,7 @@ internal readonly partial struct SequenceSlice<T0>
     private static int GetIndex(in TaggedValue value)
     {
         // Clears the sign bit: tag 0x80000005 gives index 5.
-        var result = value.GetTag() & int.MaxValue;
-        return result;
+        return value.GetTag() & int.MaxValue;
     }
 
     /// <summary>
@@ -344,16 +343,12 @@ internal readonly partial struct SequenceSlice<T0>
     /// </summary>
     private static bool InRange(uint value, uint start, uint end)
     {
-        var num = value - start;
-        var result = num <= end - start;
-        return result;
+        return value - start <= end - start;
     }
 
     private static bool InRange(ulong value, ulong start, ulong end)
     {
-        var num = value - start;
-        var result = num <= end - start;
-        return result;
+        return value - start <= end - start;
     }
 
     /// <summary>
