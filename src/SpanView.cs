@@ -151,19 +151,18 @@ public readonly ref partial struct SpanView<T>
 
 	public bool TryCopyTo(ArraySpan<T> destination)
 	{
-		int num = length;
-		int num2 = destination.Length();
+		int destinationLength = destination.Length();
 		// An empty source copies nothing and succeeds even into an empty destination.
-		if (num == 0)
+		if (length == 0)
 		{
 			return true;
 		}
 		// Fails without copying anything when the destination is shorter than this view.
-		if ((uint)num > (uint)num2)
+		if ((uint)length > (uint)destinationLength)
 		{
 			return false;
 		}
-		ArrayHelpers.CopyElements(ref destination.GetFirstRef(), num2, ref GetFirstRef(), num);
+		ArrayHelpers.CopyElements(ref destination.GetFirstRef(), destinationLength, ref GetFirstRef(), length);
 		return true;
 	}
 
