@@ -16,15 +16,11 @@ public static class ArraySegmentExtensions
   /// </summary>
   public static T GetAt<T>(this ArraySegment<T> segment, int index)
   {
-    var array = segment.Array;
-    var offset = segment.Offset;
-    return array[offset + index];
+    return segment.Array[segment.Offset + index];
   }
   public static void SetAt<T>(this ArraySegment<T> segment, int index, T value)
   {
-    var array = segment.Array;
-    var offset = segment.Offset;
-    array[offset + index] = value;
+    segment.Array[segment.Offset + index] = value;
   }
   public static bool ContentEquals<T>(this ArraySegment<T> segment, ArraySegment<T> other) where T : IEquatable<T>
   {

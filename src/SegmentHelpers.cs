@@ -155,6 +155,6 @@ internal static class SegmentHelpers
         }
 
         // The high bit of the count marks this value as backed by a plain array.
-        return new BufferCursor<T>((object)composed, index, count | int.MinValue);
+        return new BufferCursor<T>(composed, index, count | int.MinValue);
     }
 }
