@@ -37,7 +37,7 @@ public partial struct NativeSpan<T> : IIndexedBuffer<T> where T : unmanaged {
 		int length = destination.Length();
 		// The number of elements copied comes from the destination, so this span must hold at
 		// least that many.
-		MemoryUtil.CopyMemory((void*)destination.Start, (void*)Start, (long)(length * TypeInfo<T>.Size));
+		MemoryUtil.CopyMemory(destination.Start, Start, length * TypeInfo<T>.Size);
 		return length;
 	}
 	public PointerRange GetEnumerator() {
@@ -67,10 +67,10 @@ public partial struct NativeSpan<T> : IIndexedBuffer<T> where T : unmanaged {
 			do {
 				*words ^= pattern;
 				words++;
-			} while ((nuint)(nint)words < (nuint)(nint)wordsEnd);
+			} while (words < wordsEnd);
 		}
 		bytes = (byte*)words;
-		while ((nuint)(nint)bytes < (nuint)(nint)End) {
+		while (bytes < End) {
 			*bytes = (byte)(*bytes ^ value);
 			bytes++;
 		}
@@ -85,16 +85,16 @@ public partial struct NativeSpan<T> : IIndexedBuffer<T> where T : unmanaged {
 		byte* randomBytes;
 		uint* wordsEnd = (uint*)((nint)Start + (nint)((ByteLength() >> 2) * 4L));
 		words = (uint*)Start;
-		while ((nuint)(nint)words < (nuint)(nint)wordsEnd) {
+		while (words < wordsEnd) {
 			*words++ = random.NextRaw();
 		}
 		bytes = (byte*)words;
-		if ((nuint)(nint)bytes < (nuint)(nint)End) {
+		if (bytes < End) {
 			uint last = random.NextRaw();
 			randomBytes = (byte*)(&last);
 			do {
 				*bytes++ = *randomBytes++;
-			} while ((nuint)(nint)bytes < (nuint)(nint)End);
+			} while (bytes < End);
 		}
 	}
 	/// <summary>
@@ -115,7 +115,7 @@ public partial struct NativeSpan<T> : IIndexedBuffer<T> where T : unmanaged {
 		}
 		leftBytes = (byte*)left;
 		rightBytes = (byte*)right;
-		while ((nuint)(nint)leftBytes < (nuint)(nint)End) {
+		while (leftBytes < End) {
 			if (*leftBytes++ != *rightBytes++) {
 				return false;
 			}
@@ -158,12 +158,12 @@ public partial struct NativeSpan<T> : IIndexedBuffer<T> where T : unmanaged {
 		long byteLength = ByteLength();
 		// The destination must have room for the whole span, because its size is passed as this
 		// span's byte length.
-		System.Buffer.MemoryCopy((void*)Start, (void*)destination, byteLength, byteLength);
+		System.Buffer.MemoryCopy(Start, destination, byteLength, byteLength);
 	}
 	[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
 	public readonly unsafe void CopyFrom(NativeSpan<T> source) {
 		// Copies the smaller of the two byte lengths, so neither span is overrun.
-		MemoryUtil.CopyMemory((void*)Start, (void*)source.Start, MathHelpers.Min(ByteLength(), source.ByteLength()));
+		MemoryUtil.CopyMemory(Start, source.Start, MathHelpers.Min(ByteLength(), source.ByteLength()));
 	}
 	/// <summary>
 	/// Copies rows in order into the target in reverse row order. The row count is target length /
