@@ -74,9 +74,9 @@ internal static class SegmentHelpers
         }
     }
 
-    public static bool TryGetString(CacheValue<char> composed, out string text, out int index, out int count)
+    public static bool TryGetString(CacheValue<char> memory, out string text, out int index, out int count)
     {
-        if (composed.GetSource(out index, out count) is string value)
+        if (memory.GetSource(out index, out count) is string value)
         {
             text = value;
 
@@ -128,9 +128,9 @@ internal static class SegmentHelpers
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static BufferCursor<T> AsMemory<T>(T[] composed, int index, int count)
+    public static BufferCursor<T> AsMemory<T>(T[] array, int index, int count)
     {
-        if (composed == null)
+        if (array == null)
         {
             if (index != 0 || count != 0)
             {
@@ -142,19 +142,19 @@ internal static class SegmentHelpers
 
         // For reference types this rejects a covariant array, such as a string[] passed as
         // object[], since storing into it could throw.
-        if (default(T) == null && composed.GetType() != typeof(T[]))
+        if (default(T) == null && array.GetType() != typeof(T[]))
         {
             ThrowHelper.ThrowArrayTypeMismatch();
         }
 
         // The uint casts also catch negatives: index -1 becomes 4294967295, which is larger than
         // any Length.
-        if ((uint)index > (uint)composed.Length || (uint)count > (uint)(composed.Length - index))
+        if ((uint)index > (uint)array.Length || (uint)count > (uint)(array.Length - index))
         {
             ThrowHelper.ThrowArgumentOutOfRange();
         }
 
         // The high bit of the count marks this value as backed by a plain array.
-        return new BufferCursor<T>(composed, index, count | int.MinValue);
+        return new BufferCursor<T>(array, index, count | int.MinValue);
     }
 }
