@@ -179,7 +179,7 @@ public partial struct NativeSpan<T> : IIndexedBuffer<T> where T : unmanaged {
 		long sourceEnd = sourceAddress + lastRowOffset;
 		long targetAddress = (long)target.Start + lastRowOffset;
 		while (sourceAddress <= sourceEnd) {
-			System.Buffer.MemoryCopy((void*)(nuint)sourceAddress, (void*)(nuint)targetAddress, stride, stride);
+			System.Buffer.MemoryCopy((void*)sourceAddress, (void*)targetAddress, stride, stride);
 			sourceAddress += stride;
 			targetAddress -= stride;
 		}
