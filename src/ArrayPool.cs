@@ -32,10 +32,10 @@ internal sealed class ArrayPool<TTokenCreate> : ArrayPoolBase<TTokenCreate>
         
         // The hash code only tags this pool in diagnostic events and need not be unique.
         int poolId = this.GetId();
-        int maxBucketIndex = BitOps.yw(maxArrayLength);
+        int maxBucketIndex = BitOps.BucketIndexFor(maxArrayLength);
         ArrayPool<TTokenCreate>.Bucket[] bucketArray = new ArrayPool<TTokenCreate>.Bucket[maxBucketIndex + 1];
         for (int index = 0; index < bucketArray.Length; index++)
-            bucketArray[index] = new ArrayPool<TTokenCreate>.Bucket(BitOps.yx(index), arraysPerBucket, poolId);
+            bucketArray[index] = new ArrayPool<TTokenCreate>.Bucket(BitOps.BucketArrayLength(index), arraysPerBucket, poolId);
         
         this.buckets = bucketArray;
     }
@@ -55,7 +55,7 @@ internal sealed class ArrayPool<TTokenCreate> : ArrayPoolBase<TTokenCreate>
         ArrayPoolEventSource events = ArrayPoolEventSource.Instance;
         TTokenCreate[] buffer = null;
 
-        int bucketIndex = BitOps.yw(minimumLength);
+        int bucketIndex = BitOps.BucketIndexFor(minimumLength);
         // A request whose bucket index is past the last bucket is never pooled.
         if (bucketIndex < this.buckets.Length) {
             int index = bucketIndex;
@@ -109,7 +109,7 @@ internal sealed class ArrayPool<TTokenCreate> : ArrayPoolBase<TTokenCreate>
 
         // The bucket is chosen from the length alone. If the length differs from that bucket's
         // arrayLength, Bucket.Return throws.
-        int bucketIndex = BitOps.yw(array.Length);
+        int bucketIndex = BitOps.BucketIndexFor(array.Length);
         if (bucketIndex < this.buckets.Length)
         {
             // Clearing only happens for arrays that are about to be pooled.

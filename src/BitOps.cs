@@ -6,7 +6,7 @@ internal static class BitOps
     /// <summary>
     /// Index of the smallest bucket whose arrays hold length elements: 1..16 give 0, 17..32 give 1.
     /// </summary>
-    internal static int yw(int length)
+    internal static int BucketIndexFor(int length)
     {
         uint value = (uint)(length - 1) | 15u;
         int log2 = 0;
@@ -18,9 +18,9 @@ internal static class BitOps
     }
 
     /// <summary>
-    /// Array length of bucket index, the inverse of yw.
+    /// Array length of bucket index, the inverse of BucketIndexFor.
     /// </summary>
-    internal static int yx(int index)
+    internal static int BucketArrayLength(int index)
     {
         return 16 << index;
     }
