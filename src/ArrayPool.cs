@@ -5,10 +5,10 @@ using System.Threading;
 
 
 
-internal sealed class ArrayPool<TTokenCreate> : ArrayPoolBase<TTokenCreate>
+internal sealed class ArrayPool<T> : ArrayPoolBase<T>
 {
-    private static TTokenCreate[] emptyArray;
-    private readonly ArrayPool<TTokenCreate>.Bucket[] buckets;
+    private static T[] emptyArray;
+    private readonly ArrayPool<T>.Bucket[] buckets;
 
     // The shared pool keeps arrays of up to 1024 * 1024 elements, 50 of each length.
     private const int DefaultMaxArrayLength = 1024 * 1024;
@@ -33,9 +33,9 @@ internal sealed class ArrayPool<TTokenCreate> : ArrayPoolBase<TTokenCreate>
         // The hash code only tags this pool in diagnostic events and need not be unique.
         int poolId = this.GetId();
         int maxBucketIndex = BitOps.BucketIndexFor(maxArrayLength);
-        ArrayPool<TTokenCreate>.Bucket[] bucketArray = new ArrayPool<TTokenCreate>.Bucket[maxBucketIndex + 1];
+        ArrayPool<T>.Bucket[] bucketArray = new ArrayPool<T>.Bucket[maxBucketIndex + 1];
         for (int index = 0; index < bucketArray.Length; index++)
-            bucketArray[index] = new ArrayPool<TTokenCreate>.Bucket(BitOps.BucketArrayLength(index), arraysPerBucket, poolId);
+            bucketArray[index] = new ArrayPool<T>.Bucket(BitOps.BucketArrayLength(index), arraysPerBucket, poolId);
         
         this.buckets = bucketArray;
     }
@@ -45,15 +45,15 @@ internal sealed class ArrayPool<TTokenCreate> : ArrayPoolBase<TTokenCreate>
         return this.GetHashCode();
     }
 
-    public override TTokenCreate[] Rent(int minimumLength)
+    public override T[] Rent(int minimumLength)
     {
         if (minimumLength < 0) throw new ArgumentOutOfRangeException(StringResolver.ResolveString(-852702895));
         // All zero-length requests share one lazily created empty array, and Return ignores
         // zero-length arrays.
-        if (minimumLength == 0) return ArrayPool<TTokenCreate>.emptyArray ?? (ArrayPool<TTokenCreate>.emptyArray = new TTokenCreate[0]);
+        if (minimumLength == 0) return ArrayPool<T>.emptyArray ?? (ArrayPool<T>.emptyArray = new T[0]);
 
         ArrayPoolEventSource events = ArrayPoolEventSource.Instance;
-        TTokenCreate[] buffer = null;
+        T[] buffer = null;
 
         int bucketIndex = BitOps.BucketIndexFor(minimumLength);
         // A request whose bucket index is past the last bucket is never pooled.
@@ -79,13 +79,13 @@ internal sealed class ArrayPool<TTokenCreate> : ArrayPoolBase<TTokenCreate>
             // All banks which contain potentially enough buffers are busy.
             // Allocate a new one just and return it.
             // This buffer will be stored on return and shared with other threads to be used later.
-            buffer = new TTokenCreate[this.buckets[bucketIndex].arrayLength];
+            buffer = new T[this.buckets[bucketIndex].arrayLength];
         }
         else
         {
             // Allocate it without pooling for large buffers.
             // On the call to Return() it will be just abandoned because there are not bucket for it.
-            buffer = new TTokenCreate[minimumLength];
+            buffer = new T[minimumLength];
         }
 
         if (events.IsEnabled())
@@ -102,7 +102,7 @@ internal sealed class ArrayPool<TTokenCreate> : ArrayPoolBase<TTokenCreate>
         return buffer;
     }
 
-    public override void Return(TTokenCreate[] array, bool clearArray = false)
+    public override void Return(T[] array, bool clearArray = false)
     {
         if (array == null) throw new ArgumentNullException(StringResolver.ResolveString(-852702940));
         if (array.Length == 0) return; // If this is a request for the empty array, just return because all requests for the empty arrays are returned with the same pre-allocated object.
@@ -132,7 +132,7 @@ internal sealed class ArrayPool<TTokenCreate> : ArrayPoolBase<TTokenCreate>
     private sealed class Bucket
     {
         internal readonly int arrayLength;
-        private readonly TTokenCreate[][] buffers;
+        private readonly T[][] buffers;
         private readonly int poolId;
         private SpinLock spinLock;
         private int index;
@@ -141,7 +141,7 @@ internal sealed class ArrayPool<TTokenCreate> : ArrayPoolBase<TTokenCreate>
         {
             // SpinLock thread-owner tracking is enabled only while a debugger is attached.
             this.spinLock = new SpinLock(System.Diagnostics.Debugger.IsAttached);
-            this.buffers = new TTokenCreate[bufferCount][];
+            this.buffers = new T[bufferCount][];
             this.arrayLength = elementCount;
             this.poolId = poolId; // Identifies the owning pool in diagnostics.
         }
@@ -151,10 +151,10 @@ internal sealed class ArrayPool<TTokenCreate> : ArrayPoolBase<TTokenCreate>
             return this.GetHashCode();
         }
 
-        internal TTokenCreate[] Rent()
+        internal T[] Rent()
         {
-            TTokenCreate[] buffer;
-            TTokenCreate[][] bufferSlots = this.buffers;
+            T[] buffer;
+            T[][] bufferSlots = this.buffers;
             buffer = null;
             
             // A spin-lock is used because the lock period will be short.
@@ -181,7 +181,7 @@ internal sealed class ArrayPool<TTokenCreate> : ArrayPoolBase<TTokenCreate>
 
             // The allocation runs after the lock is released, which keeps the spin short.
             if (allocateBuffer) {
-                buffer = new TTokenCreate[arrayLength]; // Because no items were found for the moment and there is enough space under the array, we can create a new array.
+                buffer = new T[arrayLength]; // Because no items were found for the moment and there is enough space under the array, we can create a new array.
 
                 ArrayPoolEventSource events = ArrayPoolEventSource.Instance; 
                 if (events.IsEnabled()) events.LogBufferAllocated(
@@ -195,7 +195,7 @@ internal sealed class ArrayPool<TTokenCreate> : ArrayPoolBase<TTokenCreate>
             return buffer;
         }
 
-        internal void Return(TTokenCreate[] array)
+        internal void Return(T[] array)
         {
             if (array.Length != arrayLength) // Because buckets are split by count instead of bytes.
                 throw new ArgumentException(ResourceStrings3.GetDefaultMessage(), StringResolver.ResolveString(-852702864));
