@@ -2,15 +2,15 @@ using System.Diagnostics.Tracing;
 
 
 
-internal sealed class SegmentedTable<TokenCreate>
+internal sealed class SegmentedTable<T>
 {
-  private readonly TokenCreate[] items;
-  private readonly SegmentedTable<TokenCreate>.SegmentHeader header;
+  private readonly T[] items;
+  private readonly SegmentedTable<T>.SegmentHeader header;
   public SegmentHeader GetHeader()
   {
     return this.header;
   }
-  public TokenCreate[] GetItems()
+  public T[] GetItems()
   {
     return this.items;
   }
@@ -21,12 +21,12 @@ internal sealed class SegmentedTable<TokenCreate>
   /// </summary>
   public struct SegmentHeader
   {
-    private CacheValue<TokenCreate>[] segments;
-    public CacheValue<TokenCreate>[] GetSegments()
+    private CacheValue<T>[] segments;
+    public CacheValue<T>[] GetSegments()
     {
       return this.segments;
     }
-    public void SetSegments(CacheValue<TokenCreate>[] segments)
+    public void SetSegments(CacheValue<T>[] segments)
     {
       this.segments = segments;
     }
