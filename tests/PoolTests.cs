@@ -199,7 +199,7 @@ public class PoolTests
         Assert.Equal(new[] { 0x01020304, 5 }, Items(list));
     }
 
-    // Job 16: SortedKeySet and ListExtensions.CopyAndReset.
+    // Job 16: SortedKeySet and ListExtensions.DeepCopy.
     struct Key : IMergeable<Key>, IComparable<Key>
     {
         public int Value;
@@ -215,7 +215,7 @@ public class PoolTests
         Assert.Equal(new[] { 1, 2, 3 }, set.ToArray<int>());
         var keys = new SortedKeySet<Key>();
         keys.AddRange(new[] { new Key { Value = 2 }, new Key { Value = 1 } });
-        Assert.Equal(new[] { 10, 20 }, ListExtensions.CopyAndReset(keys).Select((Key k) => k.Value));
+        Assert.Equal(new[] { 10, 20 }, ListExtensions.DeepCopy(keys).Select((Key k) => k.Value));
         var other = new SortedKeySet<int> { 9 };
         set.Consume(other);
         Assert.Equal(new[] { 9 }, set.ToArray<int>());

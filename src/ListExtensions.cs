@@ -1,6 +1,6 @@
 public static class ListExtensions
 {
-    public static SortedKeySet<Ty> CopyAndReset<Ty>(SortedKeySet<Ty> source) where Ty : IMergeable<Ty>
+    public static SortedKeySet<Ty> DeepCopy<Ty>(SortedKeySet<Ty> source) where Ty : IMergeable<Ty>
     {
         var list = new SortedKeySet<Ty>();
         foreach (var item in source) {
