@@ -96,7 +96,7 @@ public sealed partial class ResizableList<T> : Buffers, IIndexedBuffer<T>, IMerg
 	/// An index at or past the end grows the list to index + 1 before the store. Slots between the
 	/// old end and the index are cleared so they hold default values.
 	/// </summary>
-	public void Insert(int index, T item)
+	public void SetAtGrowing(int index, T item)
 	{
 		int length = _segment.Length;
 		if (index >= length)
@@ -118,7 +118,7 @@ public sealed partial class ResizableList<T> : Buffers, IIndexedBuffer<T>, IMerg
 		_segment.SetAt(index, item);
 	}
 
-	public T RemoveAtReturn(int index)
+	public T GetAtGrowing(int index)
 	{
 		int length = _segment.Length;
 		if (index >= length)

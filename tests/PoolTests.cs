@@ -89,7 +89,7 @@ public class PoolTests
         Assert.Equal(new[] { 1, 9, 2, 3, 4 }, Items(list));
         list.RemoveAt(2);
         Assert.Equal(new[] { 1, 9, 3, 4 }, Items(list));
-        list.Insert(6, 7);
+        list.SetAtGrowing(6, 7);
         Assert.Equal(new[] { 1, 9, 3, 4, 0, 0, 7 }, Items(list));
     }
 
@@ -102,9 +102,9 @@ public class PoolTests
         list.RemoveAt(3);
         Assert.Equal(new[] { 2, 3, 4 }, Items(list));
         list.InsertAt(1, 8);
-        list.Insert(0, 6);
+        list.SetAtGrowing(0, 6);
         Assert.Equal(new[] { 6, 8, 3, 4 }, Items(list));
-        list.Insert(5, 1);
+        list.SetAtGrowing(5, 1);
         Assert.Equal(new[] { 6, 8, 3, 4, 0, 1 }, Items(list));
     }
 
