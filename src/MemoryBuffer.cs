@@ -58,7 +58,7 @@ public partial struct MemoryBuffer<T0>: IIndexedBuffer<T0>, IDataHolder<TypedBuf
       return new MemoryBuffer<T0>(offset, buffer, end);
    }
 
-   public int GetCount() {
+   public int GetCapacity() {
       if (buffer == null) {
          return 0;
       }

@@ -59,7 +59,7 @@ public sealed partial class PooledList<T> : IIndexedBuffer<T>, IDisposable where
             return;
         }
 
-        var count = Buffer.GetCount();
+        var count = Buffer.GetCapacity();
         if (capacity > count)
         {
             var length = Length();
