@@ -4,7 +4,7 @@ using System;
 
 internal abstract class SlotCache<T> : IDisposable
 {
-    public abstract IResultProvider<T> GetSlot(int index);
+    public abstract IResultProvider<T> GetSlot(int size);
     public abstract int SlotCount();
     protected abstract void Release(bool disposing);
     
