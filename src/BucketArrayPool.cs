@@ -50,12 +50,12 @@ public static class BucketArrayPool<T>
         // Give the remaining pools doubling capacities, from the lowest kept one down
         for (var index = low; index >= 0; )
         {
-            var hl = pools[index];
-            lock (hl)
+            var pool = pools[index];
+            lock (pool)
             {
                 // Caps double downward: with low 1, pool 1 keeps one array and pool 0 keeps two.
                 poolMax[index--] = size;
-                hl.TruncateTo(size);
+                pool.TruncateTo(size);
             }
             size <<= 1;
         }
