@@ -10,7 +10,7 @@ public class PoolTests
 
     static int[] Items(PooledList<int> list) => Enumerable.Range(0, list.Length()).Select(list.GetAt).ToArray();
 
-    // Job 1: shared array pool with size buckets.
+    // Shared array pool with size buckets.
     [Fact]
     public void ArrayPoolRentsFromSizeBuckets()
     {
@@ -48,7 +48,7 @@ public class PoolTests
         Assert.Equal(0, pool.Rent(16)[0]);
     }
 
-    // Job 2: static pool BucketArrayPool.
+    // Static pool BucketArrayPool.
     [Fact]
     public void BucketArrayPoolRentsExactLengthAndClearsOnReturn()
     {
@@ -61,7 +61,7 @@ public class PoolTests
         Assert.Equal(new int[5], rented);
     }
 
-    // Job 3: memory owners SlotCache / PooledBufferManager.
+    // Memory owners SlotCache / PooledBufferManager.
     [Fact]
     public void SlotCacheHandsOutPooledBuffers()
     {
@@ -80,7 +80,7 @@ public class PoolTests
         Assert.Equal(16, SlotCache<int>.Instance().GetSlot(5).GetResults().Length());
     }
 
-    // Job 4: ResizableList.
+    // ResizableList.
     [Fact]
     public void ResizableListInsertsRemovesAndPads()
     {
@@ -125,7 +125,7 @@ public class PoolTests
         Assert.Equal(new[] { 1, 2 }, Items(copy));
     }
 
-    // Job 6: BufferWriter over a Segment.
+    // BufferWriter over a Segment.
     [Fact]
     public void BufferWriterReadsLittleEndianThenPopsThenThrows()
     {
@@ -158,7 +158,7 @@ public class PoolTests
         Assert.Equal(3, region.Length);
     }
 
-    // Job 7: PooledList / MemoryBuffer over ByteBuffer / TypedBuffer.
+    // PooledList / MemoryBuffer over ByteBuffer / TypedBuffer.
     [Fact]
     public void PooledListAppendsAndGrows()
     {
@@ -199,7 +199,7 @@ public class PoolTests
         Assert.Equal(new[] { 0x01020304, 5 }, Items(list));
     }
 
-    // Job 16: SortedKeySet and ListExtensions.DeepCopy.
+    // SortedKeySet and ListExtensions.DeepCopy.
     struct Key : IMergeable<Key>, IComparable<Key>
     {
         public int Value;
@@ -221,7 +221,7 @@ public class PoolTests
         Assert.Equal(new[] { 9 }, set.ToArray<int>());
     }
 
-    // Job 17: nearest entries, segment helpers and range search.
+    // Nearest entries, segment helpers and range search.
     struct Ranked : IRanker<int>
     {
         public int Value;
