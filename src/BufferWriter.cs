@@ -35,7 +35,7 @@ public sealed class BufferWriter<T> where T : unmanaged {
 		Segment<T> target = Take<Ex>(length);
 		fixed (T* pointer = &target.GetRef())
 
-			Buffer.MemoryCopy((T*)source.Start, pointer, long.MaxValue, (long)(length * TypeInfo<T>.TypeId));
+			Buffer.MemoryCopy(source.Start, pointer, long.MaxValue, length * TypeInfo<T>.TypeId);
 	}
 
 	public void Advance(int count) {

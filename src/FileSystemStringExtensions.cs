@@ -32,7 +32,7 @@ public static partial class FileSystemStringExtensions {
     // With a null buffer and zero length, the call returns the size in characters needed,
     // terminator included. The second call fills the buffer. A path that does not exist yields an
     // empty result and an IOException.
-    uint length = FileSystemStringExtensions.GetShortPathName(path, (StringBuilder) null, 0U);
+    uint length = FileSystemStringExtensions.GetShortPathName(path, null, 0U);
     StringBuilder builder = new StringBuilder((int) length);
     FileSystemStringExtensions.GetShortPathName(path, builder, length);
     if (builder.Length <= 0)
