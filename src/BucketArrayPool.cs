@@ -12,8 +12,7 @@ public static class BucketArrayPool<T>
 
     public static T[] Rent(int capacity)
     {
-        var target = capacity; // target, for debugging
-        return new T[target];
+        return new T[capacity];
     }
 
     #region Default method. May clear.

@@ -96,8 +96,7 @@ public sealed class BufferWriter<T> where T : unmanaged {
 		// Peek checks the count first, so a failing request leaves WrittenCount unchanged.
 		Segment<T> segment = Peek<Ex>(count);
 
-		int written = WrittenCount + count;
-		WrittenCount = written;
+		WrittenCount += count;
 		return segment;
 	}
 
@@ -120,10 +119,9 @@ public sealed class BufferWriter<T> where T : unmanaged {
 		// Reads at the written count, then moves past it; throws E once no element remains.
 		if (WrittenCount >= Segments.Length)
 			throw new E();
-		ResizableList<T> list = Segments;
 		int index = WrittenCount;
 		WrittenCount = index + 1;
-		return list.GetAt(index);
+		return Segments.GetAt(index);
 	}
 
 	public Segment<T> Slice<Ex>(int count) where Ex : Exception, new() {

@@ -19,8 +19,7 @@ public sealed partial class PooledList<T> : IIndexedBuffer<T>, IDisposable where
 
     public static PooledList<T> Create(int capacity)
     {
-        PooledList<T> list = new PooledList<T>(MemoryBuffer<T>.Create(capacity));
-        return list;
+        return new PooledList<T>(MemoryBuffer<T>.Create(capacity));
     }
 
     /// <summary>

@@ -7,10 +7,9 @@ public static class UriFactory
 	{
 		_ = Application.Current;
 		string text = StringResolver.ResolveString(-852704937);
-		string text2 = path;
 		// The resolved prefix is always prepended to path; RelativeOrAbsolute lets the joined
 		// string parse as either kind.
-		return new Uri(text + text2, UriKind.RelativeOrAbsolute);
+		return new Uri(text + path, UriKind.RelativeOrAbsolute);
 	}
 
 	public static Uri ToRelativeUri(string path)
