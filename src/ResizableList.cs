@@ -63,10 +63,9 @@ public sealed partial class ResizableList<T> : Buffers, IIndexedBuffer<T>, IMerg
 	public void Add(T item)
 	{
 		EnsureCapacity(Length + 1);
-		T[] items = _segment.Items;
 		int index = _segment.End;
 		_segment.End = index + 1;
-		items[index] = item;
+		_segment.Items[index] = item;
 	}
 
 	/// <summary>
@@ -214,9 +213,8 @@ public sealed partial class ResizableList<T> : Buffers, IIndexedBuffer<T>, IMerg
 		int position = _segment.Offset + index;
 		int next = position + 1;
 		Array.Copy(_segment.Items, next, _segment.Items, position, _segment.End - next);
-		T[] items = _segment.Items;
 		_segment.End--;
-		items[_segment.End] = default(T);
+		_segment.Items[_segment.End] = default(T);
 	}
 
 	/// <summary>
@@ -225,18 +223,16 @@ public sealed partial class ResizableList<T> : Buffers, IIndexedBuffer<T>, IMerg
 	/// </summary>
 	public void RemoveFirst()
 	{
-		T[] items = _segment.Items;
 		int index = _segment.Offset;
 		_segment.Offset = index + 1;
-		items[index] = default(T);
+		_segment.Items[index] = default(T);
 	}
 
 	public void RemoveLast()
 	{
-		T[] items = _segment.Items;
 		int index = _segment.End - 1;
 		_segment.End = index;
-		items[index] = default(T);
+		_segment.Items[index] = default(T);
 	}
 
 	public T GetAt(int index)
