@@ -130,7 +130,7 @@ public sealed partial class PooledList<T> : IIndexedBuffer<T>, IDisposable where
         Buffer.end = Buffer.offset + data.Length;
     }
 
-    public void Attach(MemoryBuffer<T> source, bool disposeOld)
+    public void CopyFrom(MemoryBuffer<T> source, bool disposeOld)
     {
         using (var pinned = new PinnedHolder<TypedBuffer<T>>(source))
         {

@@ -195,7 +195,7 @@ public class PoolTests
         Assert.Equal(new byte[] { 4, 3, 2, 1, 5, 0, 0, 0 }, copy.Data);
         Assert.Null(MemoryBuffer<int>.Create(4).Merge(null).Data);
         var list = PooledList<int>.Create(1);
-        list.Attach(buffer, true);
+        list.CopyFrom(buffer, true);
         Assert.Equal(new[] { 0x01020304, 5 }, Items(list));
     }
 
