@@ -19,8 +19,7 @@ public sealed partial class PooledList<T> : IIndexedBuffer<T>, IDisposable where
 
     public static PooledList<T> Create(int capacity)
     {
-        PooledList<T> list = new PooledList<T>(MemoryBuffer<T>.Create(capacity));
-        return list;
+        return new PooledList<T>(MemoryBuffer<T>.Create(capacity));
     }
 
     /// <summary>
@@ -59,7 +58,7 @@ public sealed partial class PooledList<T> : IIndexedBuffer<T>, IDisposable where
             return;
         }
 
-        var count = Buffer.GetCount();
+        var count = Buffer.GetCapacity();
         if (capacity > count)
         {
             var length = Length();
@@ -131,7 +130,7 @@ public sealed partial class PooledList<T> : IIndexedBuffer<T>, IDisposable where
         Buffer.end = Buffer.offset + data.Length;
     }
 
-    public void Attach(MemoryBuffer<T> source, bool disposeOld)
+    public void CopyFrom(MemoryBuffer<T> source, bool disposeOld)
     {
         using (var pinned = new PinnedHolder<TypedBuffer<T>>(source))
         {

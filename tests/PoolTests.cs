@@ -10,7 +10,7 @@ public class PoolTests
 
     static int[] Items(PooledList<int> list) => Enumerable.Range(0, list.Length()).Select(list.GetAt).ToArray();
 
-    // Job 1: shared array pool with size buckets.
+    // Shared array pool with size buckets.
     [Fact]
     public void ArrayPoolRentsFromSizeBuckets()
     {
@@ -48,7 +48,7 @@ public class PoolTests
         Assert.Equal(0, pool.Rent(16)[0]);
     }
 
-    // Job 2: static pool BucketArrayPool.
+    // Static pool BucketArrayPool.
     [Fact]
     public void BucketArrayPoolRentsExactLengthAndClearsOnReturn()
     {
@@ -61,7 +61,7 @@ public class PoolTests
         Assert.Equal(new int[5], rented);
     }
 
-    // Job 3: memory owners SlotCache / PooledBufferManager.
+    // Memory owners SlotCache / PooledBufferManager.
     [Fact]
     public void SlotCacheHandsOutPooledBuffers()
     {
@@ -80,7 +80,7 @@ public class PoolTests
         Assert.Equal(16, SlotCache<int>.Instance().GetSlot(5).GetResults().Length());
     }
 
-    // Job 4: ResizableList.
+    // ResizableList.
     [Fact]
     public void ResizableListInsertsRemovesAndPads()
     {
@@ -89,7 +89,7 @@ public class PoolTests
         Assert.Equal(new[] { 1, 9, 2, 3, 4 }, Items(list));
         list.RemoveAt(2);
         Assert.Equal(new[] { 1, 9, 3, 4 }, Items(list));
-        list.Insert(6, 7);
+        list.SetAtGrowing(6, 7);
         Assert.Equal(new[] { 1, 9, 3, 4, 0, 0, 7 }, Items(list));
     }
 
@@ -102,9 +102,9 @@ public class PoolTests
         list.RemoveAt(3);
         Assert.Equal(new[] { 2, 3, 4 }, Items(list));
         list.InsertAt(1, 8);
-        list.Insert(0, 6);
+        list.SetAtGrowing(0, 6);
         Assert.Equal(new[] { 6, 8, 3, 4 }, Items(list));
-        list.Insert(5, 1);
+        list.SetAtGrowing(5, 1);
         Assert.Equal(new[] { 6, 8, 3, 4, 0, 1 }, Items(list));
     }
 
@@ -125,7 +125,7 @@ public class PoolTests
         Assert.Equal(new[] { 1, 2 }, Items(copy));
     }
 
-    // Job 6: BufferWriter over a Segment.
+    // BufferWriter over a Segment.
     [Fact]
     public void BufferWriterReadsLittleEndianThenPopsThenThrows()
     {
@@ -158,7 +158,7 @@ public class PoolTests
         Assert.Equal(3, region.Length);
     }
 
-    // Job 7: PooledList / MemoryBuffer over ByteBuffer / TypedBuffer.
+    // PooledList / MemoryBuffer over ByteBuffer / TypedBuffer.
     [Fact]
     public void PooledListAppendsAndGrows()
     {
@@ -195,11 +195,11 @@ public class PoolTests
         Assert.Equal(new byte[] { 4, 3, 2, 1, 5, 0, 0, 0 }, copy.Data);
         Assert.Null(MemoryBuffer<int>.Create(4).Merge(null).Data);
         var list = PooledList<int>.Create(1);
-        list.Attach(buffer, true);
+        list.CopyFrom(buffer, true);
         Assert.Equal(new[] { 0x01020304, 5 }, Items(list));
     }
 
-    // Job 16: SortedKeySet and ListExtensions.CopyAndReset.
+    // SortedKeySet and ListExtensions.DeepCopy.
     struct Key : IMergeable<Key>, IComparable<Key>
     {
         public int Value;
@@ -215,13 +215,13 @@ public class PoolTests
         Assert.Equal(new[] { 1, 2, 3 }, set.ToArray<int>());
         var keys = new SortedKeySet<Key>();
         keys.AddRange(new[] { new Key { Value = 2 }, new Key { Value = 1 } });
-        Assert.Equal(new[] { 10, 20 }, ListExtensions.CopyAndReset(keys).Select((Key k) => k.Value));
+        Assert.Equal(new[] { 10, 20 }, ListExtensions.DeepCopy(keys).Select((Key k) => k.Value));
         var other = new SortedKeySet<int> { 9 };
         set.Consume(other);
         Assert.Equal(new[] { 9 }, set.ToArray<int>());
     }
 
-    // Job 17: nearest entries, segment helpers and range search.
+    // Nearest entries, segment helpers and range search.
     struct Ranked : IRanker<int>
     {
         public int Value;
