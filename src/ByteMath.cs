@@ -9,7 +9,7 @@ internal static class NumberParsing
     /// Parses the leading decimal digits ('D' format) of text into value; false when there is no
     /// digit or the value passes uint.MaxValue.
     /// </summary>
-    public static bool ckm(SpanView<byte> text, out uint value, out int consumed, char format)
+    public static bool TryParse(SpanView<byte> text, out uint value, out int consumed, char format)
     {
         ulong result = 0;
         int index = 0;
@@ -32,12 +32,12 @@ internal static class NumberParsing
 /// <summary>
 /// Fields of an IEEE double.
 /// </summary>
-internal static class iy
+internal static class DoubleFields
 {
     /// <summary>
     /// The 11 biased exponent bits.
     /// </summary>
-    public static uint bke(double value)
+    public static uint GetBiasedExponent(double value)
     {
         return (uint)(BitConverter.DoubleToInt64Bits(value) >> 52) & 0x7FFu;
     }
@@ -45,7 +45,7 @@ internal static class iy
     /// <summary>
     /// The 52 mantissa bits.
     /// </summary>
-    public static ulong dcf(double value)
+    public static ulong GetMantissa(double value)
     {
         return (ulong)BitConverter.DoubleToInt64Bits(value) & 0xFFFFFFFFFFFFFul;
     }
@@ -56,7 +56,7 @@ public static class ByteMath
     /// <summary>
     /// The byte as an int, unchanged, for the byte-order swap that assembles it.
     /// </summary>
-    public static int cne(byte value)
+    public static int ToInt32(byte value)
     {
         return value;
     }

@@ -71,8 +71,8 @@ internal static partial class NumberConverter
     internal static bool TryGetDouble(ref InlineBuffer number, out double result)
     {
         double value = NumberToDouble(ref number);
-        uint exponent = iy.bke(value);
-        ulong mantissa = iy.dcf(value);
+        uint exponent = DoubleFields.GetBiasedExponent(value);
+        ulong mantissa = DoubleFields.GetMantissa(value);
 
         if (exponent == 0x7FFu)
         {
@@ -94,7 +94,7 @@ internal static partial class NumberConverter
         int start = 0;
         int length = count;
 
-        NumberParsing.ckm(digits.Slice(start, length), out uint value, out int consumed, 'D');
+        NumberParsing.TryParse(digits.Slice(start, length), out uint value, out int consumed, 'D');
 
         return value;
     }
@@ -340,16 +340,16 @@ public static partial class UIntCodec
     {
         uint bits = value;
 
-        return (uint)((ByteMath.cne(
+        return (uint)((ByteMath.ToInt32(
                                    (byte)(bits >> 24)
                                   ) & 0xff) +
-                                  ((ByteMath.cne(
+                                  ((ByteMath.ToInt32(
                                              (byte)(bits << 8 >> 24)
                                             ) & 0xff) << 8) +
-                                  ((ByteMath.cne(
+                                  ((ByteMath.ToInt32(
                                              (byte)(bits << 16 >> 24)
                                             ) & 0xff) << 16) +
-                                  ((ByteMath.cne(
+                                  ((ByteMath.ToInt32(
                                              (byte)(bits << 24 >> 24)
                                             ) & 0xff) << 24));
     }
