@@ -115,25 +115,25 @@ static partial class NumberFormat
         outputBuffer[position] = (byte)(value + 48);
         }
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static ulong DivideWithRemainder64(ulong x, ulong y, out ulong reminder)
+    public static ulong DivideWithRemainder64(ulong x, ulong y, out ulong remainder)
         {
         // Multiply-subtract gives the remainder without a second division. y of zero throws
         // DivideByZeroException.
         ulong quotient = x / y;
-        reminder = x - (quotient * y);
+        remainder = x - (quotient * y);
         return quotient;
         }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static uint DivideWithRemainder32(uint x, uint y, out uint reminder)
+    public static uint DivideWithRemainder32(uint x, uint y, out uint remainder)
         {
         uint quotient = x / y;
-        reminder = x - (quotient * y);
+        remainder = x - (quotient * y);
         return quotient;
         }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static int StripTrailingDecimalZeros(uint value, out uint reminder)
+    public static int StripTrailingDecimalZeros(uint value, out uint stripped)
         {
         int count = 0;
         if(value != 0)
@@ -149,7 +149,7 @@ static partial class NumberFormat
                 break;
                 }
 
-        reminder = value;
+        stripped = value;
         return count;
         }
 
@@ -334,38 +334,38 @@ public static class RectExtensions
 
 internal unsafe struct NativePointer
     {
-    private readonly void* cycles;
+    private readonly void* value;
 
     private NativePointer(uint value)
         {
-        cycles = (void*)(nuint)value;
+        this.value = (void*)(nuint)value;
         }
 
     private NativePointer(ulong value)
         {
-        cycles = (void*)(nuint)value;
+        this.value = (void*)(nuint)value;
         }
 
-    public static implicit operator NativePointer(uint cycles)
+    public static implicit operator NativePointer(uint value)
         {
-        return new NativePointer(cycles);
+        return new NativePointer(value);
         }
 
-    public static implicit operator nint(NativePointer cyc)
+    public static implicit operator nint(NativePointer pointer)
         {
-        return (IntPtr)cyc.cycles;
+        return (IntPtr)pointer.value;
         }
 
-    public static explicit operator NativePointer(int cyc)
+    public static explicit operator NativePointer(int value)
         {
         // A negative int is reinterpreted, so -1 becomes 0xFFFFFFFF and is zero-extended in a
         // 64-bit process.
-        return new NativePointer((uint)cyc);
+        return new NativePointer((uint)value);
         }
 
-    public static explicit operator void*(NativePointer cyc)
+    public static explicit operator void*(NativePointer pointer)
         {
-        return cyc.cycles;
+        return pointer.value;
         }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -373,9 +373,9 @@ internal unsafe struct NativePointer
         {
         // In a 32-bit process the product wraps at 2^32; otherwise it wraps at 2^64.
         if(sizeof(nint) == 4)
-            return new NativePointer((uint)i.cycles * (uint)j.cycles);
+            return new NativePointer((uint)i.value * (uint)j.value);
 
-        ulong value = (ulong)i.cycles * (ulong)j.cycles;
+        ulong value = (ulong)i.value * (ulong)j.value;
         return new NativePointer(value);
         }
     }                                                  // struct NativePointer
