@@ -128,7 +128,7 @@ public partial struct BigFloat
 			Polarity = Sign.Positive;
 			// The extra 32 moves the 32-bit value to the top of the mantissa. Example: 5 gives
 			// shift 61 and exponent -61.
-			int shift = 32 + BigFloat.BitLength(value);
+			int shift = 32 + BigFloat.LeadingZeroCount(value);
 			mantissa = (ulong)value << shift;
 			exponent = (short)(-shift);
 		}
@@ -146,7 +146,7 @@ public partial struct BigFloat
 		else
 		{
 			Polarity = Sign.Positive;
-			int shift = BigFloat.BitLength(value);
+			int shift = BigFloat.LeadingZeroCount(value);
 			mantissa = value << shift;
 			exponent = (short)(-shift);
 		}
@@ -217,7 +217,7 @@ public partial struct BigFloat
 			Polarity = Sign.Positive;
 			magnitude = (uint)value;
 		}
-		int shift = 32 + BigFloat.BitLength(magnitude);
+		int shift = 32 + BigFloat.LeadingZeroCount(magnitude);
 		mantissa = (ulong)magnitude << shift;
 		exponent = (short)(-shift);
 	}
@@ -243,7 +243,7 @@ public partial struct BigFloat
 			Polarity = Sign.Positive;
 			magnitude = (ulong)value;
 		}
-		int shift = BigFloat.BitLength(magnitude);
+		int shift = BigFloat.LeadingZeroCount(magnitude);
 		mantissa = magnitude << shift;
 		exponent = (short)(-shift);
 	}
@@ -713,7 +713,7 @@ public partial struct BigFloat
 		mantissa /= divisor.mantissa >> 32;
 		Polarity = (BigFloat.Sign)((sbyte)Polarity * (sbyte)divisor.Polarity);
 		// The quotient's high word is 0 or 1, so the shift is 32 or 31, which restores bit 63.
-		int shift = BigFloat.BitLength((uint)(mantissa >> 32));
+		int shift = BigFloat.LeadingZeroCount((uint)(mantissa >> 32));
 		mantissa <<= shift;
 		exponent = checked((short)(exponent - (short)shift));
 	}
@@ -728,7 +728,7 @@ public partial struct BigFloat
 	private void Normalize()
 	{
 		// A zero mantissa only sets Polarity to Zero and leaves mantissa and exponent as they are.
-		int shift = BigFloat.BitLength(mantissa);
+		int shift = BigFloat.LeadingZeroCount(mantissa);
 		if (shift >= 64)
 		{
 			Polarity = Sign.Zero;
@@ -920,7 +920,7 @@ public partial struct BigFloat
 	}
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
-	public static int BitLength(ulong value)
+	public static int LeadingZeroCount(ulong value)
 	{
 		// Zero returns 64 so that Normalize can recognise a mantissa that has vanished.
 		if (value == 0)
@@ -940,7 +940,7 @@ public partial struct BigFloat
 	}
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
-	public static int BitLength(uint value)
+	public static int LeadingZeroCount(uint value)
 	{
 		if (value == 0)
 		{

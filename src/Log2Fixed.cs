@@ -19,7 +19,7 @@ public struct Log2Fixed
 		long zSquared;
 		int shift;
 		int mantissa = 0;
-		shift = 15 - BigFloat.BitLength((uint)value);
+		shift = 15 - BigFloat.LeadingZeroCount((uint)value);
 		if (shift >= 0) {
 			shift++;
 			mantissa = value >> shift;
