@@ -72,7 +72,7 @@ public static class ByteMath
 
 /// <summary>
 /// Decimal digits of a number as ASCII bytes ending in 0, with the count of digits before the
-/// decimal point (Count) and the sign (HasValue is set for a negative number).
+/// decimal point (Count) and the sign (IsNegative).
 /// </summary>
 internal struct InlineBuffer
 {
@@ -80,13 +80,13 @@ internal struct InlineBuffer
 
     public int Count;
 
-    public bool HasValue;
+    public bool IsNegative;
 
     public InlineBuffer(byte[] digits, int count, bool negative)
     {
         this.digits = digits;
         Count = count;
-        HasValue = negative;
+        IsNegative = negative;
     }
 
     public ArraySpan<byte> AsBuffer()

@@ -63,7 +63,7 @@ internal static partial class NumberConverter
         }
         if (index == 0) {
             number.Count = 0;
-            number.HasValue = false;
+            number.IsNegative = false;
         }
         digits[index] = 0;
     }
@@ -165,7 +165,7 @@ internal static partial class NumberConverter
         if (absoluteScale >= 352)
         {
             ulong bits = scale > 0 ? 0x7FF0000000000000UL : 0UL;
-            if (number.HasValue)
+            if (number.IsNegative)
             {
                 bits |= 0x8000000000000000UL;
             }
@@ -269,7 +269,7 @@ internal static partial class NumberConverter
         }
 
         /*sign*/
-        if (number.HasValue)
+        if (number.IsNegative)
         {
             value |= 0x8000000000000000UL;
         }
