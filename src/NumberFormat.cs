@@ -25,7 +25,7 @@ static partial class NumberFormat
         }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static void WriteHeaderBytes(byte num, ArraySpan<byte> outputBuffer, int position, HeaderFlags flags)
+    public static void WriteHexDigits(byte num, ArraySpan<byte> outputBuffer, int position, HeaderFlags flags)
         {
         uint packed = ((num & 0xF0u) << 4) + (num & 0x0Fu) - 35209u;
         uint mask = ((((uint)-(int)packed) & 0x00007070) >> 4) + packed + 0x0000B9B9 | (uint)flags;

@@ -27,7 +27,7 @@ public readonly struct CharCursor
 }
 
 /// <summary>
-/// Case of the hex digits NumberFormat.WriteHeaderBytes writes: Lower sets the ASCII lower-case
+/// Case of the hex digits NumberFormat.WriteHexDigits writes: Lower sets the ASCII lower-case
 /// bit of both letters.
 /// </summary>
 public enum HeaderFlags : uint

@@ -96,8 +96,8 @@ public class NumberTests
         NumberFormat.WriteUInt64DigitsWithSeparators(1234567, grouped);
         Assert.Equal("1,234,567", Encoding.ASCII.GetString(grouped));
         byte[] hex = new byte[4];
-        NumberFormat.WriteHeaderBytes(0x3F, hex, 0, HeaderFlags.Lower);
-        NumberFormat.WriteHeaderBytes(0xA5, hex, 2, HeaderFlags.Upper);
+        NumberFormat.WriteHexDigits(0x3F, hex, 0, HeaderFlags.Lower);
+        NumberFormat.WriteHexDigits(0xA5, hex, 2, HeaderFlags.Upper);
         Assert.Equal("3fA5", Encoding.ASCII.GetString(hex));
         Assert.Equal(2, new AggregateException(new Exception(), new Exception()).GetInnerExceptions().Count);
         Assert.Equal((nint)15, (nint)((NativePointer)3u * 5u));
