@@ -4,34 +4,34 @@ using System.Runtime.CompilerServices;
 internal static class WideIntegerMath
 {
 	/// <summary>
-	/// Divides the 64-bit value lower:divider by one billion, leaving the quotient in divider and
-	/// returning the remainder; lower must stay below one billion or the quotient overflows uint.
+	/// Divides the 64-bit value high:low by one billion, leaving the quotient in low and
+	/// returning the remainder; high must stay below one billion or the quotient overflows uint.
 	/// </summary>
-	private static uint DivideByBillion(uint lower, ref uint divider)
+	private static uint DivideByBillion(uint high, ref uint low)
 	{
-		ulong num = (ulong)lower << 32 | (ulong)divider;
-		divider = (uint)(num / 1000000000UL);
+		ulong num = (ulong)high << 32 | low;
+		low = (uint)(num / 1000000000UL);
 		return (uint)(num % 1000000000UL);
 	}
 
 	/// <summary>
-	/// Long division from the high word down, each remainder feeding the next word; time keeps the
+	/// Long division from the high word down, each remainder feeding the next word; value keeps the
 	/// quotient and the result is the value modulo one billion.
 	/// </summary>
-	internal static uint ExtractDigit(ref Wide128 time)
+	internal static uint ExtractNineDigits(ref Wide128 value)
 	{
-		uint lower = WideIntegerMath.DivideByBillion(0U, ref time.wordHigh);
-		uint lower2 = WideIntegerMath.DivideByBillion(lower, ref time.wordMid);
-		return WideIntegerMath.DivideByBillion(lower2, ref time.wordLow);
+		uint highRemainder = WideIntegerMath.DivideByBillion(0U, ref value.wordHigh);
+		uint midRemainder = WideIntegerMath.DivideByBillion(highRemainder, ref value.wordMid);
+		return WideIntegerMath.DivideByBillion(midRemainder, ref value.wordLow);
 	}
 
-	internal static void AddToValue(ref Wide128 time, uint millisecond)
+	internal static void AddToValue(ref Wide128 value, uint addend)
 	{
-		if (WideIntegerMath.AddWithCarry(ref time.wordLow, millisecond))
+		if (WideIntegerMath.AddWithCarry(ref value.wordLow, addend))
 		{
-			if (WideIntegerMath.AddWithCarry(ref time.wordMid, 1U))
+			if (WideIntegerMath.AddWithCarry(ref value.wordMid, 1U))
 			{
-				WideIntegerMath.AddWithCarry(ref time.wordHigh, 1U);
+				WideIntegerMath.AddWithCarry(ref value.wordHigh, 1U);
 			}
 		}
 	}
@@ -48,23 +48,23 @@ internal static class WideIntegerMath
 	/// <summary>
 	/// Computes (x * 4 + x) * 2; bits shifted or carried past wordHigh are lost.
 	/// </summary>
-	internal static void MultiplyByTen(ref Wide128 time)
+	internal static void MultiplyByTen(ref Wide128 value)
 	{
-		Wide128 right = time;
-		WideIntegerMath.ShiftLeftOne(ref time);
-		WideIntegerMath.ShiftLeftOne(ref time);
-		WideIntegerMath.AddWide(ref time, right);
-		WideIntegerMath.ShiftLeftOne(ref time);
+		Wide128 right = value;
+		WideIntegerMath.ShiftLeftOne(ref value);
+		WideIntegerMath.ShiftLeftOne(ref value);
+		WideIntegerMath.AddWide(ref value, right);
+		WideIntegerMath.ShiftLeftOne(ref value);
 	}
 
-	private static void ShiftLeftOne(ref Wide128 time)
+	private static void ShiftLeftOne(ref Wide128 value)
 	{
 		// Top bits are read before shifting so they can move into the next word.
-		uint num = ((time.wordLow & 2147483648U) != 0U) ? 1U : 0U;
-		uint num2 = ((time.wordMid & 2147483648U) != 0U) ? 1U : 0U;
-		time.wordLow <<= 1;
-		time.wordMid = (time.wordMid << 1 | num);
-		time.wordHigh = (time.wordHigh << 1 | num2);
+		uint lowCarry = ((value.wordLow & 2147483648U) != 0U) ? 1U : 0U;
+		uint midCarry = ((value.wordMid & 2147483648U) != 0U) ? 1U : 0U;
+		value.wordLow <<= 1;
+		value.wordMid = (value.wordMid << 1 | lowCarry);
+		value.wordHigh = (value.wordHigh << 1 | midCarry);
 	}
 
 	private static void AddWide(ref Wide128 dst, Wide128 src)
