@@ -39,7 +39,7 @@ public sealed class XorShiftRandom : IBinaryCombiner<ulong>, IBinaryCombiner<uin
   {
     // Dividing by 2^32−1 (uint.MaxValue) scales the draw to [0, 1], so both min and max can be
     // returned.
-    return min + (max - min) * NextRaw() / 4.294967295E+09;
+    return min + (max - min) * NextRaw() / uint.MaxValue;
   }
   public BigFloat Combine(BigFloat min, BigFloat max)
   {
@@ -47,7 +47,7 @@ public sealed class XorShiftRandom : IBinaryCombiner<ulong>, IBinaryCombiner<uin
   }
   public float Combine(float min, float max)
   {
-    return min + (max - min) * (float) NextRaw() / 4.2949673E+09f;
+    return min + (max - min) * NextRaw() / uint.MaxValue;
   }
   [MethodImpl(MethodImplOptions.AggressiveInlining)]
   public uint NextRaw()
