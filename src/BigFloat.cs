@@ -10,7 +10,7 @@ public partial struct BigFloat
 	/// Raw-part constants already have bit 63 set, because the private constructor does not
 	/// normalise.
 	/// </summary>
-	public static readonly BigFloat Pi = new BigFloat(Sign.Positive, 14488038916154245685ul, (short)(-62));
+	public static readonly BigFloat Pi = new BigFloat(Sign.Positive, 14488038916154245685ul, -62);
 
 	/// <summary>
 	/// This has the same significand as Pi with the exponent one higher, so it is exactly twice Pi.
@@ -58,7 +58,7 @@ public partial struct BigFloat
 
 	public static readonly BigFloat Twenty = new BigFloat(20u);
 
-	private static readonly BigFloat Log2Ten = new BigFloat(Sign.Positive, 15319689349413179392ul, (short)(-62));
+	private static readonly BigFloat Log2Ten = new BigFloat(Sign.Positive, 15319689349413179392ul, -62);
 
 	public static readonly BigFloat Hundred = new BigFloat(100u);
 
@@ -1308,7 +1308,7 @@ public partial struct BigFloat
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
 	public static explicit operator BigFloat(short value)
 	{
-		return new BigFloat((int)value);
+		return new BigFloat(value);
 	}
 
 	public string ToDebugString()

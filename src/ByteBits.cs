@@ -68,10 +68,10 @@ public sealed class ByteBits : BitCodec
     {
         byte[] result = new byte[FromThese.Count];
 
-        int carry = 0;
+        int index = 0;
         // A null element throws in the implicit conversion.
         foreach (ByteBits value in FromThese)
-            result[carry++] = (byte) value;
+            result[index++] = value;
 
         return result;
     }

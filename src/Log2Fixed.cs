@@ -45,7 +45,7 @@ public struct Log2Fixed
 		sum = (int)((sum * zSquared >> 16) + 13107L);
 		sum = (int)((sum * zSquared >> 16) + 21845L);
 		sum = (int)((sum * zSquared >> 16) + 65536L);
-		sum = (int)((long)sum * (long)(z << 1) >> 16);
+		sum = (int)((long)sum * (z << 1) >> 16);
 		return exponentPart + sum;
 	}
 

@@ -32,6 +32,6 @@ internal struct Wide128
 	public void SetScale(int value)
 	{
 		// The mask clears only bits 16 to 23, so values above 255 spill into the sign bit.
-		this.controlWord = ((this.controlWord & 4278255615U) | (uint)((uint)value << 16));
+		this.controlWord = ((this.controlWord & 4278255615U) | ((uint)value << 16));
 	}
 }
