@@ -1077,9 +1077,7 @@ public partial struct BigFloat
 		BigFloat divisor = BigFloat.Ten;
 		while (ptr < text.End)
 		{
-			ushort* current = ptr;
-			ptr = current + 1;
-			ushort symbol = *current;
+			ushort symbol = *ptr++;
 			// The decimal point is tested before the digits, and the digits in order, so a symbol
 			// passed twice matches its first test.
 			if (symbol == decimalPoint)

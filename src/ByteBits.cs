@@ -88,8 +88,7 @@ public sealed class ByteBits : BitCodec
     public override void ProcessBytes(IEnumerator<byte> data)
     {
         // Consumes exactly one byte from the enumerator. With nothing left it throws.
-        bool isNotEmpty = data.MoveNext();
-        if (!isNotEmpty)
+        if (!data.MoveNext())
             throw new Exception(StringResolver.ResolveString(-852704820));
         SetValue(data.Current);
     }

@@ -327,8 +327,7 @@ public static class RectExtensions
         double top = rect_.First.Y;
         // Second is passed as width and height, not as an opposite corner. WPF's Rect throws on a
         // negative size.
-        var rect = new System.Windows.Rect(left, top, rect_.Second.X, rect_.Second.Y);
-        return rect;
+        return new System.Windows.Rect(left, top, rect_.Second.X, rect_.Second.Y);
         }
     } // static class RectExtensions
 

@@ -78,18 +78,17 @@ public sealed class XorShiftRandom : IBinaryCombiner<ulong>, IBinaryCombiner<uin
     var value = (int) NextRaw();
     if (value > max)
     {
-      long upper = max, wide = value;
-      range = 1L + upper - min;
+      long wide = value;
+      range = 1L + max - min;
       // Moves the value down by whole ranges until it falls inside. With min 0, max 9 and value
       // 23: range 10, (23−9)=14 rounds up to 2 ranges, giving 3.
       return (int) (wide - range * (VarintExtensions.DivideWithRemainder(wide - max, range, out var remainder) + (remainder == 0L ? 0L : 1L)));
     }
     if (value < min)
     {
-      var lower = min;
       // Moves the value up by whole ranges. With min 10, max 19 and value 3: span 10, (10−3)=7
       // rounds up to 1, giving 13.
-      long wide = value, span = (1L - lower + max), quotient = VarintExtensions.DivideWithRemainder(lower - wide, span, out var remainder);
+      long wide = value, span = (1L - min + max), quotient = VarintExtensions.DivideWithRemainder(min - wide, span, out var remainder);
       return (int) (wide + span * (remainder == 0L ? quotient : quotient + 1L));
     }
     return value;
