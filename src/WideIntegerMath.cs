@@ -9,9 +9,9 @@ internal static class WideIntegerMath
 	/// </summary>
 	private static uint DivideByBillion(uint high, ref uint low)
 	{
-		ulong num = (ulong)high << 32 | low;
-		low = (uint)(num / 1000000000UL);
-		return (uint)(num % 1000000000UL);
+		ulong dividend = (ulong)high << 32 | low;
+		low = (uint)(dividend / 1000000000UL);
+		return (uint)(dividend % 1000000000UL);
 	}
 
 	/// <summary>
@@ -38,11 +38,11 @@ internal static class WideIntegerMath
 
 	private static bool AddWithCarry(ref uint target, uint addend)
 	{
-		uint num = target;
-		uint num2 = num + addend;
-		target = num2;
+		uint original = target;
+		uint sum = original + addend;
+		target = sum;
 		// A wrapped sum is smaller than an operand, which signals the carry.
-		return num2 < num || num2 < addend;
+		return sum < original || sum < addend;
 	}
 
 	/// <summary>
