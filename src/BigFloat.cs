@@ -10,7 +10,7 @@ public partial struct BigFloat
 	/// Raw-part constants already have bit 63 set, because the private constructor does not
 	/// normalise.
 	/// </summary>
-	public static readonly BigFloat Pi = new BigFloat(Sign.Positive, 14488038916154245685ul, (short)(-62));
+	public static readonly BigFloat Pi = new BigFloat(Sign.Positive, 14488038916154245685ul, -62);
 
 	/// <summary>
 	/// This has the same significand as Pi with the exponent one higher, so it is exactly twice Pi.
@@ -58,7 +58,7 @@ public partial struct BigFloat
 
 	public static readonly BigFloat Twenty = new BigFloat(20u);
 
-	private static readonly BigFloat Log2Ten = new BigFloat(Sign.Positive, 15319689349413179392ul, (short)(-62));
+	private static readonly BigFloat Log2Ten = new BigFloat(Sign.Positive, 15319689349413179392ul, -62);
 
 	public static readonly BigFloat Hundred = new BigFloat(100u);
 
@@ -128,7 +128,7 @@ public partial struct BigFloat
 			Polarity = Sign.Positive;
 			// The extra 32 moves the 32-bit value to the top of the mantissa. Example: 5 gives
 			// shift 61 and exponent -61.
-			int shift = 32 + BigFloat.BitLength(value);
+			int shift = 32 + BigFloat.LeadingZeroCount(value);
 			mantissa = (ulong)value << shift;
 			exponent = (short)(-shift);
 		}
@@ -146,7 +146,7 @@ public partial struct BigFloat
 		else
 		{
 			Polarity = Sign.Positive;
-			int shift = BigFloat.BitLength(value);
+			int shift = BigFloat.LeadingZeroCount(value);
 			mantissa = value << shift;
 			exponent = (short)(-shift);
 		}
@@ -217,7 +217,7 @@ public partial struct BigFloat
 			Polarity = Sign.Positive;
 			magnitude = (uint)value;
 		}
-		int shift = 32 + BigFloat.BitLength(magnitude);
+		int shift = 32 + BigFloat.LeadingZeroCount(magnitude);
 		mantissa = (ulong)magnitude << shift;
 		exponent = (short)(-shift);
 	}
@@ -243,7 +243,7 @@ public partial struct BigFloat
 			Polarity = Sign.Positive;
 			magnitude = (ulong)value;
 		}
-		int shift = BigFloat.BitLength(magnitude);
+		int shift = BigFloat.LeadingZeroCount(magnitude);
 		mantissa = magnitude << shift;
 		exponent = (short)(-shift);
 	}
@@ -713,7 +713,7 @@ public partial struct BigFloat
 		mantissa /= divisor.mantissa >> 32;
 		Polarity = (BigFloat.Sign)((sbyte)Polarity * (sbyte)divisor.Polarity);
 		// The quotient's high word is 0 or 1, so the shift is 32 or 31, which restores bit 63.
-		int shift = BigFloat.BitLength((uint)(mantissa >> 32));
+		int shift = BigFloat.LeadingZeroCount((uint)(mantissa >> 32));
 		mantissa <<= shift;
 		exponent = checked((short)(exponent - (short)shift));
 	}
@@ -728,7 +728,7 @@ public partial struct BigFloat
 	private void Normalize()
 	{
 		// A zero mantissa only sets Polarity to Zero and leaves mantissa and exponent as they are.
-		int shift = BigFloat.BitLength(mantissa);
+		int shift = BigFloat.LeadingZeroCount(mantissa);
 		if (shift >= 64)
 		{
 			Polarity = Sign.Zero;
@@ -920,7 +920,7 @@ public partial struct BigFloat
 	}
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
-	public static int BitLength(ulong value)
+	public static int LeadingZeroCount(ulong value)
 	{
 		// Zero returns 64 so that Normalize can recognise a mantissa that has vanished.
 		if (value == 0)
@@ -940,7 +940,7 @@ public partial struct BigFloat
 	}
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
-	public static int BitLength(uint value)
+	public static int LeadingZeroCount(uint value)
 	{
 		if (value == 0)
 		{
@@ -1077,9 +1077,7 @@ public partial struct BigFloat
 		BigFloat divisor = BigFloat.Ten;
 		while (ptr < text.End)
 		{
-			ushort* current = ptr;
-			ptr = current + 1;
-			ushort symbol = *current;
+			ushort symbol = *ptr++;
 			// The decimal point is tested before the digits, and the digits in order, so a symbol
 			// passed twice matches its first test.
 			if (symbol == decimalPoint)
@@ -1308,7 +1306,7 @@ public partial struct BigFloat
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
 	public static explicit operator BigFloat(short value)
 	{
-		return new BigFloat((int)value);
+		return new BigFloat(value);
 	}
 
 	public string ToDebugString()

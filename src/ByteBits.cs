@@ -68,10 +68,10 @@ public sealed class ByteBits : BitCodec
     {
         byte[] result = new byte[FromThese.Count];
 
-        int carry = 0;
+        int index = 0;
         // A null element throws in the implicit conversion.
         foreach (ByteBits value in FromThese)
-            result[carry++] = (byte) value;
+            result[index++] = value;
 
         return result;
     }
@@ -88,8 +88,7 @@ public sealed class ByteBits : BitCodec
     public override void ProcessBytes(IEnumerator<byte> data)
     {
         // Consumes exactly one byte from the enumerator. With nothing left it throws.
-        bool isNotEmpty = data.MoveNext();
-        if (!isNotEmpty)
+        if (!data.MoveNext())
             throw new Exception(StringResolver.ResolveString(-852704820));
         SetValue(data.Current);
     }

@@ -39,7 +39,7 @@ public sealed class XorShiftRandom : IBinaryCombiner<ulong>, IBinaryCombiner<uin
   {
     // Dividing by 2^32−1 (uint.MaxValue) scales the draw to [0, 1], so both min and max can be
     // returned.
-    return min + (max - min) * NextRaw() / 4.294967295E+09;
+    return min + (max - min) * NextRaw() / uint.MaxValue;
   }
   public BigFloat Combine(BigFloat min, BigFloat max)
   {
@@ -47,7 +47,7 @@ public sealed class XorShiftRandom : IBinaryCombiner<ulong>, IBinaryCombiner<uin
   }
   public float Combine(float min, float max)
   {
-    return min + (max - min) * (float) NextRaw() / 4.2949673E+09f;
+    return min + (max - min) * NextRaw() / uint.MaxValue;
   }
   [MethodImpl(MethodImplOptions.AggressiveInlining)]
   public uint NextRaw()
@@ -78,18 +78,17 @@ public sealed class XorShiftRandom : IBinaryCombiner<ulong>, IBinaryCombiner<uin
     var value = (int) NextRaw();
     if (value > max)
     {
-      long upper = max, wide = value;
-      range = 1L + upper - min;
+      long wide = value;
+      range = 1L + max - min;
       // Moves the value down by whole ranges until it falls inside. With min 0, max 9 and value
       // 23: range 10, (23−9)=14 rounds up to 2 ranges, giving 3.
       return (int) (wide - range * (VarintExtensions.DivideWithRemainder(wide - max, range, out var remainder) + (remainder == 0L ? 0L : 1L)));
     }
     if (value < min)
     {
-      var lower = min;
       // Moves the value up by whole ranges. With min 10, max 19 and value 3: span 10, (10−3)=7
       // rounds up to 1, giving 13.
-      long wide = value, span = (1L - lower + max), quotient = VarintExtensions.DivideWithRemainder(lower - wide, span, out var remainder);
+      long wide = value, span = (1L - min + max), quotient = VarintExtensions.DivideWithRemainder(min - wide, span, out var remainder);
       return (int) (wide + span * (remainder == 0L ? quotient : quotient + 1L));
     }
     return value;
