@@ -306,7 +306,7 @@ public static partial class UIntCodec
     /// Reads a varint uint (7 bits a byte, low group first) from the segment's start and moves
     /// Offset past it; E when the segment ends first or the value passes uint.MaxValue.
     /// </summary>
-    public static unsafe uint bkk<E>(ref Segment<byte> segment) where E : Exception, new()
+    public static unsafe uint ReadVarUInt32<E>(ref Segment<byte> segment) where E : Exception, new()
     {
         fixed (byte* items = segment.Items)
         {
@@ -325,7 +325,7 @@ public static partial class UIntCodec
     /// Reads four bytes in machine order at the span's start and moves Start past them; E when
     /// fewer remain.
     /// </summary>
-    public static unsafe uint bko<E>(ref NativeSpan<byte> span) where E : Exception, new()
+    public static unsafe uint ReadFixedUInt32<E>(ref NativeSpan<byte> span) where E : Exception, new()
     {
         if (span.ByteLength() < sizeof(uint))
         {
@@ -365,7 +365,7 @@ public static partial class UIntCodec
     {
         Segment<byte> segment = buffer.PeekUpTo<IOException>(5);
         var cursor = segment;
-        var result = UIntCodec.bkk<E>(ref cursor);
+        var result = UIntCodec.ReadVarUInt32<E>(ref cursor);
         buffer.WrittenCount += cursor.Offset - segment.Offset;
         return result;
     }

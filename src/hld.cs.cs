@@ -30,9 +30,9 @@ public sealed class XorShiftRandom : IBinaryCombiner<ulong>, IBinaryCombiner<uin
   {
     // The first three words come from calls that take the span by ref. The fourth is read at the
     // span's current start.
-    x = UIntCodec.bko<IOException>(ref seed);
-    y = UIntCodec.bko<IOException>(ref seed);
-    z = UIntCodec.bko<IOException>(ref seed);
+    x = UIntCodec.ReadFixedUInt32<IOException>(ref seed);
+    y = UIntCodec.ReadFixedUInt32<IOException>(ref seed);
+    z = UIntCodec.ReadFixedUInt32<IOException>(ref seed);
     w = UIntCodec.ReadUIntAt(seed.Start);
   }
   public double Combine(double min, double max)

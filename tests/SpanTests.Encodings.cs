@@ -83,8 +83,8 @@ public partial class SpanTests
         fixed (byte* seed = new byte[] { 1, 0, 0, 0, 2, 0, 0 })
         {
             var span = new NativeSpan<byte>(seed, 7);
-            Assert.Equal(1u, UIntCodec.bko<IOException>(ref span));
-            Assert.Throws<IOException>(() => UIntCodec.bko<IOException>(ref span));
+            Assert.Equal(1u, UIntCodec.ReadFixedUInt32<IOException>(ref span));
+            Assert.Throws<IOException>(() => UIntCodec.ReadFixedUInt32<IOException>(ref span));
         }
     }
 
