@@ -4,11 +4,10 @@ using System.Linq;
 using Xunit;
 
 /// <summary>
-/// Jobs 8, 13, 14, 15: NativeSpan and the integer and digit encodings (built with NativeSpan).
+/// NativeSpan and the integer and digit encodings (built with NativeSpan).
 /// </summary>
 public partial class SpanTests
 {
-    // Job 8
     [Fact]
     public unsafe void NativeSpanXorsCopiesRowsAndComparesBytes()
     {
@@ -39,7 +38,6 @@ public partial class SpanTests
         Assert.Equal(new[] { 5, 6, 7, 8, 1, 2, 3, 4, 0, 0 }, target);
     }
 
-    // Job 13
     [Fact]
     public unsafe void IntegerEncodingsRoundTrip()
     {
@@ -88,7 +86,6 @@ public partial class SpanTests
         }
     }
 
-    // Job 14
     [Fact]
     public void UIntCodecWritesAndParsesDigitText()
     {
@@ -110,7 +107,6 @@ public partial class SpanTests
         return new InlineBuffer(System.Text.Encoding.ASCII.GetBytes(digits + "\0\0"), count, negative);
     }
 
-    // Job 15
     [Fact]
     public void NumberConverterTurnsDigitsIntoDoubles()
     {
