@@ -76,8 +76,8 @@ public sealed class Md5Digest : BlockHasher
 	/// <summary>
 	/// Adds the message length to the hash object.
 	/// </summary>
-	/// <param name="qw"></param>
-	internal override void ProcessLength(long qw) {
+	/// <param name="bitLength"></param>
+	internal override void ProcessLength(long bitLength) {
 		// Words 14 and 15 are reserved for the length. With 15 words buffered there is no room, so
 		// word 15 is zeroed and the block compressed first. The length then goes into a fresh
 		// zeroed block.
@@ -89,10 +89,10 @@ public sealed class Md5Digest : BlockHasher
 		for (int i = blockCount; i < 14; i++) {
 			block[i] = 0;
 		}
-		// The low half goes in word 14 and the high half in word 15: qw = 0x100000200 gives 0x200
+		// The low half goes in word 14 and the high half in word 15: bitLength = 0x100000200 gives 0x200
 		// and 1.
-		block[14] = (uint)qw;
-		block[15] = (uint)((ulong)qw >> 32);
+		block[14] = (uint)bitLength;
+		block[15] = (uint)((ulong)bitLength >> 32);
 	}
 
 	/// <summary>
