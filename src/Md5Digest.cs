@@ -64,12 +64,12 @@ public sealed class Md5Digest : BlockHasher
 	/// </summary>
 	/// <param name="data"></param>
 	/// <param name="offset"></param>
-	internal override void ProcessBlock(byte[] data, int offset) {
+	internal override void ProcessWord(byte[] data, int offset) {
 		// Each call reads four bytes at offset as one word. The sixteenth word completes the
 		// block, which is compressed at once, and the count goes back to 0.
 		block[blockCount] = ByteConverter.ToUInt32(data, offset);
 		if (++blockCount == 16) {
-			EmitFinalBlock();
+			CompressBlock();
 		}
 	}
 
@@ -83,7 +83,7 @@ public sealed class Md5Digest : BlockHasher
 		// zeroed block.
 		if (blockCount > 14) {
 			if (blockCount == 15) block[15] = 0;
-			EmitFinalBlock();
+			CompressBlock();
 		}
 
 		for (int i = blockCount; i < 14; i++) {
@@ -156,7 +156,7 @@ public sealed class Md5Digest : BlockHasher
 	/// last. Step i of round 1 reads word i. Rounds 2, 3 and 4 read words (1 + 5i), (5 + 3i) and 7i
 	/// mod 16. uint additions wrap modulo 2^32.
 	/// </summary>
-	internal override void EmitFinalBlock() {
+	internal override void CompressBlock() {
 		uint AA = stateA;
 		uint BB = stateB;
 		uint CC = stateC;
@@ -254,7 +254,7 @@ public sealed class Md5Digest : BlockHasher
 		stateC += CC;
 		stateD += DD;
 
-		// The next ProcessBlock starts filling at word 0.
+		// The next ProcessWord starts filling at word 0.
 		blockCount = 0;
 	}
 

@@ -69,13 +69,13 @@ public sealed class Sha256Digest : BlockHasher
         return 32;
     }
 
-    internal override void ProcessBlock(byte[] input, int offset)
+    internal override void ProcessWord(byte[] input, int offset)
     {
         words[wordOffset] = ByteConverter.BigEndianToUInt32(input, offset);
         // Compresses as soon as 16 words, one 64-byte block, are buffered.
         if (++wordOffset == 16)
         {
-            EmitFinalBlock();
+            CompressBlock();
         }
     }
 
@@ -85,7 +85,7 @@ public sealed class Sha256Digest : BlockHasher
         // 14, it is compressed first and the length goes into a fresh block.
         if (wordOffset > 14)
         {
-            EmitFinalBlock();
+            CompressBlock();
         }
         // High half then low half. Example: bitLength 0x100000008 gives words[14] = 1 and
         // words[15] = 8.
@@ -130,7 +130,7 @@ public sealed class Sha256Digest : BlockHasher
         h8 = 1541459225u;
     }
 
-    internal override void EmitFinalBlock()
+    internal override void CompressBlock()
     {
         // Expands the schedule from the 16 buffered input words.
         for (int t = 16; t <= 63; t++)
