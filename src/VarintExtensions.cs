@@ -75,19 +75,19 @@ public static class VarintExtensions
 		return (long)(raw >> 1);
 	}
 
-	public static void WriteVarint(this long num, BufferWriter<byte> stream)
+	public static void WriteFixedInt64(this long num, BufferWriter<byte> stream)
 	{
 		NumericEncoding.WriteFixedUInt64((ulong)num, stream);
 	}
 
-	public static long ReadVarint(BufferWriter<byte> num)
+	public static long ReadFixedInt64(BufferWriter<byte> stream)
 	{
-		return (long)NumericEncoding.ReadFixedUInt64<IOException>(num);
+		return (long)NumericEncoding.ReadFixedUInt64<IOException>(stream);
 	}
 
-	public static long ReadVarint(ref NativeSpan<byte> num)
+	public static long ReadFixedInt64(ref NativeSpan<byte> stream)
 	{
-		return (long)NumericEncoding.ReadFixedUInt64<IOException>(ref num);
+		return (long)NumericEncoding.ReadFixedUInt64<IOException>(ref stream);
 	}
 
 	public static unsafe void WriteTo(this long @long, byte* bytes)
@@ -95,7 +95,7 @@ public static class VarintExtensions
 		NumericEncoding.WriteTo((ulong)@long, bytes);
 	}
 
-	public static unsafe long ReadZigZag(byte* stream)
+	public static unsafe long ReadFromPointer(byte* stream)
 	{
 		// 读取数据
 		return (long)NumericEncoding.ReadFromPointer(stream);

@@ -64,13 +64,13 @@ public partial class SpanTests
         foreach (var value in values)
         {
             value.WriteZigZag(writer);
-            value.WriteVarint(writer);
+            value.WriteFixedInt64(writer);
         }
         writer.WrittenCount = 0;
         foreach (var value in values)
         {
             Assert.Equal(value, VarintExtensions.ReadZigZag(writer));
-            Assert.Equal(value, VarintExtensions.ReadVarint(writer));
+            Assert.Equal(value, VarintExtensions.ReadFixedInt64(writer));
         }
         Assert.Throws<IOException>(() => VarintExtensions.ReadZigZag(writer));
 
