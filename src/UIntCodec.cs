@@ -361,7 +361,7 @@ public static partial class UIntCodec
         return quotient;
     }
 
-    public static uint ReadUIntWithError<E>(BufferWriter<byte> buffer) where E : Exception, new()
+    public static uint ReadVarUInt32<E>(BufferWriter<byte> buffer) where E : Exception, new()
     {
         Segment<byte> segment = buffer.PeekUpTo<IOException>(5);
         var cursor = segment;
@@ -377,7 +377,7 @@ public static partial class UIntCodec
                           long.MaxValue,
                           4);
     }
-    public static unsafe uint ReadUIntFromStream<Ex>(BufferWriter<byte> buffer) where Ex : Exception, new()
+    public static unsafe uint ReadFixedUInt32<Ex>(BufferWriter<byte> buffer) where Ex : Exception, new()
     {
         Segment<byte> segment = buffer.Take<Ex>(4);
         fixed (byte* pointer = &segment.GetRef())

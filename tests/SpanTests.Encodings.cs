@@ -75,9 +75,9 @@ public partial class SpanTests
         Assert.Throws<IOException>(() => VarintExtensions.ReadZigZag(writer));
 
         var reader = new BufferWriter<byte>(new Segment<byte>(new byte[] { 0xAC, 0x02, 0x80 }));
-        Assert.Equal(300u, UIntCodec.ReadUIntWithError<InvalidDataException>(reader));
+        Assert.Equal(300u, UIntCodec.ReadVarUInt32<InvalidDataException>(reader));
         Assert.Equal(2, reader.WrittenCount);
-        Assert.Throws<InvalidDataException>(() => UIntCodec.ReadUIntWithError<InvalidDataException>(reader));
+        Assert.Throws<InvalidDataException>(() => UIntCodec.ReadVarUInt32<InvalidDataException>(reader));
         fixed (byte* seed = new byte[] { 1, 0, 0, 0, 2, 0, 0 })
         {
             var span = new NativeSpan<byte>(seed, 7);
