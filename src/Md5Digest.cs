@@ -6,11 +6,11 @@ using System;
 public sealed class Md5Digest : BlockHasher
 {
 	/// <summary>
-	/// The four chaining words hold the running hash between blocks. blockCount is how many 32-bit
+	/// The four chaining words hold the running hash between blocks. wordCount is how many 32-bit
 	/// words of the current 16-word block are buffered, 0 to 15 between calls.
 	/// </summary>
 	private uint stateA, stateB, stateC, stateD;
-	private int blockCount;
+	private int wordCount;
 
 	/// <summary>
 	/// Initializes a new instance of the <see cref="Md5Digest"/> class.
@@ -48,7 +48,7 @@ public sealed class Md5Digest : BlockHasher
 		// The block is copied element by element, so the copy and the source keep separate buffers
 		// and can go on hashing independently.
 		Array.Copy(other.block, 0, block, 0, other.block.Length);
-		blockCount = other.blockCount;
+		wordCount = other.wordCount;
 	}
 
 	/// <summary>Gets the name of the hash algorithm.</summary>
@@ -67,8 +67,8 @@ public sealed class Md5Digest : BlockHasher
 	internal override void ProcessWord(byte[] data, int offset) {
 		// Each call reads four bytes at offset as one word. The sixteenth word completes the
 		// block, which is compressed at once, and the count goes back to 0.
-		block[blockCount] = ByteConverter.ToUInt32(data, offset);
-		if (++blockCount == 16) {
+		block[wordCount] = ByteConverter.ToUInt32(data, offset);
+		if (++wordCount == 16) {
 			CompressBlock();
 		}
 	}
@@ -81,12 +81,12 @@ public sealed class Md5Digest : BlockHasher
 		// Words 14 and 15 are reserved for the length. With 15 words buffered there is no room, so
 		// word 15 is zeroed and the block compressed first. The length then goes into a fresh
 		// zeroed block.
-		if (blockCount > 14) {
-			if (blockCount == 15) block[15] = 0;
+		if (wordCount > 14) {
+			if (wordCount == 15) block[15] = 0;
 			CompressBlock();
 		}
 
-		for (int i = blockCount; i < 14; i++) {
+		for (int i = wordCount; i < 14; i++) {
 			block[i] = 0;
 		}
 		// The low half goes in word 14 and the high half in word 15: bitLength = 0x100000200 gives 0x200
@@ -117,7 +117,7 @@ public sealed class Md5Digest : BlockHasher
 		stateB = 0xefcdab89;
 		stateC = 0x98badcfe;
 		stateD = 0x10325476;
-		blockCount = 0;
+		wordCount = 0;
 		for (int i = 0; i != block.Length; i++) {
 			block[i] = 0;
 		}
@@ -255,7 +255,7 @@ public sealed class Md5Digest : BlockHasher
 		stateD += DD;
 
 		// The next ProcessWord starts filling at word 0.
-		blockCount = 0;
+		wordCount = 0;
 	}
 
 	/// <summary>
