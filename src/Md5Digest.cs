@@ -262,7 +262,7 @@ public sealed class Md5Digest : BlockHasher
 	///   Creates a new instance of the <see cref="Md5Digest" /> class, which
 	///   is a copy of this instance.
 	/// </summary>
-	public override ILinkable Link() {
+	public override ILinkable Copy() {
 		// The copy can be finished with Read while this instance keeps accumulating.
 		Md5Digest result = new Md5Digest(this);
 		return result;
@@ -271,7 +271,7 @@ public sealed class Md5Digest : BlockHasher
 	/// <summary>
 	/// Copies state (status) from another Md5Digest instance to self.
 	/// </summary>
-	public override void Link(ILinkable other) {
+	public override void Restore(ILinkable other) {
 		// Throws InvalidCastException when other is not an Md5Digest.
 		CopyState((Md5Digest)other);
 	}

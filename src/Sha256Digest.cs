@@ -1,7 +1,7 @@
 using System;
 
 /// <summary>
-/// Incremental SHA-256 digest. Link can clone it mid-message, and the clone continues hashing
+/// Incremental SHA-256 digest. Copy can clone it mid-message, and the clone continues hashing
 /// independently.
 /// </summary>
 public sealed class Sha256Digest : BlockHasher
@@ -232,12 +232,12 @@ public sealed class Sha256Digest : BlockHasher
         return (x >> 17 | x << 15) ^ (x >> 19 | x << 13) ^ (x >> 10);
     }
 
-    public override ILinkable Link()
+    public override ILinkable Copy()
     {
         return new Sha256Digest(this);
     }
 
-    public override void Link(ILinkable other)
+    public override void Restore(ILinkable other)
     {
         // Throws InvalidCastException if other is not a Sha256Digest.
         var digest = (Sha256Digest)other;

@@ -33,7 +33,7 @@ public class NumberTests
         Assert.Equal("d41d8cd98f00b204e9800998ecf8427e", Digest(new Md5Digest(), ""));
         var md5 = new Md5Digest();
         md5.Update(new byte[] { (byte)'a', (byte)'b' }, 0, 2);
-        var clone = (Md5Digest)md5.Link();
+        var clone = (Md5Digest)md5.Copy();
         Assert.Equal("900150983cd24fb0d6963f7d28e17f72", Digest(clone, "c"));
         Assert.Equal("900150983cd24fb0d6963f7d28e17f72", Digest(md5, "c"));
     }
