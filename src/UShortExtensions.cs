@@ -5,17 +5,17 @@ public static class UShortExtensions
 	/// <summary>
 	/// Only 'A' to 'Z' are shifted by 0x20; every other value is returned unchanged.
 	/// </summary>
-	public static ushort ToLowerAscii(this ushort hit)
+	public static ushort ToLowerAscii(this ushort value)
 	{
-		if (hit < 'A')
+		if (value < 'A')
 		{
-			return hit;
+			return value;
 		}
-		if (hit > 'Z')
+		if (value > 'Z')
 		{
-			return hit;
+			return value;
 		}
-		return (ushort)(hit + 0x20);
+		return (ushort)(value + 0x20);
 	}
 
 
@@ -26,10 +26,10 @@ public static class UShortExtensions
 		Buffer.MemoryCopy(&value, toWhere, long.MaxValue, sizeof(ushort));
 	}
 
-	public static unsafe ushort ReadUShort<E>(BufferWriter<byte> bits)
+	public static unsafe ushort ReadUShort<E>(BufferWriter<byte> buffer)
 		where E : Exception, new()
 	{
-		Segment<byte> segment = bits.Take<E>(sizeof(ushort));
+		Segment<byte> segment = buffer.Take<E>(sizeof(ushort));
 		fixed (byte* bytes = &segment.GetRef())
 		{
 			return ReadUShort(bytes);

@@ -45,10 +45,10 @@ public static class VarintExtensions
 	/// Division truncates toward zero, so the remainder has the sign of num: -7 and 2 give -3 with
 	/// remainder -1. A radix of 0 throws.
 	/// </summary>
-	public static long DivideWithRemainder(long num, long radix, out long numᵣ)
+	public static long DivideWithRemainder(long num, long radix, out long remainder)
 	{
 		long result = num / radix;
-		numᵣ = num - result * radix;
+		remainder = num - result * radix;
 		return result;
 	}
 
@@ -90,9 +90,9 @@ public static class VarintExtensions
 		return (long)NumericEncoding.ReadFixedUInt64<IOException>(ref stream);
 	}
 
-	public static unsafe void WriteTo(this long @long, byte* bytes)
+	public static unsafe void WriteTo(this long value, byte* bytes)
 	{
-		NumericEncoding.WriteTo((ulong)@long, bytes);
+		NumericEncoding.WriteTo((ulong)value, bytes);
 	}
 
 	public static unsafe long ReadFromPointer(byte* stream)
