@@ -101,11 +101,7 @@ internal static partial class NumberConverter
 
     private static ulong Mul32x32(uint left, uint right)
     {
-        ulong wideLeft = (ulong)left;
-        uint narrowRight = right;
-        ulong result = wideLeft * narrowRight;
-
-        return result;
+        return (ulong)left * right;
     }
     
     private static ulong Mul64Lossy(ulong left, ulong right, ref int exponent)
