@@ -127,8 +127,7 @@ public sealed class Md5Digest : BlockHasher
 	/// bits is always one of the S constants, 4 to 23, so neither shift reaches 32.
 	/// </summary>
 	static uint RotateLeft(uint X, int bits) {
-		uint t = X << bits;
-		return t | (X >> (32 - bits));
+		return (X << bits) | (X >> (32 - bits));
 	}
 
 	/// <summary>
@@ -264,8 +263,7 @@ public sealed class Md5Digest : BlockHasher
 	/// </summary>
 	public override ILinkable Copy() {
 		// The copy can be finished with Read while this instance keeps accumulating.
-		Md5Digest result = new Md5Digest(this);
-		return result;
+		return new Md5Digest(this);
 	}
 
 	/// <summary>

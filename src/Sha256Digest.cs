@@ -240,7 +240,6 @@ public sealed class Sha256Digest : BlockHasher
     public override void Restore(ILinkable other)
     {
         // Throws InvalidCastException if other is not a Sha256Digest.
-        var digest = (Sha256Digest)other;
-        CopyFrom(digest);
+        CopyFrom((Sha256Digest)other);
     }
 }
