@@ -6,11 +6,11 @@ using System;
 public sealed class Md5Digest : BlockHasher
 {
 	/// <summary>
-	/// The four chaining words hold the running hash between blocks. blockCount is how many 32-bit
+	/// The four chaining words hold the running hash between blocks. wordCount is how many 32-bit
 	/// words of the current 16-word block are buffered, 0 to 15 between calls.
 	/// </summary>
 	private uint stateA, stateB, stateC, stateD;
-	private int blockCount;
+	private int wordCount;
 
 	/// <summary>
 	/// Initializes a new instance of the <see cref="Md5Digest"/> class.
@@ -48,7 +48,7 @@ public sealed class Md5Digest : BlockHasher
 		// The block is copied element by element, so the copy and the source keep separate buffers
 		// and can go on hashing independently.
 		Array.Copy(other.block, 0, block, 0, other.block.Length);
-		blockCount = other.blockCount;
+		wordCount = other.wordCount;
 	}
 
 	/// <summary>Gets the name of the hash algorithm.</summary>
@@ -64,35 +64,35 @@ public sealed class Md5Digest : BlockHasher
 	/// </summary>
 	/// <param name="data"></param>
 	/// <param name="offset"></param>
-	internal override void ProcessBlock(byte[] data, int offset) {
+	internal override void ProcessWord(byte[] data, int offset) {
 		// Each call reads four bytes at offset as one word. The sixteenth word completes the
 		// block, which is compressed at once, and the count goes back to 0.
-		block[blockCount] = ByteConverter.ToUInt32(data, offset);
-		if (++blockCount == 16) {
-			EmitFinalBlock();
+		block[wordCount] = ByteConverter.ToUInt32(data, offset);
+		if (++wordCount == 16) {
+			CompressBlock();
 		}
 	}
 
 	/// <summary>
 	/// Adds the message length to the hash object.
 	/// </summary>
-	/// <param name="qw"></param>
-	internal override void ProcessLength(long qw) {
+	/// <param name="bitLength"></param>
+	internal override void ProcessLength(long bitLength) {
 		// Words 14 and 15 are reserved for the length. With 15 words buffered there is no room, so
 		// word 15 is zeroed and the block compressed first. The length then goes into a fresh
 		// zeroed block.
-		if (blockCount > 14) {
-			if (blockCount == 15) block[15] = 0;
-			EmitFinalBlock();
+		if (wordCount > 14) {
+			if (wordCount == 15) block[15] = 0;
+			CompressBlock();
 		}
 
-		for (int i = blockCount; i < 14; i++) {
+		for (int i = wordCount; i < 14; i++) {
 			block[i] = 0;
 		}
-		// The low half goes in word 14 and the high half in word 15: qw = 0x100000200 gives 0x200
+		// The low half goes in word 14 and the high half in word 15: bitLength = 0x100000200 gives 0x200
 		// and 1.
-		block[14] = (uint)qw;
-		block[15] = (uint)((ulong)qw >> 32);
+		block[14] = (uint)bitLength;
+		block[15] = (uint)((ulong)bitLength >> 32);
 	}
 
 	/// <summary>
@@ -117,7 +117,7 @@ public sealed class Md5Digest : BlockHasher
 		stateB = 0xefcdab89;
 		stateC = 0x98badcfe;
 		stateD = 0x10325476;
-		blockCount = 0;
+		wordCount = 0;
 		for (int i = 0; i != block.Length; i++) {
 			block[i] = 0;
 		}
@@ -127,8 +127,7 @@ public sealed class Md5Digest : BlockHasher
 	/// bits is always one of the S constants, 4 to 23, so neither shift reaches 32.
 	/// </summary>
 	static uint RotateLeft(uint X, int bits) {
-		uint t = X << bits;
-		return t | (X >> (32 - bits));
+		return (X << bits) | (X >> (32 - bits));
 	}
 
 	/// <summary>
@@ -156,7 +155,7 @@ public sealed class Md5Digest : BlockHasher
 	/// last. Step i of round 1 reads word i. Rounds 2, 3 and 4 read words (1 + 5i), (5 + 3i) and 7i
 	/// mod 16. uint additions wrap modulo 2^32.
 	/// </summary>
-	internal override void EmitFinalBlock() {
+	internal override void CompressBlock() {
 		uint AA = stateA;
 		uint BB = stateB;
 		uint CC = stateC;
@@ -254,24 +253,23 @@ public sealed class Md5Digest : BlockHasher
 		stateC += CC;
 		stateD += DD;
 
-		// The next ProcessBlock starts filling at word 0.
-		blockCount = 0;
+		// The next ProcessWord starts filling at word 0.
+		wordCount = 0;
 	}
 
 	/// <summary>
 	///   Creates a new instance of the <see cref="Md5Digest" /> class, which
 	///   is a copy of this instance.
 	/// </summary>
-	public override ILinkable Link() {
+	public override ILinkable Copy() {
 		// The copy can be finished with Read while this instance keeps accumulating.
-		Md5Digest result = new Md5Digest(this);
-		return result;
+		return new Md5Digest(this);
 	}
 
 	/// <summary>
 	/// Copies state (status) from another Md5Digest instance to self.
 	/// </summary>
-	public override void Link(ILinkable other) {
+	public override void Restore(ILinkable other) {
 		// Throws InvalidCastException when other is not an Md5Digest.
 		CopyState((Md5Digest)other);
 	}

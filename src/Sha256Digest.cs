@@ -1,7 +1,7 @@
 using System;
 
 /// <summary>
-/// Incremental SHA-256 digest. Link can clone it mid-message, and the clone continues hashing
+/// Incremental SHA-256 digest. Copy can clone it mid-message, and the clone continues hashing
 /// independently.
 /// </summary>
 public sealed class Sha256Digest : BlockHasher
@@ -69,13 +69,13 @@ public sealed class Sha256Digest : BlockHasher
         return 32;
     }
 
-    internal override void ProcessBlock(byte[] input, int offset)
+    internal override void ProcessWord(byte[] input, int offset)
     {
         words[wordOffset] = ByteConverter.BigEndianToUInt32(input, offset);
         // Compresses as soon as 16 words, one 64-byte block, are buffered.
         if (++wordOffset == 16)
         {
-            EmitFinalBlock();
+            CompressBlock();
         }
     }
 
@@ -85,7 +85,7 @@ public sealed class Sha256Digest : BlockHasher
         // 14, it is compressed first and the length goes into a fresh block.
         if (wordOffset > 14)
         {
-            EmitFinalBlock();
+            CompressBlock();
         }
         // High half then low half. Example: bitLength 0x100000008 gives words[14] = 1 and
         // words[15] = 8.
@@ -130,7 +130,7 @@ public sealed class Sha256Digest : BlockHasher
         h8 = 1541459225u;
     }
 
-    internal override void EmitFinalBlock()
+    internal override void CompressBlock()
     {
         // Expands the schedule from the 16 buffered input words.
         for (int t = 16; t <= 63; t++)
@@ -232,15 +232,14 @@ public sealed class Sha256Digest : BlockHasher
         return (x >> 17 | x << 15) ^ (x >> 19 | x << 13) ^ (x >> 10);
     }
 
-    public override ILinkable Link()
+    public override ILinkable Copy()
     {
         return new Sha256Digest(this);
     }
 
-    public override void Link(ILinkable other)
+    public override void Restore(ILinkable other)
     {
         // Throws InvalidCastException if other is not a Sha256Digest.
-        var digest = (Sha256Digest)other;
-        CopyFrom(digest);
+        CopyFrom((Sha256Digest)other);
     }
 }

@@ -45,10 +45,10 @@ public static class VarintExtensions
 	/// Division truncates toward zero, so the remainder has the sign of num: -7 and 2 give -3 with
 	/// remainder -1. A radix of 0 throws.
 	/// </summary>
-	public static long DivideWithRemainder(long num, long radix, out long numᵣ)
+	public static long DivideWithRemainder(long num, long radix, out long remainder)
 	{
 		long result = num / radix;
-		numᵣ = num - result * radix;
+		remainder = num - result * radix;
 		return result;
 	}
 
@@ -75,27 +75,27 @@ public static class VarintExtensions
 		return (long)(raw >> 1);
 	}
 
-	public static void WriteVarint(this long num, BufferWriter<byte> stream)
+	public static void WriteFixedInt64(this long num, BufferWriter<byte> stream)
 	{
 		NumericEncoding.WriteFixedUInt64((ulong)num, stream);
 	}
 
-	public static long ReadVarint(BufferWriter<byte> num)
+	public static long ReadFixedInt64(BufferWriter<byte> stream)
 	{
-		return (long)NumericEncoding.ReadFixedUInt64<IOException>(num);
+		return (long)NumericEncoding.ReadFixedUInt64<IOException>(stream);
 	}
 
-	public static long ReadVarint(ref NativeSpan<byte> num)
+	public static long ReadFixedInt64(ref NativeSpan<byte> stream)
 	{
-		return (long)NumericEncoding.ReadFixedUInt64<IOException>(ref num);
+		return (long)NumericEncoding.ReadFixedUInt64<IOException>(ref stream);
 	}
 
-	public static unsafe void WriteTo(this long @long, byte* bytes)
+	public static unsafe void WriteTo(this long value, byte* bytes)
 	{
-		NumericEncoding.WriteTo((ulong)@long, bytes);
+		NumericEncoding.WriteTo((ulong)value, bytes);
 	}
 
-	public static unsafe long ReadZigZag(byte* stream)
+	public static unsafe long ReadFromPointer(byte* stream)
 	{
 		// 读取数据
 		return (long)NumericEncoding.ReadFromPointer(stream);

@@ -4,11 +4,10 @@ using System.Linq;
 using Xunit;
 
 /// <summary>
-/// Jobs 8, 13, 14, 15: NativeSpan and the integer and digit encodings (built with NativeSpan).
+/// NativeSpan and the integer and digit encodings (built with NativeSpan).
 /// </summary>
 public partial class SpanTests
 {
-    // Job 8
     [Fact]
     public unsafe void NativeSpanXorsCopiesRowsAndComparesBytes()
     {
@@ -39,7 +38,6 @@ public partial class SpanTests
         Assert.Equal(new[] { 5, 6, 7, 8, 1, 2, 3, 4, 0, 0 }, target);
     }
 
-    // Job 13
     [Fact]
     public unsafe void IntegerEncodingsRoundTrip()
     {
@@ -66,29 +64,28 @@ public partial class SpanTests
         foreach (var value in values)
         {
             value.WriteZigZag(writer);
-            value.WriteVarint(writer);
+            value.WriteFixedInt64(writer);
         }
         writer.WrittenCount = 0;
         foreach (var value in values)
         {
             Assert.Equal(value, VarintExtensions.ReadZigZag(writer));
-            Assert.Equal(value, VarintExtensions.ReadVarint(writer));
+            Assert.Equal(value, VarintExtensions.ReadFixedInt64(writer));
         }
         Assert.Throws<IOException>(() => VarintExtensions.ReadZigZag(writer));
 
         var reader = new BufferWriter<byte>(new Segment<byte>(new byte[] { 0xAC, 0x02, 0x80 }));
-        Assert.Equal(300u, UIntCodec.ReadUIntWithError<InvalidDataException>(reader));
+        Assert.Equal(300u, UIntCodec.ReadVarUInt32<InvalidDataException>(reader));
         Assert.Equal(2, reader.WrittenCount);
-        Assert.Throws<InvalidDataException>(() => UIntCodec.ReadUIntWithError<InvalidDataException>(reader));
+        Assert.Throws<InvalidDataException>(() => UIntCodec.ReadVarUInt32<InvalidDataException>(reader));
         fixed (byte* seed = new byte[] { 1, 0, 0, 0, 2, 0, 0 })
         {
             var span = new NativeSpan<byte>(seed, 7);
-            Assert.Equal(1u, UIntCodec.bko<IOException>(ref span));
-            Assert.Throws<IOException>(() => UIntCodec.bko<IOException>(ref span));
+            Assert.Equal(1u, UIntCodec.ReadFixedUInt32<IOException>(ref span));
+            Assert.Throws<IOException>(() => UIntCodec.ReadFixedUInt32<IOException>(ref span));
         }
     }
 
-    // Job 14
     [Fact]
     public void UIntCodecWritesAndParsesDigitText()
     {
@@ -110,7 +107,6 @@ public partial class SpanTests
         return new InlineBuffer(System.Text.Encoding.ASCII.GetBytes(digits + "\0\0"), count, negative);
     }
 
-    // Job 15
     [Fact]
     public void NumberConverterTurnsDigitsIntoDoubles()
     {

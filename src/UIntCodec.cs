@@ -101,11 +101,7 @@ internal static partial class NumberConverter
 
     private static ulong Mul32x32(uint left, uint right)
     {
-        ulong wideLeft = (ulong)left;
-        uint narrowRight = right;
-        ulong result = wideLeft * narrowRight;
-
-        return result;
+        return (ulong)left * right;
     }
     
     private static ulong Mul64Lossy(ulong left, ulong right, ref int exponent)
@@ -306,7 +302,7 @@ public static partial class UIntCodec
     /// Reads a varint uint (7 bits a byte, low group first) from the segment's start and moves
     /// Offset past it; E when the segment ends first or the value passes uint.MaxValue.
     /// </summary>
-    public static unsafe uint bkk<E>(ref Segment<byte> segment) where E : Exception, new()
+    public static unsafe uint ReadVarUInt32<E>(ref Segment<byte> segment) where E : Exception, new()
     {
         fixed (byte* items = segment.Items)
         {
@@ -325,7 +321,7 @@ public static partial class UIntCodec
     /// Reads four bytes in machine order at the span's start and moves Start past them; E when
     /// fewer remain.
     /// </summary>
-    public static unsafe uint bko<E>(ref NativeSpan<byte> span) where E : Exception, new()
+    public static unsafe uint ReadFixedUInt32<E>(ref NativeSpan<byte> span) where E : Exception, new()
     {
         if (span.ByteLength() < sizeof(uint))
         {
@@ -361,11 +357,11 @@ public static partial class UIntCodec
         return quotient;
     }
 
-    public static uint ReadUIntWithError<E>(BufferWriter<byte> buffer) where E : Exception, new()
+    public static uint ReadVarUInt32<E>(BufferWriter<byte> buffer) where E : Exception, new()
     {
         Segment<byte> segment = buffer.PeekUpTo<IOException>(5);
         var cursor = segment;
-        var result = UIntCodec.bkk<E>(ref cursor);
+        var result = UIntCodec.ReadVarUInt32<E>(ref cursor);
         buffer.WrittenCount += cursor.Offset - segment.Offset;
         return result;
     }
@@ -377,7 +373,7 @@ public static partial class UIntCodec
                           long.MaxValue,
                           4);
     }
-    public static unsafe uint ReadUIntFromStream<Ex>(BufferWriter<byte> buffer) where Ex : Exception, new()
+    public static unsafe uint ReadFixedUInt32<Ex>(BufferWriter<byte> buffer) where Ex : Exception, new()
     {
         Segment<byte> segment = buffer.Take<Ex>(4);
         fixed (byte* pointer = &segment.GetRef())
