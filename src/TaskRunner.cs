@@ -94,7 +94,7 @@ public static partial class TaskRunner
     var state = new ActionRunState();
     state.Work = work;
     state.Completion = new TaskCompletionSource<bool>();
-    ThreadPool.QueueUserWorkItem(state.bwz);
+    ThreadPool.QueueUserWorkItem(state.RunWork);
     return state.Completion.Task;
   }
   private sealed class VoidFuncRunState
@@ -149,12 +149,12 @@ public static partial class TaskRunner
         holder.Callback();
         return;
       }
-      ThreadPool.QueueUserWorkItem(holder.bvm, false);
+      ThreadPool.QueueUserWorkItem(holder.RunCallback, false);
     }
     internal sealed partial class CallbackHolder
     {
       public Action Callback;
-      internal void bvm(object state)
+      internal void RunCallback(object state)
       {
         Callback();
       }
@@ -211,12 +211,12 @@ public static partial class TaskRunner
           return;
         }
       }
-      ThreadPool.QueueUserWorkItem(holder.bvy, false);
+      ThreadPool.QueueUserWorkItem(holder.RunCallback, false);
     }
     internal sealed partial class ThreadCallbackHolder
     {
       public Action Callback;
-      internal void bvy(object state)
+      internal void RunCallback(object state)
       {
         Callback();
       }
@@ -261,12 +261,12 @@ public static partial class TaskRunner
       var holder = new QueueCallbackHolder();
       holder.Callback = continuation;
       // Queues even when already on a pool thread, so every await gives up the current thread.
-      ThreadPool.QueueUserWorkItem(holder.bwf, false);
+      ThreadPool.QueueUserWorkItem(holder.RunCallback, false);
     }
     internal sealed partial class QueueCallbackHolder
     {
       public Action Callback;
-      internal void bwf(object state)
+      internal void RunCallback(object state)
       {
         Callback();
       }
@@ -331,7 +331,7 @@ public static partial class TaskRunner
   {
     public Action Work;
     public TaskCompletionSource<bool> Completion;
-    internal void bwz(object state)
+    internal void RunWork(object state)
     {
       try
       {
