@@ -69,12 +69,12 @@ public sealed partial class AsyncFileStream : AsyncStreamBase
     {
         var threadId = Thread.CurrentThread.ManagedThreadId;
         await base.FlushAsync2(cancel).AwaitWithoutContext2();
-        Func<Task> disposeOnThread = async () =>
+        Func<Task> flushOnThread = async () =>
         {
             await TaskRunner.GetSameThreadAwaiter(threadId);
             cancel.ThrowIfCancellationRequested();
             wrapper.Flush();
         };
-        await disposeOnThread().WithTimeout2<IOException>(9300, cancel).AwaitWithoutContext2();
+        await flushOnThread().WithTimeout2<IOException>(9300, cancel).AwaitWithoutContext2();
     }
 }

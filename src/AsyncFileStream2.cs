@@ -58,10 +58,10 @@ public sealed partial class AsyncFileStream2: SegmentStream {
    /// 9300.
    /// </summary>
    public override Task FlushAsync(CancellationToken cancellationToken = default(CancellationToken)) {
-      DisposeState disposeState = new DisposeState();
-      disposeState.cancellationToken = cancellationToken;
-      disposeState.stream = this;
-      return TaskExtensions.WithTimeout2<IOException>(disposeState.DisposeStreamAsync(), 9300, disposeState.cancellationToken);
+      FlushState flushState = new FlushState();
+      flushState.cancellationToken = cancellationToken;
+      flushState.stream = this;
+      return TaskExtensions.WithTimeout2<IOException>(flushState.FlushStreamAsync(), 9300, flushState.cancellationToken);
    }
 
    /// <summary>
@@ -142,28 +142,28 @@ public sealed partial class AsyncFileStream2: SegmentStream {
       }
    }
 
-   private sealed partial class DisposeState {
+   private sealed partial class FlushState {
       public CancellationToken cancellationToken;
       public AsyncFileStream2 stream;
 
-      [AsyncStateMachine(typeof(DisposeStateMachine))]
-      public Task DisposeStreamAsync() {
-         DisposeStateMachine machine = default(DisposeStateMachine);
+      [AsyncStateMachine(typeof(FlushStateMachine))]
+      public Task FlushStreamAsync() {
+         FlushStateMachine machine = default(FlushStateMachine);
          machine.builder = AsyncTaskMethodBuilder.Create();
          machine.owner = this;
          machine.state = -1;
-         machine.builder.Start<DisposeStateMachine>(ref machine);
+         machine.builder.Start<FlushStateMachine>(ref machine);
          return machine.builder.Task;
       }
 
       [StructLayout(LayoutKind.Auto)]
-      internal struct DisposeStateMachine: IAsyncStateMachine {
+      internal struct FlushStateMachine: IAsyncStateMachine {
          public int state;
          public AsyncTaskMethodBuilder builder;
-         public DisposeState owner;
+         public FlushState owner;
          private TaskRunner.QueueYieldAwaiter awaiter;
          void IAsyncStateMachine.MoveNext() {
-            DisposeState disposeState = owner;
+            FlushState flushState = owner;
             try {
                TaskRunner.QueueYieldAwaiter yieldAwaiter;
                if (state != 0) {
@@ -171,7 +171,7 @@ public sealed partial class AsyncFileStream2: SegmentStream {
                   if (!yieldAwaiter.IsCompleted) {
                      state = 0;
                      awaiter = yieldAwaiter;
-                     builder.AwaitOnCompleted<TaskRunner.QueueYieldAwaiter, DisposeStateMachine>(ref yieldAwaiter, ref this);
+                     builder.AwaitOnCompleted<TaskRunner.QueueYieldAwaiter, FlushStateMachine>(ref yieldAwaiter, ref this);
                      return;
                   }
                } else {
@@ -181,8 +181,8 @@ public sealed partial class AsyncFileStream2: SegmentStream {
                }
                yieldAwaiter.GetResult();
                // A cancelled token faults the task before the inner stream is flushed.
-               disposeState.cancellationToken.ThrowIfCancellationRequested();
-               disposeState.stream.inner.Flush();
+               flushState.cancellationToken.ThrowIfCancellationRequested();
+               flushState.stream.inner.Flush();
             } catch (Exception exception) {
                state = -2;
                builder.SetException(exception);
