@@ -6,7 +6,7 @@ using System.Threading;
 
 public static class AsyncExtensions
 {
-	public static async Task RunCancellableAsync(this object obj, CancellationToken cancel)
+	public static async Task DisposeObjectAsync(this object obj, CancellationToken cancel)
 	{
 		// Null and objects without IDisposable are left alone; only AsyncWorker receives the
 		// token.
@@ -20,8 +20,8 @@ public static class AsyncExtensions
 		}
 	}
 
-	public static async Task RunAsync(this object obj)
+	public static async Task DisposeObjectAsync(this object obj)
 	{
-		await AsyncExtensions.RunCancellableAsync(obj, CancellationToken.None);
+		await AsyncExtensions.DisposeObjectAsync(obj, CancellationToken.None);
 	}
 }

@@ -46,7 +46,7 @@ public abstract partial class AsyncStreamBase
         if (_buffer != null)
         {
             // The whole pending array goes out. Its length is the minimumSize asked for in
-            // ReadBufferAsync.
+            // GetWriteBufferAsync.
             await WriteCoreAsync(new ArraySegment<byte>(_buffer, 0, _buffer.Length), cancellation).ConfigureAwait(false);
             _buffer = null;
         }
@@ -59,7 +59,7 @@ public abstract partial class AsyncStreamBase
     /// minimumSize then becomes the pending buffer. The caller fills the returned segment, and it
     /// is written on the next write or flush.
     /// </summary>
-    protected virtual async Task<ArraySegment<byte>> ReadBufferAsync(int minimumSize, CancellationToken cancellation)
+    protected virtual async Task<ArraySegment<byte>> GetWriteBufferAsync(int minimumSize, CancellationToken cancellation)
     {
         if (_buffer != null)
         {
@@ -226,7 +226,7 @@ public abstract partial class AsyncStreamBase
 
         public override void EndWrite(IAsyncResult asyncResult)
         {
-            ((WriteAsyncResult)asyncResult).SafeDispose();
+            ((WriteAsyncResult)asyncResult).Finish();
         }
 
         public override void Write(byte[] buffer, int offset, int count)
@@ -254,7 +254,7 @@ public abstract partial class AsyncStreamBase
 
             if (completedSynchronously)
             {
-                SafeDispose(true);
+                Finish(true);
                 callback?.Invoke(this);
             }
             else
@@ -272,7 +272,7 @@ public abstract partial class AsyncStreamBase
                         exception = failure as IOException;
                     }
 
-                    SafeDispose(true);
+                    Finish(true);
 
                     // The callback runs before the event is set, so a thread waiting on
                     // AsyncWaitHandle wakes only after the callback returns.
@@ -307,7 +307,7 @@ public abstract partial class AsyncStreamBase
             get { return completed; }
         }
 
-        private void SafeDispose(bool isCompleted)
+        private void Finish(bool isCompleted)
         {
             completed = isCompleted;
         }
@@ -316,7 +316,7 @@ public abstract partial class AsyncStreamBase
         /// Blocks until the write is done and rethrows its own exception. It does not wait on the
         /// event, which is set only after the callback that usually calls EndWrite.
         /// </summary>
-        public void SafeDispose()
+        public void Finish()
         {
             task.GetAwaiter().GetResult();
         }

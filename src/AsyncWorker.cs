@@ -2,7 +2,7 @@ using System.Threading;
 using System.Threading.Tasks;
 
 /// <summary>
-/// An object released asynchronously; AsyncExtensions.RunCancellableAsync hands it the token.
+/// An object released asynchronously; AsyncExtensions.DisposeObjectAsync hands it the token.
 /// </summary>
 public abstract class AsyncWorker
 {

@@ -85,7 +85,7 @@ public abstract partial class SegmentStream
     return new ArraySegment<byte>(chunk.Array, 0, read);
   }
 
-  public async Task WriteAsync(ArraySegment<byte> segment, CancellationToken token)
+  public async Task ReadIntoAsync(ArraySegment<byte> segment, CancellationToken token)
   {
     await ReadSegmentCore(segment, token).ConfigureAwait(false);
   }
@@ -93,7 +93,7 @@ public abstract partial class SegmentStream
   public async Task<byte> ReadByteAsync(CancellationToken token)
   {
     ArraySegment<byte> single = new ArraySegment<byte>(new byte[1]);
-    await TaskExtensions.AwaitWithoutContext2(WriteAsync(single, token));
+    await TaskExtensions.AwaitWithoutContext2(ReadIntoAsync(single, token));
     return single.Array[0];
   }
 

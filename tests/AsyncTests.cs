@@ -42,7 +42,7 @@ public class AsyncTests : IDisposable
 
         protected override Task FlushUnderlyingAsync(CancellationToken cancel) => Task.FromResult(0);
 
-        public Task<ArraySegment<byte>> Buffer(int size) => ReadBufferAsync(size, none);
+        public Task<ArraySegment<byte>> Buffer(int size) => GetWriteBufferAsync(size, none);
     }
 
     /// <summary>Reads from a MemoryStream after Gate.</summary>
@@ -324,10 +324,10 @@ public class AsyncTests : IDisposable
         Assert.True(runnable.RanAfterPrepare);
         Assert.Equal(cancel.Token, runnable.Token);
         var worker = new Worker();
-        await Within(worker.RunCancellableAsync(cancel.Token));
+        await Within(worker.DisposeObjectAsync(cancel.Token));
         Assert.Equal(cancel.Token, worker.Token);
         var stream = new MemoryStream();
-        await Within(stream.RunAsync());
+        await Within(stream.DisposeObjectAsync());
         Assert.False(stream.CanRead);
     }
 
