@@ -14,7 +14,7 @@ public static class TaskExtensions
     /// Blocks the caller. Wait wraps failures in AggregateException, and only the first inner
     /// exception is rethrown.
     /// </summary>
-    public static void AwaitWithoutContext(this Task task)
+    public static void WaitAndRethrow(this Task task)
     {
         try
         {
@@ -111,11 +111,11 @@ public static class TaskExtensions
     public static TaskAwaitable ToAwaitable(this Task task) => new TaskAwaitable(task);
 
     /// <summary>
-    /// For a Task&lt;T&gt; this overload beats Join(Task), so Join() returns an awaitable without
-    /// blocking. Use Join2 to block.
+    /// For a Task&lt;T&gt; this overload beats ToAwaitable(Task), so the await gives the task's
+    /// result. Use Join2 to block.
     /// </summary>
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
-    public static TaskAwaitable2<R> Join<R>(this Task<R> task) => new TaskAwaitable2<R>(task);
+    public static TaskAwaitable2<R> ToAwaitable<R>(this Task<R> task) => new TaskAwaitable2<R>(task);
 
     /// <summary>
     /// Awaits in order and stops at the first failed task, leaving later ones unawaited.
@@ -182,7 +182,7 @@ public static class TaskExtensions
     /// <summary>
     /// Every factory is invoked before anything is awaited, so the tasks run concurrently.
     /// </summary>
-    public static async Task RunAllSequentially(Func<Task>[] array)
+    public static async Task RunAll(Func<Task>[] array)
     {
         var tasks = new List<Task>();
         Exception error = null;

@@ -12,7 +12,7 @@ public static partial class TaskRunner
     // Runs on first use of TaskRunner and raises both pool maximums to int.MaxValue.
     ConfigureThreadPool(false);
   }
-  public static bool HasSpareThreads()
+  public static bool IsThreadPoolCapped()
   {
     ThreadPool.GetMaxThreads(out var workerThreads, out var completionPortThreads);
     // True when either pool maximum is below 1000.

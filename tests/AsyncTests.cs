@@ -238,13 +238,13 @@ public class AsyncTests : IDisposable
         await Assert.ThrowsAsync<IOException>(() => Within(never.WithTimeout2<IOException>(20, none)));
         await Within(Task.Delay(10).WithTimeout2<IOException>(5000, none));
         await Assert.ThrowsAsync<InvalidDataException>(() => Within(Fail(new InvalidDataException()).WithTimeout2<IOException>(5000, none)));
-        Assert.Throws<InvalidDataException>(() => Fail(new InvalidDataException()).AwaitWithoutContext());
+        Assert.Throws<InvalidDataException>(() => Fail(new InvalidDataException()).WaitAndRethrow());
         var cancel = new CancellationTokenSource();
         Task waiting = never.WithCancellation(cancel.Token);
         cancel.Cancel();
         await Within(waiting);
         int ran = 0;
-        await Within(TaskExtensions.RunAllSequentially(new Func<Task>[] { () => Task.FromResult(ran++), () => Task.FromResult(ran++) }));
+        await Within(TaskExtensions.RunAll(new Func<Task>[] { () => Task.FromResult(ran++), () => Task.FromResult(ran++) }));
         Assert.Equal(2, ran);
     }
 
@@ -264,7 +264,7 @@ public class AsyncTests : IDisposable
         first.SetException(new ArgumentException());
         await Assert.ThrowsAsync<ArgumentException>(() => Within(each));
         Func<Task> throwing = () => throw new ArgumentException();
-        await Assert.ThrowsAsync<InvalidDataException>(() => Within(TaskExtensions.RunAllSequentially(new[] { throwing, () => Fail(new InvalidDataException()) })));
+        await Assert.ThrowsAsync<InvalidDataException>(() => Within(TaskExtensions.RunAll(new[] { throwing, () => Fail(new InvalidDataException()) })));
     }
 
     [Fact]
@@ -289,7 +289,7 @@ public class AsyncTests : IDisposable
         Assert.True(Thread.CurrentThread.IsThreadPoolThread);
     }
 
-    static async Task<int> Join(Task<int> task) => await task.Join();
+    static async Task<int> Join(Task<int> task) => await task.ToAwaitable();
 
     sealed class Runnable : IAsyncRunnable
     {
