@@ -56,8 +56,7 @@ public static class DispatcherExtensions
                 {
                     // ConfigureAwait(true) resumes on the dispatcher's thread, so the result is
                     // set there.
-                    var res = await func().ConfigureAwait(true);
-                    result.TrySetResult(res);
+                    result.TrySetResult(await func().ConfigureAwait(true));
                 }
                 catch (Exception exception)
                 {

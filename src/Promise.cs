@@ -27,8 +27,7 @@ public partial class Promise
     /// </summary>
     public bool IsCompleted()
     {
-        var ret = Wait(0);
-        return ret;
+        return Wait(0);
     }
     public static void RunAll(Action[] actions)
     {
@@ -53,7 +52,7 @@ public partial class Promise
                 if (i >= count) break;
             }
             actions.GetAt(0).Invoke();
-            WhenAll(tasks).Wait(-1);
+            WhenAll(tasks).Wait(Timeout.Infinite);
             return;
         }
         actions.GetAt(0).Invoke();

@@ -55,8 +55,7 @@ public abstract partial class SegmentStream
 
   public Task<ArraySegment<byte>> ExchangeBytesAsync(byte[] buffer, CancellationToken token)
   {
-    byte[] numArray = buffer;
-    return ExchangeAsync(new ArraySegment<byte>(numArray, 0, numArray.Length), token);
+    return ExchangeAsync(new ArraySegment<byte>(buffer, 0, buffer.Length), token);
   }
 
   public Task<int> ReadBufferAsync(byte[] buffer, int offset, int count, CancellationToken token)
@@ -204,7 +203,7 @@ public abstract partial class SegmentStream
         {
           // Started without awaiting, so the constructor returns while the read may still be
           // running.
-          new Func<Task>(callbackState.RunAsync)();
+          callbackState.RunAsync();
         }
       }
 

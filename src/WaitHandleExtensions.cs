@@ -8,7 +8,7 @@ public static class WaitHandleExtensions
         if (handle.WaitOne(0)) return TaskExtensions.CompletedTrue;
         var tcs = new TaskCompletionSource<bool>();
         ThreadPool.RegisterWaitForSingleObject(handle,
-            (s, _) => tcs.TrySetResult(true), true, -1, true);
+            (s, _) => tcs.TrySetResult(true), true, Timeout.Infinite, true);
         return tcs.Task;
     }
 }
