@@ -83,9 +83,9 @@ public partial class Promise
         var newTask = new WorkItem();
         newTask.priority = priority;
         newTask.action = action;
-        newTask.next = new Promise();
+        newTask.promise = new Promise();
         ThreadPool.QueueUserWorkItem(new WaitCallback(newTask.Run));
-        return newTask.next;
+        return newTask.promise;
     }
     /// <summary>
     /// Callbacks run under the lock on the completing thread and are then dropped, so they run only
@@ -251,9 +251,9 @@ public partial class Promise
     {
         public ThreadPriority priority;
         public Action action;
-        public Promise next;
+        public Promise promise;
         /// <summary>
-        /// Runs the action at the given priority and completes next with its exception, if any.
+        /// Runs the action at the given priority and completes promise with its exception, if any.
         /// </summary>
         public void Run(object state)
         {
@@ -273,7 +273,7 @@ public partial class Promise
             {
                 thread.Priority = previous;
             }
-            next.Complete(error);
+            promise.Complete(error);
         }
     }
 }
