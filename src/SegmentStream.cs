@@ -55,8 +55,7 @@ public abstract partial class SegmentStream
 
   public Task<ArraySegment<byte>> ExchangeBytesAsync(byte[] buffer, CancellationToken token)
   {
-    byte[] numArray = buffer;
-    return ExchangeAsync(new ArraySegment<byte>(numArray, 0, numArray.Length), token);
+    return ExchangeAsync(new ArraySegment<byte>(buffer, 0, buffer.Length), token);
   }
 
   public Task<int> ReadBufferAsync(byte[] buffer, int offset, int count, CancellationToken token)
@@ -85,7 +84,7 @@ public abstract partial class SegmentStream
     return new ArraySegment<byte>(chunk.Array, 0, read);
   }
 
-  public async Task WriteAsync(ArraySegment<byte> segment, CancellationToken token)
+  public async Task ReadIntoAsync(ArraySegment<byte> segment, CancellationToken token)
   {
     await ReadSegmentCore(segment, token).ConfigureAwait(false);
   }
@@ -93,7 +92,7 @@ public abstract partial class SegmentStream
   public async Task<byte> ReadByteAsync(CancellationToken token)
   {
     ArraySegment<byte> single = new ArraySegment<byte>(new byte[1]);
-    await TaskExtensions.AwaitWithoutContext2(WriteAsync(single, token));
+    await TaskExtensions.AwaitWithoutContext2(ReadIntoAsync(single, token));
     return single.Array[0];
   }
 
@@ -204,7 +203,7 @@ public abstract partial class SegmentStream
         {
           // Started without awaiting, so the constructor returns while the read may still be
           // running.
-          new Func<Task>(callbackState.RunAsync)();
+          callbackState.RunAsync();
         }
       }
 
