@@ -213,7 +213,7 @@ public abstract class Board : Worker
         }
         DocumentSession.Current.ApplyPreset(DocumentSession.CursorKind.Default);
     }
-    public abstract void ApplyClue(TileNavigator p0, int p1, HexColor2 p2);
+    public abstract void ApplyClue(TileNavigator cell, int durationMilliseconds, HexColor2 color);
     public HexColor2[] GetHints() => this.hints;
     private void SetHints(HexColor2[] value) => this.hints = value;
     public TileNavigator[] GetCells() => this.cells;
@@ -284,8 +284,8 @@ public abstract class Board : Worker
         var cell = GetCell(position);
         return await cell.RefreshAsync() ? cell : null;
     }
-    public abstract Task<IDragTarget> LoadPieceAsync(string p0);
-    public abstract IDragTarget CreatePiece(Point p0);
+    public abstract Task<IDragTarget> LoadPieceAsync(string path);
+    public abstract IDragTarget CreatePiece(Point size);
     public abstract void ClearPieces();
     public async Task MoveShapeAsync(IDragTarget shape, Point position)
     {

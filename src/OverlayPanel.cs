@@ -26,13 +26,13 @@ public sealed class OverlayPanel : System.Windows.Controls.Panel, ISurfaceHandle
 		DocumentSession.Current.Metrics.Compute();
 		// The tile-to-region pairing is not in numeric order, such as Tile2 with fifthSplit. It
 		// must match the pairing in ArrangeOverride.
-		Tile1.Measure(SizeExtensions.Size2(DocumentSession.Current.Metrics.result.Second));
-		Tile2.Measure(SizeExtensions.Size2(DocumentSession.Current.Metrics.fifthSplit.Second));
-		Tile3.Measure(SizeExtensions.Size2(DocumentSession.Current.Metrics.sixthSplit.Second));
-		Tile4.Measure(SizeExtensions.Size2(DocumentSession.Current.Metrics.fourthSplit.Second));
-		Tile5.Measure(SizeExtensions.Size2(DocumentSession.Current.Metrics.thirdSplit.Second));
-		Tile6.Measure(SizeExtensions.Size2(DocumentSession.Current.Metrics.seventhSplit.Second));
-		Tile7.Measure(SizeExtensions.Size2(DocumentSession.Current.Metrics.eighthSplit.Second));
+		Tile1.Measure(SizeExtensions.ToSize(DocumentSession.Current.Metrics.result.Second));
+		Tile2.Measure(SizeExtensions.ToSize(DocumentSession.Current.Metrics.fifthSplit.Second));
+		Tile3.Measure(SizeExtensions.ToSize(DocumentSession.Current.Metrics.sixthSplit.Second));
+		Tile4.Measure(SizeExtensions.ToSize(DocumentSession.Current.Metrics.fourthSplit.Second));
+		Tile5.Measure(SizeExtensions.ToSize(DocumentSession.Current.Metrics.thirdSplit.Second));
+		Tile6.Measure(SizeExtensions.ToSize(DocumentSession.Current.Metrics.seventhSplit.Second));
+		Tile7.Measure(SizeExtensions.ToSize(DocumentSession.Current.Metrics.eighthSplit.Second));
 		return availableSize;
 	}
 	protected override System.Windows.Size ArrangeOverride(System.Windows.Size finalSize) {

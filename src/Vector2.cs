@@ -50,14 +50,14 @@ public sealed class Vector2 : Coordinate<double>, IMergeable<Vector2>, ICloneabl
         return copy;
     }
     /// <summary>
-    /// Fits the largest box with parStep's aspect into this size, centred on the spare axis. Only
+    /// Fits the largest box with aspect's ratio into this size, centred on the spare axis. Only
     /// one coordinate of First is set. E.g. 200×100 with ratio 1 gives Second 100×100, First.X 50.
     /// </summary>
-    public DoubleRect Split(Vector2 parStep)
+    public DoubleRect Split(Vector2 aspect)
     {
         DoubleRect result = new DoubleRect();
 
-        double ratio = parStep.Ratio();
+        double ratio = aspect.Ratio();
 
         if (Ratio() > ratio)
         {

@@ -37,9 +37,9 @@ public partial class SessionTests
         public int Loads;
         protected override Task LoadAsync() { Loads++; return Task.CompletedTask; }
         protected override object View => this;
-        public override void ApplyClue(TileNavigator p0, int p1, HexColor2 p2) { }
-        public override Task<IDragTarget> LoadPieceAsync(string p0) => throw new NotSupportedException();
-        public override IDragTarget CreatePiece(Point p0) => throw new NotSupportedException();
+        public override void ApplyClue(TileNavigator cell, int durationMilliseconds, HexColor2 color) { }
+        public override Task<IDragTarget> LoadPieceAsync(string path) => throw new NotSupportedException();
+        public override IDragTarget CreatePiece(Point size) => throw new NotSupportedException();
         public override void ClearPieces() { }
     }
 
