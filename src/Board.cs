@@ -9,7 +9,7 @@ public abstract class Board : Worker
 {
     public Board()
     {
-        Completed = UpdateCursor;
+        PointerMoved = UpdateCursor;
     }
     public string Suffix = StringResolver.ResolveString(-852701247);
     private string clues;
@@ -18,7 +18,7 @@ public abstract class Board : Worker
     private TileNavigator[] cells;
 
 
-    protected override void Setup()
+    protected override void ClearReferences()
     {
         // Cells and pieces are disposed before their references are dropped.
         if (GetCells() != null)
@@ -198,14 +198,14 @@ public abstract class Board : Worker
     }
     private void UpdateCursor()
     {
-        if (DocumentSession.Current.Metrics.thirdSplit.Contains(Size) || DocumentSession.Current.Metrics.fourthSplit.Contains(Size) || DocumentSession.Current.Metrics.fifthSplit.Contains(Size) || DocumentSession.Current.Metrics.sixthSplit.Contains(Size) || DocumentSession.Current.Metrics.seventhSplit.Contains(Size) || DocumentSession.Current.Metrics.eighthSplit.Contains(Size))
+        if (DocumentSession.Current.Metrics.thirdSplit.Contains(Pointer) || DocumentSession.Current.Metrics.fourthSplit.Contains(Pointer) || DocumentSession.Current.Metrics.fifthSplit.Contains(Pointer) || DocumentSession.Current.Metrics.sixthSplit.Contains(Pointer) || DocumentSession.Current.Metrics.seventhSplit.Contains(Pointer) || DocumentSession.Current.Metrics.eighthSplit.Contains(Pointer))
         {
             DocumentSession.Current.ApplyPreset(DocumentSession.CursorKind.Hand);
             return;
         }
         foreach (var cell in GetCells())
         {
-            if (DocumentSession.Current.Metrics.Project(cell).Contains(Size))
+            if (DocumentSession.Current.Metrics.Project(cell).Contains(Pointer))
             {
                 DocumentSession.Current.ApplyPreset(DocumentSession.CursorKind.Hand);
                 return;

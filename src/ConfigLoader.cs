@@ -24,7 +24,7 @@ public sealed class ConfigLoader {
       source = host;
       source.Names(new string[] { GetName() });
       source.SaveHandler = RunActionAt;
-      source.Completed = UpdateCursor;
+      source.PointerMoved = UpdateCursor;
    }
 
    public string GetName() {

@@ -176,7 +176,7 @@ public abstract partial class DocumentSession : IRunnable
     {
         if (OperationQueue.GetInstance().SyncRoot is Worker)
         {
-            ((Worker) OperationQueue.GetInstance().SyncRoot).SetSize(Request);
+            ((Worker) OperationQueue.GetInstance().SyncRoot).SetPointer(Request);
         }
     }
 

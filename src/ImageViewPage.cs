@@ -24,9 +24,9 @@ public sealed class ImageViewPage : Board
         await base.LoadAsync();
     }
 
-    protected override void Setup()
+    protected override void ClearReferences()
     {
-        base.Setup();
+        base.ClearReferences();
         panel = null;
     }
 
@@ -37,17 +37,17 @@ public sealed class ImageViewPage : Board
     private void Tap(Func<Vector2, Task> action)
     {
         BoundaryCalculator metrics = DocumentSession.Current.Metrics;
-        if (metrics.sixthSplit.Contains(Size))
+        if (metrics.sixthSplit.Contains(Pointer))
         {
             // A block, not an expression: a job that awaited the switch queued behind it would never end.
             OperationQueue.GetInstance().Enqueue(this, () => { OperationQueue.GetInstance().EnqueueValue(Options.NextStep); });
         }
-        else if (metrics.result.Contains(Size))
+        else if (metrics.result.Contains(Pointer))
         {
             Vector2 position = new Vector2
             {
-                X = (Size.X - metrics.result.First.X) / metrics.result.Second.X,
-                Y = (Size.Y - metrics.result.First.Y) / metrics.result.Second.Y
+                X = (Pointer.X - metrics.result.First.X) / metrics.result.Second.X,
+                Y = (Pointer.Y - metrics.result.First.Y) / metrics.result.Second.Y
             };
             OperationQueue.GetInstance().Enqueue(this, () => action(position));
         }

@@ -2,7 +2,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 
 /// <summary>
-/// An image page's view: its picture scaled uniformly and centred, as ZoomedImageBehavior.SetSize
+/// An image page's view: its picture scaled uniformly and centred, as ZoomedImageBehavior.SetPointer
 /// maps the pointer into it.
 /// </summary>
 public sealed class UniformStretchPanel : Border

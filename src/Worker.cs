@@ -12,8 +12,8 @@ public abstract class Worker : IRunnable
     private bool loaded;
     public ActionSequence Options;
     public DocumentSession Context;
-    public Vector2 Size = new Vector2();
-    public Action Completed;
+    public Vector2 Pointer = new Vector2();
+    public Action PointerMoved;
 
     public void Names(string[] names)
     {
@@ -27,17 +27,17 @@ public abstract class Worker : IRunnable
 
     protected abstract Task LoadAsync();
 
-    protected abstract void Setup();
+    protected abstract void ClearReferences();
 
     protected abstract object View { get; }
 
     /// <summary>
-    /// Keeps the last pointer position in the view and lets Completed set the cursor.
+    /// Keeps the last pointer position in the view and lets PointerMoved set the cursor.
     /// </summary>
-    public virtual void SetSize(Vector2 size)
+    public virtual void SetPointer(Vector2 position)
     {
-        Size = size;
-        Completed?.Invoke();
+        Pointer = position;
+        PointerMoved?.Invoke();
     }
 
     /// <summary>
@@ -77,7 +77,7 @@ public abstract class Worker : IRunnable
         if (loaded)
         {
             loaded = false;
-            Setup();
+            ClearReferences();
         }
     }
 }

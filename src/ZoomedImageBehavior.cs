@@ -22,10 +22,10 @@ public sealed partial class ZoomedImageBehavior : SourceBase
 	private UniformStretchPanel _panel;
 
 	/// <summary>
-	/// Maps the size into picture coordinates by removing the layout offset and then dividing by
-	/// the scale. Example: size 300, offset 50, scale 2 gives 125.
+	/// Maps the position into picture coordinates by removing the layout offset and then dividing by
+	/// the scale. Example: position 300, offset 50, scale 2 gives 125.
 	/// </summary>
-	public override void SetSize(Vector2 size)
+	public override void SetPointer(Vector2 position)
 	{
 		if (_panel.Child.Source != null)
 		{
@@ -36,10 +36,10 @@ public sealed partial class ZoomedImageBehavior : SourceBase
 				Y = _panel.Child.Source.Height
 			};
 			DoubleRect layout = root.Split(imageSize);
-			Region.X = (size.X - layout.First.X) / layout.Second.X;
-			Region.Y = (size.Y - layout.First.Y) / layout.Second.Y;
+			Region.X = (position.X - layout.First.X) / layout.Second.X;
+			Region.Y = (position.Y - layout.First.Y) / layout.Second.Y;
 		}
-		base.SetSize(size);
+		base.SetPointer(position);
 	}
 
 	protected override object View
@@ -50,7 +50,7 @@ public sealed partial class ZoomedImageBehavior : SourceBase
 		}
 	}
 
-	protected override void Setup()
+	protected override void ClearReferences()
 	{
 		_panel = null;
 	}

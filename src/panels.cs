@@ -6,7 +6,7 @@ public sealed class VideoPlayerView : ILogWriter {
 			return frame;
 		}
 	}
-	protected override void Setup() {
+	protected override void ClearReferences() {
 		frame = null;
 		player = null;
 	}
@@ -29,7 +29,7 @@ public sealed class VideoPlayerView : ILogWriter {
 		frame.Child = player;
 		player.MediaEnded += OnMediaEnded;
 		// Nothing on a clip can be tapped: once loaded, the pointer shows the default cursor.
-		Completed = () => Context.ApplyPreset(DocumentSession.CursorKind.Default);
+		PointerMoved = () => Context.ApplyPreset(DocumentSession.CursorKind.Default);
 		return TaskExtensions.CompletedTrue;
 	}
 	private void OnMediaEnded(object sender, System.Windows.RoutedEventArgs e) {

@@ -19,7 +19,7 @@ public partial class SessionTests
         public int Loads;
         public int Releases;
         protected override Task LoadAsync() { Loads++; return Task.CompletedTask; }
-        protected override void Setup() { Releases++; }
+        protected override void ClearReferences() { Releases++; }
         protected override object View => this;
     }
 
@@ -28,7 +28,7 @@ public partial class SessionTests
         public int Loads;
         public int Releases;
         protected override Task LoadAsync() { Loads++; return Task.CompletedTask; }
-        protected override void Setup() { Releases++; }
+        protected override void ClearReferences() { Releases++; }
         protected override object View => this;
     }
 
@@ -216,10 +216,10 @@ public partial class SessionTests
         await page.SaveHandler(At(0.75, 0.75));
         await page.SaveHandler(At(0.6, 0.2));
         page.Region = At(0.2, 0.2);
-        page.SetSize(At(5, 5));
+        page.SetPointer(At(5, 5));
         var over = s.Cursor;
         page.Region = At(0.9, 0.1);
-        page.SetSize(At(6, 6));
+        page.SetPointer(At(6, 6));
 
         Assert.Equal("menu", page.Names()[0]);
         Assert.Equal(new[] { "1", "2" }, menu.keys);
@@ -331,7 +331,7 @@ public partial class SessionTests
 
         s.ApplyStyle();
 
-        Assert.Equal(30, s.RouterPage.Size.Y);
+        Assert.Equal(30, s.RouterPage.Pointer.Y);
         Assert.Equal(DocumentSession.CursorKind.Hand, s.Cursor);
     }
 
