@@ -23,7 +23,7 @@ public sealed class ConfigLoader {
    public void Attach(SourceBase host) {
       source = host;
       source.Names(new string[] { GetName() });
-      source.SaveHandler = RunActionAt;
+      source.ClickHandler = RunActionAt;
       source.PointerMoved = UpdateCursor;
    }
 

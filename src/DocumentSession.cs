@@ -12,7 +12,7 @@ public abstract partial class DocumentSession : IRunnable
     public bool AllowsEdit;
     public bool IsReady;
     ActionSequence overlay;
-    public Action<object> StatusChanged;
+    public Action<object> ShowView;
     public abstract void ApplyPreset(CursorKind kind);
     public abstract Task<IDragTarget> FetchResource(string path);
     public abstract Task<string> LoadDefinitionAsync();
@@ -30,7 +30,7 @@ public abstract partial class DocumentSession : IRunnable
     bool firstRun = true;
     public SortedList<string, string> Properties = new SortedList<string, string>();
     public BoundaryCalculator Metrics = new BoundaryCalculator();
-    public Vector2 Request = new Vector2();
+    public Vector2 Pointer = new Vector2();
     public byte CurrentPage = 1;
 
     public enum CursorKind
@@ -80,7 +80,7 @@ public abstract partial class DocumentSession : IRunnable
             Router.GetHost().Context = this;
             Router.GetHost().Names(new[] { Router.GetName() });
             // Taps on the router host go to HandleRequestAsync.
-            Router.GetHost().SaveHandler = new Func<Vector2, Task>(HandleRequestAsync);
+            Router.GetHost().ClickHandler = new Func<Vector2, Task>(HandleRequestAsync);
             Router.GetHost().ApplyNames();
 
             this.MainView = this.CreateActionSequence();
@@ -172,11 +172,11 @@ public abstract partial class DocumentSession : IRunnable
         return TaskExtensions.CompletedTrue;
     }
 
-    public void ApplyStyle()
+    public void UpdatePointer()
     {
-        if (OperationQueue.GetInstance().SyncRoot is Worker)
+        if (OperationQueue.GetInstance().Current is Worker)
         {
-            ((Worker) OperationQueue.GetInstance().SyncRoot).SetPointer(Request);
+            ((Worker) OperationQueue.GetInstance().Current).SetPointer(Pointer);
         }
     }
 

@@ -16,7 +16,7 @@ public sealed class OperationQueue
     /// <summary>
     /// The current IRunnable.
     /// </summary>
-    public IRunnable SyncRoot { get; private set; }
+    public IRunnable Current { get; private set; }
 
     public static OperationQueue GetInstance()
     {
@@ -30,11 +30,11 @@ public sealed class OperationQueue
     {
         return Post(async () =>
         {
-            if (SyncRoot != null)
+            if (Current != null)
             {
-                await SyncRoot.StopAsync();
+                await Current.StopAsync();
             }
-            SyncRoot = value;
+            Current = value;
             await value.StartAsync();
             await value.ProcessAsync();
         });
@@ -45,7 +45,7 @@ public sealed class OperationQueue
     /// </summary>
     public Task Enqueue(object owner, Func<Task> callback)
     {
-        return Post(() => owner == SyncRoot ? callback() : Task.CompletedTask);
+        return Post(() => owner == Current ? callback() : Task.CompletedTask);
     }
 
     public Task Enqueue(object owner, Action callback)

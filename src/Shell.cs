@@ -7,7 +7,7 @@ namespace Shell
 {
     /// <summary>
     /// The program's one window: its content is the current worker's view, and pointer moves over
-    /// it reach the session and, through ApplyStyle, the current page.
+    /// it reach the session and, through UpdatePointer, the current page.
     /// </summary>
     public sealed class MainWindow : Window
     {
@@ -20,7 +20,7 @@ namespace Shell
             Instance = this;
             this.session = session;
             Background = Brushes.Black;
-            session.StatusChanged = view => Content = view;
+            session.ShowView = view => Content = view;
         }
 
         protected override void OnMouseMove(MouseEventArgs e)
@@ -29,8 +29,8 @@ namespace Shell
             if (Content is IInputElement content)
             {
                 Point point = e.GetPosition(content);
-                session.Request = new Vector2 { X = point.X, Y = point.Y };
-                session.ApplyStyle();
+                session.Pointer = new Vector2 { X = point.X, Y = point.Y };
+                session.UpdatePointer();
             }
         }
 

@@ -95,7 +95,7 @@ public sealed partial class TileNavigator : IDisposable
         await grid.MoveShapeAsync(GetTile(), Offset);
         grid.History.Push(GetIndex());
         Advance();
-        DocumentSession.Current.ApplyStyle();
+        DocumentSession.Current.UpdatePointer();
         return true;
     }
     /// <summary>

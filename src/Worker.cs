@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 /// <summary>
 /// A step the queue runs (a menu page, a board, a clip). It is loaded when it first becomes the
 /// current one and keeps its state until it is released (FinishAsync), so leaving it for the pause
-/// menu and resuming keeps it as it was. Entering hands its View to the session's StatusChanged.
+/// menu and resuming keeps it as it was. Entering hands its View to the session's ShowView.
 /// </summary>
 public abstract class Worker : IRunnable
 {
@@ -52,12 +52,12 @@ public abstract class Worker : IRunnable
         Context.ApplyPreset(DocumentSession.CursorKind.Busy);
         await LoadAsync();
         loaded = true;
-        Context.ApplyStyle();
+        Context.UpdatePointer();
     }
 
     public virtual Task ProcessAsync()
     {
-        Context.StatusChanged?.Invoke(View);
+        Context.ShowView?.Invoke(View);
         return Task.CompletedTask;
     }
 

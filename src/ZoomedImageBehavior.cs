@@ -15,7 +15,7 @@ public sealed partial class ZoomedImageBehavior : SourceBase
 		/// </summary>
 		public Task HandleAsync()
 		{
-			return Owner.SaveHandler(Owner.Region);
+			return Owner.ClickHandler(Owner.Region);
 		}
 	}
 

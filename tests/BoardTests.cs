@@ -104,7 +104,7 @@ public class BoardTests
             Assert.Equal(ColorOf(Tile(0, (char)('a' + i))).ToArgb(), PixelOf(board, i % 3 * 4 + 1, i / 3 * 3 + 1).ToArgb());
         }
         Assert.Equal(1, board.Shown);
-        Assert.Same(board, OperationQueue.GetInstance().SyncRoot);
+        Assert.Same(board, OperationQueue.GetInstance().Current);
     }
 
     [Fact]
@@ -165,7 +165,7 @@ public class BoardTests
         await OperationQueue.GetInstance().Enqueue(this, () => Task.CompletedTask);
 
         Assert.Equal(2, board.Flashes.Count);
-        Assert.Same(steps.FinalStep, OperationQueue.GetInstance().SyncRoot);
+        Assert.Same(steps.FinalStep, OperationQueue.GetInstance().Current);
         Assert.Null(board.GetCells());
     }
 

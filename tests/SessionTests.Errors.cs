@@ -15,7 +15,7 @@ public partial class SessionTests
         Console.SetOut(text);
         try
         {
-            await Queue.Enqueue(Queue.SyncRoot, () => throw new InvalidDataException("broken"));
+            await Queue.Enqueue(Queue.Current, () => throw new InvalidDataException("broken"));
         }
         finally
         {

@@ -54,7 +54,7 @@ public partial class SessionTests
         public readonly List<Page> Pages = new List<Page>();
         public CursorKind Cursor;
         public object Shown;
-        public Session() { StatusChanged = view => Shown = view; }
+        public Session() { ShowView = view => Shown = view; }
         public override void ApplyPreset(CursorKind kind) { Cursor = kind; }
         public override Task<IDragTarget> FetchResource(string path) => throw new NotSupportedException();
         public override Task<string> LoadDefinitionAsync() =>
@@ -86,7 +86,7 @@ public partial class SessionTests
     /// <summary>
     /// A tap as the image page hands it on: through the queue, as a callback of the page.
     /// </summary>
-    static Task Tap(SourceBase page, double x, double y) => Queue.Enqueue(page, () => page.SaveHandler(At(x, y)));
+    static Task Tap(SourceBase page, double x, double y) => Queue.Enqueue(page, () => page.ClickHandler(At(x, y)));
 
     // The shipped router's five regions are stacked at x 0.35..0.65, region i at y 0.2 + 0.15 i.
     static Task TapRouter(Session s, int region) => Tap(s.RouterPage, 0.5, 0.25 + 0.15 * region);
@@ -107,7 +107,7 @@ public partial class SessionTests
     /// <summary>
     /// Finishes the current step from inside the queue, as a board or clip does.
     /// </summary>
-    static Task FinishCurrent() => Queue.Enqueue(Queue.SyncRoot, () => ((Worker)Queue.SyncRoot).Options.Finish());
+    static Task FinishCurrent() => Queue.Enqueue(Queue.Current, () => ((Worker)Queue.Current).Options.Finish());
 
     [Fact]
     public async Task ProcessAsync_BuildsFromTheDefinition_AndASecondRunRestartsThePage()
@@ -122,7 +122,7 @@ public partial class SessionTests
         Assert.Equal(3, s.MainView.Items.Count);
         Assert.Equal(1.0, s.Metrics.parameters.Position);
         Assert.Equal(0.5, s.Metrics.parameters.Start);
-        Assert.Same(s.RouterPage, Queue.SyncRoot);
+        Assert.Same(s.RouterPage, Queue.Current);
         Assert.Same(s.RouterPage, s.Shown);
 
         s.MainView.SetIndex(1);
@@ -133,7 +133,7 @@ public partial class SessionTests
 
         Assert.Equal(1, clip.Releases);
         Assert.Equal(6, s.Pages.Count);
-        Assert.Same(s.RouterPage, Queue.SyncRoot);
+        Assert.Same(s.RouterPage, Queue.Current);
     }
 
     [Fact]
@@ -142,29 +142,29 @@ public partial class SessionTests
         var s = await StartAsync();
 
         await TapRouter(s, 2);
-        Assert.Same(s.Options, Queue.SyncRoot);
+        Assert.Same(s.Options, Queue.Current);
         await Tap(s.Options, 0.5, 0.85);
-        Assert.Same(s.RouterPage, Queue.SyncRoot);
+        Assert.Same(s.RouterPage, Queue.Current);
 
         await Tap(s.RouterPage, 0.05, 0.05);
-        Assert.Same(s.RouterPage, Queue.SyncRoot);
+        Assert.Same(s.RouterPage, Queue.Current);
 
         await TapRouter(s, 3);
-        Assert.Same(s.Choice, Queue.SyncRoot);
+        Assert.Same(s.Choice, Queue.Current);
         await Tap(s.Choice, 0.5, 0.35);
-        Assert.Same(s.RouterPage, Queue.SyncRoot);
+        Assert.Same(s.RouterPage, Queue.Current);
 
         await TapRouter(s, 4);
-        Assert.Same(s.PageMenu, Queue.SyncRoot);
+        Assert.Same(s.PageMenu, Queue.Current);
         await Tap(s.PageMenu, 0.5, 0.55);
         Assert.Equal(2, s.CurrentPage);
-        Assert.Same(s.MainView.Items[2], Queue.SyncRoot);
+        Assert.Same(s.MainView.Items[2], Queue.Current);
         Assert.Same(s.MainView, s.Metrics.Options);
         Assert.Same(s.Pause, s.MainView.NextStep);
 
         await s.ProcessAsync();
         await TapRouter(s, 0);
-        Assert.Same(s.MainView.Items[2], Queue.SyncRoot);
+        Assert.Same(s.MainView.Items[2], Queue.Current);
     }
 
     [Fact]
@@ -173,19 +173,19 @@ public partial class SessionTests
         var s = await StartAsync();
 
         await TapRouter(s, 0);
-        Assert.Same(s.Choice, Queue.SyncRoot);
+        Assert.Same(s.Choice, Queue.Current);
         await Tap(s.Choice, 0.5, 0.5);
-        var overlayClip = (Worker)Queue.SyncRoot;
+        var overlayClip = (Worker)Queue.Current;
         Assert.DoesNotContain(overlayClip, s.MainView.Items);
         Assert.True(s.Metrics.Options.ShowProgress);
 
         await FinishCurrent();
-        Assert.Same(s.MainView.Items[1], Queue.SyncRoot);
+        Assert.Same(s.MainView.Items[1], Queue.Current);
 
         await s.ProcessAsync();
         await TapRouter(s, 3);
         await Tap(s.Choice, 0.5, 0.65);
-        Assert.Same(s.Pause, Queue.SyncRoot);
+        Assert.Same(s.Pause, Queue.Current);
     }
 
     [Fact]
@@ -194,11 +194,11 @@ public partial class SessionTests
         var s = await StartAsync();
 
         await TapRouter(s, 1);
-        Assert.Same(s.Choice, Queue.SyncRoot);
+        Assert.Same(s.Choice, Queue.Current);
         await Tap(s.Choice, 0.5, 0.5);
         await FinishCurrent();
 
-        Assert.Same(s.RouterPage, Queue.SyncRoot);
+        Assert.Same(s.RouterPage, Queue.Current);
     }
 
     [Fact]
@@ -213,8 +213,8 @@ public partial class SessionTests
         var page = new Page { Context = s };
         menu.Attach(page);
 
-        await page.SaveHandler(At(0.75, 0.75));
-        await page.SaveHandler(At(0.6, 0.2));
+        await page.ClickHandler(At(0.75, 0.75));
+        await page.ClickHandler(At(0.6, 0.2));
         page.Region = At(0.2, 0.2);
         page.SetPointer(At(5, 5));
         var over = s.Cursor;
@@ -240,17 +240,17 @@ public partial class SessionTests
 
         await Queue.EnqueueValue(main);
         var first = (TestBoard)main.Items[0];
-        Assert.Same(first, Queue.SyncRoot);
+        Assert.Same(first, Queue.Current);
         Assert.Same(first, s.Shown);
         await FinishCurrent();
-        Assert.Same(main.Items[1], Queue.SyncRoot);
+        Assert.Same(main.Items[1], Queue.Current);
         Assert.Equal(1, s.CurrentPage);
         await FinishCurrent();
         await FinishCurrent();
 
         Assert.Equal(new[] { 1, 2, 3 }, seen);
         Assert.True(s.IsReady);
-        Assert.Same(s.RouterPage, Queue.SyncRoot);
+        Assert.Same(s.RouterPage, Queue.Current);
         Assert.Equal(1, ((Clip)main.Items[1]).Releases);
 
         await Queue.EnqueueValue(main);
@@ -271,23 +271,23 @@ public partial class SessionTests
         var s = await StartAsync();
         await TapRouter(s, 4);
         await Tap(s.PageMenu, 0.5, 0.25);
-        var board = (TestBoard)Queue.SyncRoot;
+        var board = (TestBoard)Queue.Current;
 
         await Queue.EnqueueValue(s.MainView.NextStep);
         s.Metrics.Options = null;
         await Tap(s.Pause, 0.5, 0.55);
-        Assert.Same(board, Queue.SyncRoot);
+        Assert.Same(board, Queue.Current);
         Assert.Equal(1, board.Loads);
         Assert.Same(s.MainView, s.Metrics.Options);
 
         await Queue.EnqueueValue(s.Pause);
         await Tap(s.Pause, 0.5, 0.4);
-        Assert.Same(s.RouterPage, Queue.SyncRoot);
+        Assert.Same(s.RouterPage, Queue.Current);
 
         await TapRouter(s, 1);
         await Tap(s.Choice, 0.5, 0.65);
         await Tap(s.Pause, 0.5, 0.55);
-        Assert.Same(s.RouterPage, Queue.SyncRoot);
+        Assert.Same(s.RouterPage, Queue.Current);
     }
 
     [Fact]
@@ -323,13 +323,13 @@ public partial class SessionTests
     }
 
     [Fact]
-    public async Task ApplyStyle_HandsThePointerToTheCurrentWorker()
+    public async Task UpdatePointer_HandsThePointerToTheCurrentWorker()
     {
         var s = await StartAsync();
         s.RouterPage.Region = At(0.5, 0.25);
-        s.Request = At(40, 30);
+        s.Pointer = At(40, 30);
 
-        s.ApplyStyle();
+        s.UpdatePointer();
 
         Assert.Equal(30, s.RouterPage.Pointer.Y);
         Assert.Equal(DocumentSession.CursorKind.Hand, s.Cursor);
