@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 
 /// <summary>
 /// A page sequence. ParseSource makes one step per non-empty line of Source, its fields split by
-/// ';': "board;..." through CreateBoard, "clip;..." through CreateFormatter, the fields after the
+/// ';': "board;..." through CreateBoard, "clip;..." through CreateClip, the fields after the
 /// kind being the step's Names(). Entering the sequence enters its current step; a step's Finish
 /// moves to the next one, and after the last the queue runs FinalStep.
 /// </summary>
@@ -23,7 +23,7 @@ public abstract class ActionSequence : IRunnable
 
     public abstract Board CreateBoard();
 
-    protected abstract ILogWriter CreateFormatter();
+    protected abstract ILogWriter CreateClip();
 
     public void ParseSource()
     {
@@ -46,7 +46,7 @@ public abstract class ActionSequence : IRunnable
                         step = CreateBoard();
                         break;
                     case "clip":
-                        step = CreateFormatter();
+                        step = CreateClip();
                         break;
                     default:
                         throw new FormatException(line);
@@ -78,7 +78,7 @@ public abstract class ActionSequence : IRunnable
     /// <summary>
     /// Restarts the current step: it is loaded afresh when it is next entered.
     /// </summary>
-    public void StartCurrent()
+    public void RestartCurrent()
     {
         if (index < Items.Count)
         {

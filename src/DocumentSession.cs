@@ -160,7 +160,7 @@ public abstract partial class DocumentSession : IRunnable
         }
         else
         {
-            this.MainView.StartCurrent();
+            this.MainView.RestartCurrent();
             await this.overlay.ExitAsync();
         }
 
@@ -202,7 +202,7 @@ public abstract partial class DocumentSession : IRunnable
         return TaskExtensions.CompletedTrue;
     }
 
-    private async Task RefreshAsync(int pageIndex, PlayMode mode)
+    private async Task OpenPageAsync(int pageIndex, PlayMode mode)
     {
         var context = new CommandContext();
         context.Owner = this;
@@ -211,7 +211,7 @@ public abstract partial class DocumentSession : IRunnable
         // starts.
         await MainView.ExitAsync();
         MainView.SetIndex(pageIndex);
-        MainView.StartCurrent();
+        MainView.RestartCurrent();
         // && binds tighter than ||, so Play always runs the page and Act runs it only away from
         // page 1. Music, and Act on page 1, open the choice menu instead.
         if (context.Mode == PlayMode.Play || context.Mode == PlayMode.Act && pageIndex != 1)
@@ -224,7 +224,7 @@ public abstract partial class DocumentSession : IRunnable
         else
         {
             // Replaces any choice actions set by the session tap region.
-            choiceMenu.actions = new Func<Task>[] { context.SaveAsync, context.LoadAsync, context.CloseAsync };
+            choiceMenu.actions = new Func<Task>[] { context.ReturnToSessionAsync, context.OpenOverlayAsync, context.OpenPauseMenuAsync };
             OperationQueue.GetInstance().EnqueueValue(choiceMenu.GetHost());
         }
     }
@@ -246,7 +246,7 @@ public abstract partial class DocumentSession : IRunnable
             overlay.FinalStep = MainView;
             pauseMenu.Config = MainView;
             // If CurrentPage is 1, this opens the choice menu rather than the page.
-            await RefreshAsync(CurrentPage, PlayMode.Act);
+            await OpenPageAsync(CurrentPage, PlayMode.Act);
         }
         else if (Router.conditions[1].Contains(request))
         {
@@ -265,7 +265,7 @@ public abstract partial class DocumentSession : IRunnable
         {
             overlay.FinalStep = MainView;
             pauseMenu.Config = MainView;
-            await RefreshAsync(1, PlayMode.Music);
+            await OpenPageAsync(1, PlayMode.Music);
         }
         else if (Router.conditions[4].Contains(request))
         {
@@ -281,7 +281,7 @@ public abstract partial class DocumentSession : IRunnable
             {
                 // page is declared inside the loop, so each lambda keeps its own page number.
                 var page = IntParser.ParseInt(pageMenu.keys[index], 10);
-                pageMenu.actions.Add(() => RefreshAsync(page, PlayMode.Play));
+                pageMenu.actions.Add(() => OpenPageAsync(page, PlayMode.Play));
             }
             OperationQueue.GetInstance().EnqueueValue(pageMenu.GetHost());
         }
@@ -347,7 +347,7 @@ public abstract partial class DocumentSession : IRunnable
         /// <summary>
         /// Does the same as ReturnToSessionAsync, but from the choice menu's context.
         /// </summary>
-        internal Task SaveAsync()
+        internal Task ReturnToSessionAsync()
         {
             OperationQueue.GetInstance().EnqueueValue(Owner);
             return TaskExtensions.CompletedTrue;
@@ -356,7 +356,7 @@ public abstract partial class DocumentSession : IRunnable
         /// <summary>
         /// Does the same as OpenPauseMenuAsync, but from the choice menu's context.
         /// </summary>
-        internal Task CloseAsync()
+        internal Task OpenPauseMenuAsync()
         {
             OperationQueue.GetInstance().EnqueueValue(Owner.pauseMenu.GetHost());
             return TaskExtensions.CompletedTrue;
@@ -365,7 +365,7 @@ public abstract partial class DocumentSession : IRunnable
         /// <summary>
         /// Does the same as OpenOverlayAsync, but from the choice menu's context.
         /// </summary>
-        internal async Task LoadAsync()
+        internal async Task OpenOverlayAsync()
         {
             await Owner.MainView.ExitAsync();
             Owner.Metrics.Options = Owner.overlay;

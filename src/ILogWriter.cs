@@ -1,5 +1,5 @@
 /// <summary>
-/// The base of clip steps (VideoPlayerView), made by ActionSequence.CreateFormatter.
+/// The base of clip steps (VideoPlayerView), made by ActionSequence.CreateClip.
 /// </summary>
 public abstract class ILogWriter : Worker
 {

@@ -14,7 +14,7 @@ public sealed class ExceptionReportingFactory : ActionSequence
         return new ImageViewPage();
     }
 
-    protected override ILogWriter CreateFormatter()
+    protected override ILogWriter CreateClip()
     {
         return new VideoPlayerView();
     }

@@ -54,7 +54,7 @@ public class BoardTests
     sealed class Steps : ActionSequence
     {
         public override Board CreateBoard() => new TestBoard();
-        protected override ILogWriter CreateFormatter() => throw new NotSupportedException();
+        protected override ILogWriter CreateClip() => throw new NotSupportedException();
     }
 
     sealed class Probe : IRunnable

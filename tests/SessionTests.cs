@@ -46,7 +46,7 @@ public partial class SessionTests
     sealed class Steps : ActionSequence
     {
         public override Board CreateBoard() => new TestBoard();
-        protected override ILogWriter CreateFormatter() => new Clip();
+        protected override ILogWriter CreateClip() => new Clip();
     }
 
     sealed class Session : DocumentSession
