@@ -14,7 +14,7 @@ public abstract class Board : Worker
     public string Suffix = StringResolver.ResolveString(-852701247);
     private string clues;
     private HexColor2[] hints;
-    public int StartIndex;
+    public int FlashMilliseconds;
     private TileNavigator[] cells;
 
 
@@ -34,7 +34,7 @@ public abstract class Board : Worker
         Previous?.Dispose();
         Previous = null;
         History.Clear();
-        SetOrigin(default(Point));
+        SetTileSize(default(Point));
     }
 
 
@@ -48,7 +48,7 @@ public abstract class Board : Worker
     public int MaxCount;
     public IDragTarget Current;
     public IDragTarget Previous;
-    private Point origin;
+    private Point tileSize;
 
     private readonly List<int> order = new List<int>();
     private string orderSpec;
@@ -57,7 +57,7 @@ public abstract class Board : Worker
     public override async Task ProcessAsync()
     {
         await base.ProcessAsync();
-        ClearPieces();
+        ShowCurrent();
     }
 
 
@@ -80,7 +80,7 @@ public abstract class Board : Worker
         clues = arguments[4].Length == 0 ? null : arguments[4];
         orderSpec = arguments[5];
         SetHints(Array.ConvertAll(arguments[6].Split(' '), hex => new HexColor2(HexColor.ParseHex(hex))));
-        StartIndex = IntParser.ParseInt(arguments[7], 10);
+        FlashMilliseconds = IntParser.ParseInt(arguments[7], 10);
         int count = Width * Height;
         SetCells(new TileNavigator[count]);
         var tasks = new Task[count];
@@ -137,13 +137,13 @@ public abstract class Board : Worker
             {
                 var size = cell.GetTile().GetSize();
                 // Every tile must match the first tile's size. The first tile sets the board
-                // origin and a target of the whole grid size, and any later mismatch throws.
-                if (size != GetOrigin())
+                // tile size and a target of the whole grid size, and any later mismatch throws.
+                if (size != GetTileSize())
                 {
                     if (i == 0)
                     {
-                        SetOrigin(size);
-                        SetTarget(new Point(GetOrigin().X * Width, GetOrigin().Y * Height));
+                        SetTileSize(size);
+                        SetTarget(new Point(GetTileSize().X * Width, GetTileSize().Y * Height));
                         Previous = CreatePiece(GetTarget());
                     }
                     else
@@ -153,19 +153,19 @@ public abstract class Board : Worker
                 }
             }
             cell.Offset = new Point(x, y);
-            await TaskExtensions.AwaitWithoutContext2(cell.ComputeOffset());
-            cell.Advance();
+            await TaskExtensions.AwaitWithoutContext2(cell.DrawAsync());
+            cell.PreloadNext();
             // Lays out left to right and wraps to a new row after Width cells, stepping by one
             // tile size.
             if (++column >= Width)
             {
                 column = 0;
                 x = 0;
-                y += GetOrigin().Y;
+                y += GetTileSize().Y;
             }
             else
             {
-                x += GetOrigin().X;
+                x += GetTileSize().X;
             }
             cell = null;
         }
@@ -229,7 +229,7 @@ public abstract class Board : Worker
         if (cell != null)
         {
             // This uses the hint after the cell's Position, so hints must reach Position + 1.
-            ApplyClue(cell, StartIndex, GetHints()[cell.Position + 1]);
+            ApplyClue(cell, FlashMilliseconds, GetHints()[cell.Position + 1]);
         }
     }
     public async Task ApplyCellAsync(Vector2 position)
@@ -237,7 +237,7 @@ public abstract class Board : Worker
         var cell = await ResolveCellAsync(position);
         if (cell != null)
         {
-            ApplyClue(cell, StartIndex, GetHints()[cell.Position]);
+            ApplyClue(cell, FlashMilliseconds, GetHints()[cell.Position]);
         }
     }
     public bool AreRulesSatisfied()
@@ -282,11 +282,11 @@ public abstract class Board : Worker
     public async Task<TileNavigator> LocateCellAsync(Vector2 position)
     {
         var cell = GetCell(position);
-        return await cell.RefreshAsync() ? cell : null;
+        return await cell.HasNextAsync() ? cell : null;
     }
     public abstract Task<IDragTarget> LoadPieceAsync(string path);
     public abstract IDragTarget CreatePiece(Point size);
-    public abstract void ClearPieces();
+    public abstract void ShowCurrent();
     public async Task MoveShapeAsync(IDragTarget shape, Point position)
     {
         // The shape is dropped on both pieces: once on Previous, then again on the former Current
@@ -294,12 +294,12 @@ public abstract class Board : Worker
         await Previous.DropAsync(shape, position);
         var current = Current;
         Current = Previous;
-        ClearPieces();
+        ShowCurrent();
         Previous = current;
         await TaskExtensions.AwaitWithoutContext2(Previous.DropAsync(shape, position));
     }
-    public Point GetOrigin() => this.origin;
-    private void SetOrigin(Point value) => this.origin = value;
+    public Point GetTileSize() => this.tileSize;
+    private void SetTileSize(Point value) => this.tileSize = value;
     public Point GetTarget() => this.target;
     private void SetTarget(Point value) => this.target = value;
     internal static int ScaleIndex(double value, int count)

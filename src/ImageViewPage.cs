@@ -66,7 +66,7 @@ public sealed class ImageViewPage : Board
     /// <summary>
     /// Shows the current board picture in the panel's middle.
     /// </summary>
-    public override void ClearPieces()
+    public override void ShowCurrent()
     {
         panel.Tile1.Source = BitmapConversions.ToBitmapSource((Bitmap)Current.GetContent());
     }

@@ -70,7 +70,7 @@ public sealed partial class TileNavigator : IDisposable
     {
         tile = value;
     }
-    public void Advance()
+    public void PreloadNext()
     {
         int nextPosition = Position + 1;
         if (nextPosition >= Items.Length)
@@ -79,7 +79,7 @@ public sealed partial class TileNavigator : IDisposable
         // previous task.
         pending = LoadTileAsync(nextPosition);
     }
-    public Task ComputeOffset()
+    public Task DrawAsync()
     {
         return grid.Previous.DropAsync(GetTile(), Offset);
     }
@@ -88,13 +88,13 @@ public sealed partial class TileNavigator : IDisposable
         int nextPosition = Position + 1;
         if (nextPosition >= Items.Length)
             return false;
-        // The move must wait for the preload started by the last Advance. Position is updated
+        // The move must wait for the preload started by the last PreloadNext. Position is updated
         // before the move is awaited.
         await pending;
         Position = nextPosition;
         await grid.MoveShapeAsync(GetTile(), Offset);
         grid.History.Push(GetIndex());
-        Advance();
+        PreloadNext();
         DocumentSession.Current.UpdatePointer();
         return true;
     }
@@ -118,7 +118,7 @@ public sealed partial class TileNavigator : IDisposable
     /// <summary>
     /// Whether a hint can be shown: there is a position after the current one.
     /// </summary>
-    public Task<bool> RefreshAsync()
+    public Task<bool> HasNextAsync()
     {
         return Task.FromResult(Position + 1 < Items.Length);
     }

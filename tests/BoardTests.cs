@@ -46,7 +46,7 @@ public class BoardTests
         protected override object View => this;
         public override Task<IDragTarget> LoadPieceAsync(string path) => Context.FetchResource(path);
         public override IDragTarget CreatePiece(Point size) => new BitmapPiece(size);
-        public override void ClearPieces() => Shown++;
+        public override void ShowCurrent() => Shown++;
         public override void ApplyClue(TileNavigator cell, int time, HexColor2 color) =>
             Flashes.Add(cell.GetIndex() + " " + time + " " + color.Alpha.ToString("X2") + color.Red.ToString("X2") + color.Green.ToString("X2") + color.Blue.ToString("X2"));
     }

@@ -40,7 +40,7 @@ public partial class SessionTests
         public override void ApplyClue(TileNavigator cell, int durationMilliseconds, HexColor2 color) { }
         public override Task<IDragTarget> LoadPieceAsync(string path) => throw new NotSupportedException();
         public override IDragTarget CreatePiece(Point size) => throw new NotSupportedException();
-        public override void ClearPieces() { }
+        public override void ShowCurrent() { }
     }
 
     sealed class Steps : ActionSequence
