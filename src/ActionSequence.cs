@@ -54,7 +54,7 @@ public abstract class ActionSequence : IRunnable
                 string[] names = new string[fields.Length - 1];
                 Array.Copy(fields, 1, names, 0, names.Length);
                 step.Names(names);
-                step.Options = this;
+                step.Sequence = this;
                 step.Context = Host;
                 Items.Add(step);
             }

@@ -273,7 +273,7 @@ public abstract class Board : Worker
         // Once the rules hold, the game is finished and no move is applied.
         if (AreRulesSatisfied())
         {
-            Options.Finish();
+            Sequence.Finish();
             return null;
         }
         TileNavigator cell = GetCell(position);

@@ -3,7 +3,7 @@ using System.Drawing;
 
 public sealed class BoundaryCalculator
 {
-    public ActionSequence Options;
+    public ActionSequence Sequence;
     public Double Scale;
     public Parameters parameters = new Parameters();
     public DoubleRect firstSplit = new DoubleRect();
@@ -58,7 +58,7 @@ public sealed class BoundaryCalculator
         fourthSplit.First.X = firstSplit.First.X;
         // Square slot at the bottom of the left panel, its side equal to the panel width.
         fourthSplit.First.Y = firstSplit.First.Y + firstSplit.Second.Y - firstSplit.Second.X;
-        if (Options.ShowProgress)
+        if (Sequence.ShowProgress)
         {
             // Hidden slots get zero size but keep their position.
             fourthSplit.Second = new Vector2();
@@ -76,7 +76,7 @@ public sealed class BoundaryCalculator
         fifthSplit.Second.Y = firstSplit.Second.X;
 
         seventhSplit.First.X = firstSplit.First.X;
-        if (Options.ShowProgress)
+        if (Sequence.ShowProgress)
         {
             seventhSplit.Second = new Vector2();
         }
@@ -93,7 +93,7 @@ public sealed class BoundaryCalculator
         // The right panel mirrors the left: bottom square only when RepeatEnabled, top square only
         // when HasNextStep, centred square hidden by ShowProgress.
         thirdSplit.First.Y = secondSplit.First.Y + secondSplit.Second.Y - secondSplit.Second.X;
-        if (Options.RepeatEnabled)
+        if (Sequence.RepeatEnabled)
         {
             thirdSplit.Second.X = secondSplit.Second.X;
             thirdSplit.Second.Y = secondSplit.Second.X;
@@ -105,7 +105,7 @@ public sealed class BoundaryCalculator
 
         sixthSplit.First.X = secondSplit.First.X;
         sixthSplit.First.Y = secondSplit.First.Y;
-        if (Options.HasNextStep())
+        if (Sequence.HasNextStep())
         {
             sixthSplit.Second.X = secondSplit.Second.X;
             sixthSplit.Second.Y = secondSplit.Second.X;
@@ -116,7 +116,7 @@ public sealed class BoundaryCalculator
         }
 
         eighthSplit.First.X = secondSplit.First.X;
-        if (Options.ShowProgress)
+        if (Sequence.ShowProgress)
         {
             eighthSplit.Second = new Vector2();
         }

@@ -218,7 +218,7 @@ public abstract partial class DocumentSession : IRunnable
         {
             MainView.RepeatEnabled = AllowsEdit;
             MainView.NextStep = pauseMenu.GetHost();
-            this.Metrics.Options = this.MainView;
+            this.Metrics.Sequence = this.MainView;
             OperationQueue.GetInstance().EnqueueValue(MainView);
         }
         else
@@ -296,7 +296,7 @@ public abstract partial class DocumentSession : IRunnable
     private async Task OpenOverlayAsync()
     {
         await this.MainView.ExitAsync();
-        this.Metrics.Options = this.overlay;
+        this.Metrics.Sequence = this.overlay;
         OperationQueue.GetInstance().EnqueueValue(this.overlay);
     }
 
@@ -329,7 +329,7 @@ public abstract partial class DocumentSession : IRunnable
         // Metrics are only pointed at sequences. A session target is queued without changing them.
         if (this.pauseMenu.Config is ActionSequence)
         {
-            this.Metrics.Options = (ActionSequence)this.pauseMenu.Config;
+            this.Metrics.Sequence = (ActionSequence)this.pauseMenu.Config;
         }
 
         OperationQueue.GetInstance().EnqueueValue(this.pauseMenu.Config);
@@ -368,7 +368,7 @@ public abstract partial class DocumentSession : IRunnable
         internal async Task OpenOverlayAsync()
         {
             await Owner.MainView.ExitAsync();
-            Owner.Metrics.Options = Owner.overlay;
+            Owner.Metrics.Sequence = Owner.overlay;
             OperationQueue.GetInstance().EnqueueValue(Owner.overlay);
         }
     }

@@ -40,7 +40,7 @@ public sealed class ImageViewPage : Board
         if (metrics.sixthSplit.Contains(Pointer))
         {
             // A block, not an expression: a job that awaited the switch queued behind it would never end.
-            OperationQueue.GetInstance().Enqueue(this, () => { OperationQueue.GetInstance().EnqueueValue(Options.NextStep); });
+            OperationQueue.GetInstance().Enqueue(this, () => { OperationQueue.GetInstance().EnqueueValue(Sequence.NextStep); });
         }
         else if (metrics.result.Contains(Pointer))
         {

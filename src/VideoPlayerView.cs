@@ -37,7 +37,7 @@ public sealed class VideoPlayerView : ILogWriter {
 		OperationQueue.GetInstance().Enqueue(this, new System.Action(CompletePlayback));
 	}
 	private void CompletePlayback() {
-		Options.Finish();
+		Sequence.Finish();
 	}
 }
 public sealed class PowerOfTwoScale : InterpolationTable {

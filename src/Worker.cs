@@ -10,7 +10,7 @@ public abstract class Worker : IRunnable
 {
     private string[] names;
     private bool loaded;
-    public ActionSequence Options;
+    public ActionSequence Sequence;
     public DocumentSession Context;
     public Vector2 Pointer = new Vector2();
     public Action PointerMoved;

@@ -153,7 +153,7 @@ public class BoardTests
     public async Task Solved_TheNextTapFinishesTheStep_AndMovesNothing()
     {
         var board = await EnterAsync(new Session(), Prefix, "2", "1", "2", "", "", "000000 FF0000", "90");
-        var steps = board.Options;
+        var steps = board.Sequence;
 
         await board.ApplyCellAsync(At(0, 0));
         Assert.False(board.AreRulesSatisfied());

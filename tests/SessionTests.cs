@@ -107,7 +107,7 @@ public partial class SessionTests
     /// <summary>
     /// Finishes the current step from inside the queue, as a board or clip does.
     /// </summary>
-    static Task FinishCurrent() => Queue.Enqueue(Queue.Current, () => ((Worker)Queue.Current).Options.Finish());
+    static Task FinishCurrent() => Queue.Enqueue(Queue.Current, () => ((Worker)Queue.Current).Sequence.Finish());
 
     [Fact]
     public async Task ProcessAsync_BuildsFromTheDefinition_AndASecondRunRestartsThePage()
@@ -159,7 +159,7 @@ public partial class SessionTests
         await Tap(s.PageMenu, 0.5, 0.55);
         Assert.Equal(2, s.CurrentPage);
         Assert.Same(s.MainView.Items[2], Queue.Current);
-        Assert.Same(s.MainView, s.Metrics.Options);
+        Assert.Same(s.MainView, s.Metrics.Sequence);
         Assert.Same(s.Pause, s.MainView.NextStep);
 
         await s.ProcessAsync();
@@ -177,7 +177,7 @@ public partial class SessionTests
         await Tap(s.Choice, 0.5, 0.5);
         var overlayClip = (Worker)Queue.Current;
         Assert.DoesNotContain(overlayClip, s.MainView.Items);
-        Assert.True(s.Metrics.Options.ShowProgress);
+        Assert.True(s.Metrics.Sequence.ShowProgress);
 
         await FinishCurrent();
         Assert.Same(s.MainView.Items[1], Queue.Current);
@@ -274,11 +274,11 @@ public partial class SessionTests
         var board = (TestBoard)Queue.Current;
 
         await Queue.EnqueueValue(s.MainView.NextStep);
-        s.Metrics.Options = null;
+        s.Metrics.Sequence = null;
         await Tap(s.Pause, 0.5, 0.55);
         Assert.Same(board, Queue.Current);
         Assert.Equal(1, board.Loads);
-        Assert.Same(s.MainView, s.Metrics.Options);
+        Assert.Same(s.MainView, s.Metrics.Sequence);
 
         await Queue.EnqueueValue(s.Pause);
         await Tap(s.Pause, 0.5, 0.4);
@@ -339,7 +339,7 @@ public partial class SessionTests
     public void Layout_ShowsSlotsByTheSequence_AndProjectsCells()
     {
         var steps = new Steps { RepeatEnabled = true, NextStep = new Probe() };
-        var metrics = new BoundaryCalculator { Options = steps };
+        var metrics = new BoundaryCalculator { Sequence = steps };
         metrics.parameters.Base = At(1920, 1080);
         metrics.Compute();
 
