@@ -27,7 +27,7 @@ public abstract class Board : Worker
             {
                 cell.Dispose();
             }
-            SetCells((TileNavigator[])null);
+            SetCells(null);
         }
         Current?.Dispose();
         Current = null;
@@ -167,7 +167,6 @@ public abstract class Board : Worker
             {
                 x += GetTileSize().X;
             }
-            cell = null;
         }
         Current = CreatePiece(GetTarget());
         await TaskExtensions.AwaitWithoutContext2(Current.DropAsync(Previous, default(Point)));

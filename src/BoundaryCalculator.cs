@@ -162,7 +162,7 @@ public sealed class BoundaryCalculator
     public sealed class Parameters
     {
         public Vector2 Base = new Vector2();
-        public Double Coefficient = (double) 0.1293;
+        public Double Coefficient = 0.1293;
         public Double Numerator = (double) 4 / 3;
         public Double Limit = (double) 4 / 3;
         public Double Start;

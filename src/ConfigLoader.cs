@@ -52,7 +52,7 @@ public sealed class ConfigLoader {
             line = reader.ReadLine();
          }
       } finally {
-         ((IDisposable)reader).Dispose();
+         reader.Dispose();
       }
       return list;
    }
@@ -70,7 +70,6 @@ public sealed class ConfigLoader {
       while (enumerator.MoveNext()) {
          current = enumerator.Current;
          keys.Add(current.Key);
-         current = enumerator.Current;
          // Parsed with the invariant culture, so the decimal separator does not depend on the
          // user's locale.
          conditions.Add(DoubleRect.Parse(current.Value, CultureInfo.InvariantCulture));

@@ -15,7 +15,6 @@ public static class CursorFactory
     public static Cursor CreateCursor(byte[] data, double hotSpotX, double hotSpotY)
     {
         var length = data.Length;
-        using (var ms = new MemoryStream())
         using (var stream = new MemoryStream(CursorHeaderLength + length))
         {
             // Header

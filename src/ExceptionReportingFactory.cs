@@ -4,9 +4,8 @@ public sealed class ExceptionReportingFactory : ActionSequence
 {
     public ExceptionReportingFactory()
     {
-        OperationQueue queue = OperationQueue.GetInstance();
         // Errors the queue reports are only printed to the console, with no newline.
-        queue.ErrorHandler += ex => Console.Write(ex);
+        OperationQueue.GetInstance().ErrorHandler += ex => Console.Write(ex);
     }
 
     public override Board CreateBoard()

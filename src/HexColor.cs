@@ -82,7 +82,7 @@ public static class HexColor
 			default: red = value; green = value * (1f - saturation); blue = value - saturation * fraction * value; break;
 		}
 
-		return System.Drawing.Color.FromArgb(255, (int)(byte)Math.Round(red * 255f), (int)(byte)Math.Round(green * 255f), (int)(byte)Math.Round(blue * 255f));
+		return System.Drawing.Color.FromArgb(255, (byte)Math.Round(red * 255f), (byte)Math.Round(green * 255f), (byte)Math.Round(blue * 255f));
 	}
 
 	/// <summary>

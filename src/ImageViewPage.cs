@@ -73,6 +73,6 @@ public sealed class ImageViewPage : Board
 
     public override void ApplyClue(TileNavigator cell, int durationMilliseconds, HexColor2 color)
     {
-        ((ISurfaceHandler)panel).Handle(cell, durationMilliseconds, color);
+        panel.Handle(cell, durationMilliseconds, color);
     }
 }

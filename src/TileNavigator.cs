@@ -23,7 +23,7 @@ public sealed partial class TileNavigator : IDisposable
     {
         // DisposeAsync is started but not awaited. The tile is disposed only after the pending
         // load finishes, which may be after Dispose returns.
-        new Func<Task>(DisposeAsync).Invoke();
+        DisposeAsync();
     }
     public bool IsLimitReached()
     {

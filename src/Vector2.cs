@@ -45,9 +45,7 @@ public sealed class Vector2 : Coordinate<double>, IMergeable<Vector2>, ICloneabl
     }
     public object Clone()
     {
-        Vector2 copy = Merge(null);
-
-        return copy;
+        return Merge(null);
     }
     /// <summary>
     /// Fits the largest box with aspect's ratio into this size, centred on the spare axis. Only

@@ -61,7 +61,7 @@ public sealed partial class ZoomedImageBehavior : SourceBase
 		_panel.Child.PreviewMouseLeftButtonUp += OnImageMouseUp;
 		ScaledImage image = _panel.Child;
 		IDragTarget resource = await Context.FetchResource(FileSystemStringExtensions.CombinePath(StringResolver.ResolveString(-852701566), Names()[0] + StringResolver.ResolveString(-852701247)));
-		image.Source = (System.Windows.Media.ImageSource)BitmapConversions.ToBitmapSource((System.Drawing.Bitmap)resource.GetContent());
+		image.Source = BitmapConversions.ToBitmapSource((System.Drawing.Bitmap)resource.GetContent());
 	}
 
 	/// <summary>
