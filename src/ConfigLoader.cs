@@ -10,7 +10,7 @@ public sealed class ConfigLoader {
    public IList<string> keys = new List<string>();
    private SourceBase source;
    private string name;
-   public IRunnable Config;
+   public IRunnable ResumeTarget;
 
    public SourceBase GetHost() {
       return source;

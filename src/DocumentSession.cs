@@ -48,7 +48,7 @@ public abstract partial class DocumentSession : IRunnable
     {
         Current = this;
         // Position matters: the first pause entry leaves to the session, the second resumes
-        // pauseMenu.Config.
+        // pauseMenu.ResumeTarget.
         pauseMenu.actions = new Func<Task>[] {LeavePauseMenuAsync, ResumeTargetAsync};
     }
 
@@ -244,7 +244,7 @@ public abstract partial class DocumentSession : IRunnable
             // Setting FinalStep and the pause target before refreshing decides where the overlay
             // finishes and where resume returns.
             overlay.FinalStep = MainView;
-            pauseMenu.Config = MainView;
+            pauseMenu.ResumeTarget = MainView;
             // If CurrentPage is 1, this opens the choice menu rather than the page.
             await OpenPageAsync(CurrentPage, PlayMode.Act);
         }
@@ -252,7 +252,7 @@ public abstract partial class DocumentSession : IRunnable
         {
             // Here the overlay and resume both lead back to the session itself.
             overlay.FinalStep = this;
-            pauseMenu.Config = this;
+            pauseMenu.ResumeTarget = this;
             choiceMenu.actions = new Func<Task>[] {ReturnToSessionAsync, OpenOverlayAsync, OpenPauseMenuAsync };
             OperationQueue.GetInstance().EnqueueValue(choiceMenu.GetHost());
         }
@@ -264,13 +264,13 @@ public abstract partial class DocumentSession : IRunnable
         else if (Router.conditions[3].Contains(request))
         {
             overlay.FinalStep = MainView;
-            pauseMenu.Config = MainView;
+            pauseMenu.ResumeTarget = MainView;
             await OpenPageAsync(1, PlayMode.Music);
         }
         else if (Router.conditions[4].Contains(request))
         {
             overlay.FinalStep = MainView;
-            pauseMenu.Config = MainView;
+            pauseMenu.ResumeTarget = MainView;
             // Action 0 closes the menu. Action i opens the page named by keys[i], so actions stay
             // aligned with conditions.
             pageMenu.actions.Clear();
@@ -327,12 +327,12 @@ public abstract partial class DocumentSession : IRunnable
     private Task ResumeTargetAsync()
     {
         // Metrics are only pointed at sequences. A session target is queued without changing them.
-        if (this.pauseMenu.Config is ActionSequence)
+        if (this.pauseMenu.ResumeTarget is ActionSequence)
         {
-            this.Metrics.Sequence = (ActionSequence)this.pauseMenu.Config;
+            this.Metrics.Sequence = (ActionSequence)this.pauseMenu.ResumeTarget;
         }
 
-        OperationQueue.GetInstance().EnqueueValue(this.pauseMenu.Config);
+        OperationQueue.GetInstance().EnqueueValue(this.pauseMenu.ResumeTarget);
         return TaskExtensions.CompletedTrue;
     }
 
