@@ -21,10 +21,10 @@ public sealed class BoundaryCalculator
     /// </summary>
     public void Compute()
     {
-        // Makes the middle strip's aspect equal Numerator, since its width is area width × (1 − 2
+        // Makes the middle strip's aspect equal MiddleAspect, since its width is area width × (1 − 2
         // × Coefficient). E.g. 4/3 ÷ 0.7414 ≈ 1.798. Coefficient must stay below 0.5, or Scale
         // becomes infinite or negative.
-        Scale = parameters.Numerator / (1 - 2 * parameters.Coefficient);
+        Scale = parameters.MiddleAspect / (1 - 2 * parameters.Coefficient);
         DoubleRect area = new DoubleRect();
         // Wider target: use full width and centre vertically. E.g. Base 1920×1080 gives
         // 1920×1067.6 at Y 6.2, side panels 248.3 wide, middle 1423.5 wide.
@@ -127,18 +127,18 @@ public sealed class BoundaryCalculator
         }
         eighthSplit.First.Y = secondSplit.First.Y + (secondSplit.Second.Y - eighthSplit.Second.Y) / 2;
 
-        // With the default Limit equal to Numerator, the middle's ratio matches Limit up to
+        // With the default ResultAspect equal to MiddleAspect, the middle's ratio matches ResultAspect up to
         // rounding and result fills the middle. Otherwise it is fitted by width or height and
         // centred.
-        if (parameters.Limit > middle.Second.Ratio())
+        if (parameters.ResultAspect > middle.Second.Ratio())
         {
             result.Second.X = middle.Second.X;
-            result.Second.Y = middle.Second.X / parameters.Limit;
+            result.Second.Y = middle.Second.X / parameters.ResultAspect;
             result.First.X = middle.First.X;
             result.First.Y = middle.First.Y + (middle.Second.Y - result.Second.Y) / 2;
             return;
         }
-        result.Second.X = middle.Second.Y * parameters.Limit;
+        result.Second.X = middle.Second.Y * parameters.ResultAspect;
         result.Second.Y = middle.Second.Y;
         result.First.X = middle.First.X + (middle.Second.X - result.Second.X) / 2;
         result.First.Y = middle.First.Y;
@@ -163,8 +163,8 @@ public sealed class BoundaryCalculator
     {
         public Vector2 Base = new Vector2();
         public Double Coefficient = 0.1293;
-        public Double Numerator = (double) 4 / 3;
-        public Double Limit = (double) 4 / 3;
+        public Double MiddleAspect = (double) 4 / 3;
+        public Double ResultAspect = (double) 4 / 3;
         public Double Start;
         public Double End;
         public Double Position;
