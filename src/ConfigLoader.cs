@@ -17,7 +17,7 @@ public sealed class ConfigLoader {
    }
 
    /// <summary>
-   /// Registers this config's name with the host and routes its save and completion callbacks to
+   /// Registers this config's name with the host and routes its click and pointer-move callbacks to
    /// hit-testing here.
    /// </summary>
    public void Attach(SourceBase host) {

@@ -241,7 +241,7 @@ public abstract partial class DocumentSession : IRunnable
     {
         if (Router.conditions[0].Contains(request))
         {
-            // Setting FinalStep and the pause target before refreshing decides where the overlay
+            // Setting FinalStep and the pause target before opening the page decides where the overlay
             // finishes and where resume returns.
             overlay.FinalStep = MainView;
             pauseMenu.ResumeTarget = MainView;
