@@ -109,13 +109,11 @@ public abstract class Board : Worker
                 grid = this
             };
             GetCells()[i] = cell;
-            var maxCount = MaxCount;
-            var prefix = Prefix;
-            var names = new string[maxCount];
+            var names = new string[MaxCount];
             int j;
-            for (j = 0; j < maxCount; j++)
+            for (j = 0; j < MaxCount; j++)
             {
-                names[j] = string.Concat(prefix, (j + 1).ToString(StringResolver.ResolveString(-852703116), CultureInfo.InvariantCulture), letter.ToString(), Suffix);
+                names[j] = string.Concat(Prefix, (j + 1).ToString(StringResolver.ResolveString(-852703116), CultureInfo.InvariantCulture), letter.ToString(), Suffix);
             }
             cell.Items = names;
             letter++;
