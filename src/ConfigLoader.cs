@@ -90,11 +90,11 @@ public sealed class ConfigLoader {
    }
 
    /// <summary>
-   /// Shows the hand cursor when any rectangle contains the host's region, and the arrow otherwise.
+   /// Shows the hand cursor when any rectangle contains the host's picture pointer, and the arrow otherwise.
    /// </summary>
    private void UpdateCursor() {
       foreach (DoubleRect item in conditions) {
-         if (item.Contains(source.Region)) {
+         if (item.Contains(source.PicturePointer)) {
             DocumentSession.Current.ApplyPreset(DocumentSession.CursorKind.Hand);
             return;
          }

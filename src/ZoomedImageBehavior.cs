@@ -15,7 +15,7 @@ public sealed partial class ZoomedImageBehavior : SourceBase
 		/// </summary>
 		public Task HandleAsync()
 		{
-			return Owner.ClickHandler(Owner.Region);
+			return Owner.ClickHandler(Owner.PicturePointer);
 		}
 	}
 
@@ -36,8 +36,8 @@ public sealed partial class ZoomedImageBehavior : SourceBase
 				Y = _panel.Child.Source.Height
 			};
 			DoubleRect layout = root.Split(imageSize);
-			Region.X = (position.X - layout.First.X) / layout.Second.X;
-			Region.Y = (position.Y - layout.First.Y) / layout.Second.Y;
+			PicturePointer.X = (position.X - layout.First.X) / layout.Second.X;
+			PicturePointer.Y = (position.Y - layout.First.Y) / layout.Second.Y;
 		}
 		base.SetPointer(position);
 	}

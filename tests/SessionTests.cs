@@ -215,10 +215,10 @@ public partial class SessionTests
 
         await page.ClickHandler(At(0.75, 0.75));
         await page.ClickHandler(At(0.6, 0.2));
-        page.Region = At(0.2, 0.2);
+        page.PicturePointer = At(0.2, 0.2);
         page.SetPointer(At(5, 5));
         var over = s.Cursor;
-        page.Region = At(0.9, 0.1);
+        page.PicturePointer = At(0.9, 0.1);
         page.SetPointer(At(6, 6));
 
         Assert.Equal("menu", page.Names()[0]);
@@ -326,7 +326,7 @@ public partial class SessionTests
     public async Task UpdatePointer_HandsThePointerToTheCurrentWorker()
     {
         var s = await StartAsync();
-        s.RouterPage.Region = At(0.5, 0.25);
+        s.RouterPage.PicturePointer = At(0.5, 0.25);
         s.Pointer = At(40, 30);
 
         s.UpdatePointer();
