@@ -9,16 +9,16 @@ public abstract class Board : Worker
 {
     public Board()
     {
-        Completed = UpdateCursor;
+        PointerMoved = UpdateCursor;
     }
     public string Suffix = StringResolver.ResolveString(-852701247);
     private string clues;
     private HexColor2[] hints;
-    public int StartIndex;
+    public int FlashMilliseconds;
     private TileNavigator[] cells;
 
 
-    protected override void Setup()
+    protected override void ClearReferences()
     {
         // Cells and pieces are disposed before their references are dropped.
         if (GetCells() != null)
@@ -27,14 +27,14 @@ public abstract class Board : Worker
             {
                 cell.Dispose();
             }
-            SetCells((TileNavigator[])null);
+            SetCells(null);
         }
         Current?.Dispose();
         Current = null;
         Previous?.Dispose();
         Previous = null;
         History.Clear();
-        SetOrigin(default(Point));
+        SetTileSize(default(Point));
     }
 
 
@@ -48,7 +48,7 @@ public abstract class Board : Worker
     public int MaxCount;
     public IDragTarget Current;
     public IDragTarget Previous;
-    private Point origin;
+    private Point tileSize;
 
     private readonly List<int> order = new List<int>();
     private string orderSpec;
@@ -57,7 +57,7 @@ public abstract class Board : Worker
     public override async Task ProcessAsync()
     {
         await base.ProcessAsync();
-        ClearPieces();
+        ShowCurrent();
     }
 
 
@@ -80,7 +80,7 @@ public abstract class Board : Worker
         clues = arguments[4].Length == 0 ? null : arguments[4];
         orderSpec = arguments[5];
         SetHints(Array.ConvertAll(arguments[6].Split(' '), hex => new HexColor2(HexColor.ParseHex(hex))));
-        StartIndex = IntParser.ParseInt(arguments[7], 10);
+        FlashMilliseconds = IntParser.ParseInt(arguments[7], 10);
         int count = Width * Height;
         SetCells(new TileNavigator[count]);
         var tasks = new Task[count];
@@ -109,13 +109,11 @@ public abstract class Board : Worker
                 grid = this
             };
             GetCells()[i] = cell;
-            var maxCount = MaxCount;
-            var prefix = Prefix;
-            var names = new string[maxCount];
+            var names = new string[MaxCount];
             int j;
-            for (j = 0; j < maxCount; j++)
+            for (j = 0; j < MaxCount; j++)
             {
-                names[j] = string.Concat(prefix, (j + 1).ToString(StringResolver.ResolveString(-852703116), CultureInfo.InvariantCulture), letter.ToString(), Suffix);
+                names[j] = string.Concat(Prefix, (j + 1).ToString(StringResolver.ResolveString(-852703116), CultureInfo.InvariantCulture), letter.ToString(), Suffix);
             }
             cell.Items = names;
             letter++;
@@ -137,13 +135,13 @@ public abstract class Board : Worker
             {
                 var size = cell.GetTile().GetSize();
                 // Every tile must match the first tile's size. The first tile sets the board
-                // origin and a target of the whole grid size, and any later mismatch throws.
-                if (size != GetOrigin())
+                // tile size and a target of the whole grid size, and any later mismatch throws.
+                if (size != GetTileSize())
                 {
                     if (i == 0)
                     {
-                        SetOrigin(size);
-                        SetTarget(new Point(GetOrigin().X * Width, GetOrigin().Y * Height));
+                        SetTileSize(size);
+                        SetTarget(new Point(GetTileSize().X * Width, GetTileSize().Y * Height));
                         Previous = CreatePiece(GetTarget());
                     }
                     else
@@ -153,21 +151,20 @@ public abstract class Board : Worker
                 }
             }
             cell.Offset = new Point(x, y);
-            await TaskExtensions.AwaitWithoutContext2(cell.ComputeOffset());
-            cell.Advance();
+            await TaskExtensions.AwaitWithoutContext2(cell.DrawAsync());
+            cell.PreloadNext();
             // Lays out left to right and wraps to a new row after Width cells, stepping by one
             // tile size.
             if (++column >= Width)
             {
                 column = 0;
                 x = 0;
-                y += GetOrigin().Y;
+                y += GetTileSize().Y;
             }
             else
             {
-                x += GetOrigin().X;
+                x += GetTileSize().X;
             }
-            cell = null;
         }
         Current = CreatePiece(GetTarget());
         await TaskExtensions.AwaitWithoutContext2(Current.DropAsync(Previous, default(Point)));
@@ -198,14 +195,14 @@ public abstract class Board : Worker
     }
     private void UpdateCursor()
     {
-        if (DocumentSession.Current.Metrics.thirdSplit.Contains(Size) || DocumentSession.Current.Metrics.fourthSplit.Contains(Size) || DocumentSession.Current.Metrics.fifthSplit.Contains(Size) || DocumentSession.Current.Metrics.sixthSplit.Contains(Size) || DocumentSession.Current.Metrics.seventhSplit.Contains(Size) || DocumentSession.Current.Metrics.eighthSplit.Contains(Size))
+        if (DocumentSession.Current.Metrics.thirdSplit.Contains(Pointer) || DocumentSession.Current.Metrics.fourthSplit.Contains(Pointer) || DocumentSession.Current.Metrics.fifthSplit.Contains(Pointer) || DocumentSession.Current.Metrics.sixthSplit.Contains(Pointer) || DocumentSession.Current.Metrics.seventhSplit.Contains(Pointer) || DocumentSession.Current.Metrics.eighthSplit.Contains(Pointer))
         {
             DocumentSession.Current.ApplyPreset(DocumentSession.CursorKind.Hand);
             return;
         }
         foreach (var cell in GetCells())
         {
-            if (DocumentSession.Current.Metrics.Project(cell).Contains(Size))
+            if (DocumentSession.Current.Metrics.Project(cell).Contains(Pointer))
             {
                 DocumentSession.Current.ApplyPreset(DocumentSession.CursorKind.Hand);
                 return;
@@ -213,7 +210,7 @@ public abstract class Board : Worker
         }
         DocumentSession.Current.ApplyPreset(DocumentSession.CursorKind.Default);
     }
-    public abstract void ApplyClue(TileNavigator p0, int p1, HexColor2 p2);
+    public abstract void ApplyClue(TileNavigator cell, int durationMilliseconds, HexColor2 color);
     public HexColor2[] GetHints() => this.hints;
     private void SetHints(HexColor2[] value) => this.hints = value;
     public TileNavigator[] GetCells() => this.cells;
@@ -229,7 +226,7 @@ public abstract class Board : Worker
         if (cell != null)
         {
             // This uses the hint after the cell's Position, so hints must reach Position + 1.
-            ApplyClue(cell, StartIndex, GetHints()[cell.Position + 1]);
+            ApplyClue(cell, FlashMilliseconds, GetHints()[cell.Position + 1]);
         }
     }
     public async Task ApplyCellAsync(Vector2 position)
@@ -237,7 +234,7 @@ public abstract class Board : Worker
         var cell = await ResolveCellAsync(position);
         if (cell != null)
         {
-            ApplyClue(cell, StartIndex, GetHints()[cell.Position]);
+            ApplyClue(cell, FlashMilliseconds, GetHints()[cell.Position]);
         }
     }
     public bool AreRulesSatisfied()
@@ -273,7 +270,7 @@ public abstract class Board : Worker
         // Once the rules hold, the game is finished and no move is applied.
         if (AreRulesSatisfied())
         {
-            Options.Finish();
+            Sequence.Finish();
             return null;
         }
         TileNavigator cell = GetCell(position);
@@ -282,11 +279,11 @@ public abstract class Board : Worker
     public async Task<TileNavigator> LocateCellAsync(Vector2 position)
     {
         var cell = GetCell(position);
-        return await cell.RefreshAsync() ? cell : null;
+        return await cell.HasNextAsync() ? cell : null;
     }
-    public abstract Task<IDragTarget> LoadPieceAsync(string p0);
-    public abstract IDragTarget CreatePiece(Point p0);
-    public abstract void ClearPieces();
+    public abstract Task<IDragTarget> LoadPieceAsync(string path);
+    public abstract IDragTarget CreatePiece(Point size);
+    public abstract void ShowCurrent();
     public async Task MoveShapeAsync(IDragTarget shape, Point position)
     {
         // The shape is dropped on both pieces: once on Previous, then again on the former Current
@@ -294,12 +291,12 @@ public abstract class Board : Worker
         await Previous.DropAsync(shape, position);
         var current = Current;
         Current = Previous;
-        ClearPieces();
+        ShowCurrent();
         Previous = current;
         await TaskExtensions.AwaitWithoutContext2(Previous.DropAsync(shape, position));
     }
-    public Point GetOrigin() => this.origin;
-    private void SetOrigin(Point value) => this.origin = value;
+    public Point GetTileSize() => this.tileSize;
+    private void SetTileSize(Point value) => this.tileSize = value;
     public Point GetTarget() => this.target;
     private void SetTarget(Point value) => this.target = value;
     internal static int ScaleIndex(double value, int count)

@@ -3,7 +3,7 @@ using System.Drawing;
 
 public sealed class BoundaryCalculator
 {
-    public ActionSequence Options;
+    public ActionSequence Sequence;
     public Double Scale;
     public Parameters parameters = new Parameters();
     public DoubleRect firstSplit = new DoubleRect();
@@ -21,10 +21,10 @@ public sealed class BoundaryCalculator
     /// </summary>
     public void Compute()
     {
-        // Makes the middle strip's aspect equal Numerator, since its width is area width × (1 − 2
+        // Makes the middle strip's aspect equal MiddleAspect, since its width is area width × (1 − 2
         // × Coefficient). E.g. 4/3 ÷ 0.7414 ≈ 1.798. Coefficient must stay below 0.5, or Scale
         // becomes infinite or negative.
-        Scale = parameters.Numerator / (1 - 2 * parameters.Coefficient);
+        Scale = parameters.MiddleAspect / (1 - 2 * parameters.Coefficient);
         DoubleRect area = new DoubleRect();
         // Wider target: use full width and centre vertically. E.g. Base 1920×1080 gives
         // 1920×1067.6 at Y 6.2, side panels 248.3 wide, middle 1423.5 wide.
@@ -58,7 +58,7 @@ public sealed class BoundaryCalculator
         fourthSplit.First.X = firstSplit.First.X;
         // Square slot at the bottom of the left panel, its side equal to the panel width.
         fourthSplit.First.Y = firstSplit.First.Y + firstSplit.Second.Y - firstSplit.Second.X;
-        if (Options.ShowProgress)
+        if (Sequence.ShowProgress)
         {
             // Hidden slots get zero size but keep their position.
             fourthSplit.Second = new Vector2();
@@ -76,7 +76,7 @@ public sealed class BoundaryCalculator
         fifthSplit.Second.Y = firstSplit.Second.X;
 
         seventhSplit.First.X = firstSplit.First.X;
-        if (Options.ShowProgress)
+        if (Sequence.ShowProgress)
         {
             seventhSplit.Second = new Vector2();
         }
@@ -93,7 +93,7 @@ public sealed class BoundaryCalculator
         // The right panel mirrors the left: bottom square only when RepeatEnabled, top square only
         // when HasNextStep, centred square hidden by ShowProgress.
         thirdSplit.First.Y = secondSplit.First.Y + secondSplit.Second.Y - secondSplit.Second.X;
-        if (Options.RepeatEnabled)
+        if (Sequence.RepeatEnabled)
         {
             thirdSplit.Second.X = secondSplit.Second.X;
             thirdSplit.Second.Y = secondSplit.Second.X;
@@ -105,7 +105,7 @@ public sealed class BoundaryCalculator
 
         sixthSplit.First.X = secondSplit.First.X;
         sixthSplit.First.Y = secondSplit.First.Y;
-        if (Options.HasNextStep())
+        if (Sequence.HasNextStep())
         {
             sixthSplit.Second.X = secondSplit.Second.X;
             sixthSplit.Second.Y = secondSplit.Second.X;
@@ -116,7 +116,7 @@ public sealed class BoundaryCalculator
         }
 
         eighthSplit.First.X = secondSplit.First.X;
-        if (Options.ShowProgress)
+        if (Sequence.ShowProgress)
         {
             eighthSplit.Second = new Vector2();
         }
@@ -127,18 +127,18 @@ public sealed class BoundaryCalculator
         }
         eighthSplit.First.Y = secondSplit.First.Y + (secondSplit.Second.Y - eighthSplit.Second.Y) / 2;
 
-        // With the default Limit equal to Numerator, the middle's ratio matches Limit up to
+        // With the default ResultAspect equal to MiddleAspect, the middle's ratio matches ResultAspect up to
         // rounding and result fills the middle. Otherwise it is fitted by width or height and
         // centred.
-        if (parameters.Limit > middle.Second.Ratio())
+        if (parameters.ResultAspect > middle.Second.Ratio())
         {
             result.Second.X = middle.Second.X;
-            result.Second.Y = middle.Second.X / parameters.Limit;
+            result.Second.Y = middle.Second.X / parameters.ResultAspect;
             result.First.X = middle.First.X;
             result.First.Y = middle.First.Y + (middle.Second.Y - result.Second.Y) / 2;
             return;
         }
-        result.Second.X = middle.Second.Y * parameters.Limit;
+        result.Second.X = middle.Second.Y * parameters.ResultAspect;
         result.Second.Y = middle.Second.Y;
         result.First.X = middle.First.X + (middle.Second.X - result.Second.X) / 2;
         result.First.Y = middle.First.Y;
@@ -162,9 +162,9 @@ public sealed class BoundaryCalculator
     public sealed class Parameters
     {
         public Vector2 Base = new Vector2();
-        public Double Coefficient = (double) 0.1293;
-        public Double Numerator = (double) 4 / 3;
-        public Double Limit = (double) 4 / 3;
+        public Double Coefficient = 0.1293;
+        public Double MiddleAspect = (double) 4 / 3;
+        public Double ResultAspect = (double) 4 / 3;
         public Double Start;
         public Double End;
         public Double Position;

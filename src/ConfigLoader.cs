@@ -10,21 +10,21 @@ public sealed class ConfigLoader {
    public IList<string> keys = new List<string>();
    private SourceBase source;
    private string name;
-   public IRunnable Config;
+   public IRunnable ResumeTarget;
 
    public SourceBase GetHost() {
       return source;
    }
 
    /// <summary>
-   /// Registers this config's name with the host and routes its save and completion callbacks to
+   /// Registers this config's name with the host and routes its click and pointer-move callbacks to
    /// hit-testing here.
    /// </summary>
    public void Attach(SourceBase host) {
       source = host;
       source.Names(new string[] { GetName() });
-      source.SaveHandler = RunActionAt;
-      source.Completed = UpdateCursor;
+      source.ClickHandler = RunActionAt;
+      source.PointerMoved = UpdateCursor;
    }
 
    public string GetName() {
@@ -52,7 +52,7 @@ public sealed class ConfigLoader {
             line = reader.ReadLine();
          }
       } finally {
-         ((IDisposable)reader).Dispose();
+         reader.Dispose();
       }
       return list;
    }
@@ -70,7 +70,6 @@ public sealed class ConfigLoader {
       while (enumerator.MoveNext()) {
          current = enumerator.Current;
          keys.Add(current.Key);
-         current = enumerator.Current;
          // Parsed with the invariant culture, so the decimal separator does not depend on the
          // user's locale.
          conditions.Add(DoubleRect.Parse(current.Value, CultureInfo.InvariantCulture));
@@ -91,11 +90,11 @@ public sealed class ConfigLoader {
    }
 
    /// <summary>
-   /// Shows the hand cursor when any rectangle contains the host's region, and the arrow otherwise.
+   /// Shows the hand cursor when any rectangle contains the host's picture pointer, and the arrow otherwise.
    /// </summary>
    private void UpdateCursor() {
       foreach (DoubleRect item in conditions) {
-         if (item.Contains(source.Region)) {
+         if (item.Contains(source.PicturePointer)) {
             DocumentSession.Current.ApplyPreset(DocumentSession.CursorKind.Hand);
             return;
          }

@@ -12,7 +12,7 @@ public abstract partial class DocumentSession : IRunnable
     public bool AllowsEdit;
     public bool IsReady;
     ActionSequence overlay;
-    public Action<object> StatusChanged;
+    public Action<object> ShowView;
     public abstract void ApplyPreset(CursorKind kind);
     public abstract Task<IDragTarget> FetchResource(string path);
     public abstract Task<string> LoadDefinitionAsync();
@@ -30,7 +30,7 @@ public abstract partial class DocumentSession : IRunnable
     bool firstRun = true;
     public SortedList<string, string> Properties = new SortedList<string, string>();
     public BoundaryCalculator Metrics = new BoundaryCalculator();
-    public Vector2 Request = new Vector2();
+    public Vector2 Pointer = new Vector2();
     public byte CurrentPage = 1;
 
     public enum CursorKind
@@ -48,7 +48,7 @@ public abstract partial class DocumentSession : IRunnable
     {
         Current = this;
         // Position matters: the first pause entry leaves to the session, the second resumes
-        // pauseMenu.Config.
+        // pauseMenu.ResumeTarget.
         pauseMenu.actions = new Func<Task>[] {LeavePauseMenuAsync, ResumeTargetAsync};
     }
 
@@ -80,7 +80,7 @@ public abstract partial class DocumentSession : IRunnable
             Router.GetHost().Context = this;
             Router.GetHost().Names(new[] { Router.GetName() });
             // Taps on the router host go to HandleRequestAsync.
-            Router.GetHost().SaveHandler = new Func<Vector2, Task>(HandleRequestAsync);
+            Router.GetHost().ClickHandler = new Func<Vector2, Task>(HandleRequestAsync);
             Router.GetHost().ApplyNames();
 
             this.MainView = this.CreateActionSequence();
@@ -160,7 +160,7 @@ public abstract partial class DocumentSession : IRunnable
         }
         else
         {
-            this.MainView.StartCurrent();
+            this.MainView.RestartCurrent();
             await this.overlay.ExitAsync();
         }
 
@@ -172,11 +172,11 @@ public abstract partial class DocumentSession : IRunnable
         return TaskExtensions.CompletedTrue;
     }
 
-    public void ApplyStyle()
+    public void UpdatePointer()
     {
-        if (OperationQueue.GetInstance().SyncRoot is Worker)
+        if (OperationQueue.GetInstance().Current is Worker)
         {
-            ((Worker) OperationQueue.GetInstance().SyncRoot).SetSize(Request);
+            ((Worker) OperationQueue.GetInstance().Current).SetPointer(Pointer);
         }
     }
 
@@ -202,7 +202,7 @@ public abstract partial class DocumentSession : IRunnable
         return TaskExtensions.CompletedTrue;
     }
 
-    private async Task RefreshAsync(int pageIndex, PlayMode mode)
+    private async Task OpenPageAsync(int pageIndex, PlayMode mode)
     {
         var context = new CommandContext();
         context.Owner = this;
@@ -211,20 +211,20 @@ public abstract partial class DocumentSession : IRunnable
         // starts.
         await MainView.ExitAsync();
         MainView.SetIndex(pageIndex);
-        MainView.StartCurrent();
+        MainView.RestartCurrent();
         // && binds tighter than ||, so Play always runs the page and Act runs it only away from
         // page 1. Music, and Act on page 1, open the choice menu instead.
         if (context.Mode == PlayMode.Play || context.Mode == PlayMode.Act && pageIndex != 1)
         {
             MainView.RepeatEnabled = AllowsEdit;
             MainView.NextStep = pauseMenu.GetHost();
-            this.Metrics.Options = this.MainView;
+            this.Metrics.Sequence = this.MainView;
             OperationQueue.GetInstance().EnqueueValue(MainView);
         }
         else
         {
             // Replaces any choice actions set by the session tap region.
-            choiceMenu.actions = new Func<Task>[] { context.SaveAsync, context.LoadAsync, context.CloseAsync };
+            choiceMenu.actions = new Func<Task>[] { context.ReturnToSessionAsync, context.OpenOverlayAsync, context.OpenPauseMenuAsync };
             OperationQueue.GetInstance().EnqueueValue(choiceMenu.GetHost());
         }
     }
@@ -241,18 +241,18 @@ public abstract partial class DocumentSession : IRunnable
     {
         if (Router.conditions[0].Contains(request))
         {
-            // Setting FinalStep and the pause target before refreshing decides where the overlay
+            // Setting FinalStep and the pause target before opening the page decides where the overlay
             // finishes and where resume returns.
             overlay.FinalStep = MainView;
-            pauseMenu.Config = MainView;
+            pauseMenu.ResumeTarget = MainView;
             // If CurrentPage is 1, this opens the choice menu rather than the page.
-            await RefreshAsync(CurrentPage, PlayMode.Act);
+            await OpenPageAsync(CurrentPage, PlayMode.Act);
         }
         else if (Router.conditions[1].Contains(request))
         {
             // Here the overlay and resume both lead back to the session itself.
             overlay.FinalStep = this;
-            pauseMenu.Config = this;
+            pauseMenu.ResumeTarget = this;
             choiceMenu.actions = new Func<Task>[] {ReturnToSessionAsync, OpenOverlayAsync, OpenPauseMenuAsync };
             OperationQueue.GetInstance().EnqueueValue(choiceMenu.GetHost());
         }
@@ -264,13 +264,13 @@ public abstract partial class DocumentSession : IRunnable
         else if (Router.conditions[3].Contains(request))
         {
             overlay.FinalStep = MainView;
-            pauseMenu.Config = MainView;
-            await RefreshAsync(1, PlayMode.Music);
+            pauseMenu.ResumeTarget = MainView;
+            await OpenPageAsync(1, PlayMode.Music);
         }
         else if (Router.conditions[4].Contains(request))
         {
             overlay.FinalStep = MainView;
-            pauseMenu.Config = MainView;
+            pauseMenu.ResumeTarget = MainView;
             // Action 0 closes the menu. Action i opens the page named by keys[i], so actions stay
             // aligned with conditions.
             pageMenu.actions.Clear();
@@ -281,7 +281,7 @@ public abstract partial class DocumentSession : IRunnable
             {
                 // page is declared inside the loop, so each lambda keeps its own page number.
                 var page = IntParser.ParseInt(pageMenu.keys[index], 10);
-                pageMenu.actions.Add(() => RefreshAsync(page, PlayMode.Play));
+                pageMenu.actions.Add(() => OpenPageAsync(page, PlayMode.Play));
             }
             OperationQueue.GetInstance().EnqueueValue(pageMenu.GetHost());
         }
@@ -296,7 +296,7 @@ public abstract partial class DocumentSession : IRunnable
     private async Task OpenOverlayAsync()
     {
         await this.MainView.ExitAsync();
-        this.Metrics.Options = this.overlay;
+        this.Metrics.Sequence = this.overlay;
         OperationQueue.GetInstance().EnqueueValue(this.overlay);
     }
 
@@ -327,12 +327,12 @@ public abstract partial class DocumentSession : IRunnable
     private Task ResumeTargetAsync()
     {
         // Metrics are only pointed at sequences. A session target is queued without changing them.
-        if (this.pauseMenu.Config is ActionSequence)
+        if (this.pauseMenu.ResumeTarget is ActionSequence)
         {
-            this.Metrics.Options = (ActionSequence)this.pauseMenu.Config;
+            this.Metrics.Sequence = (ActionSequence)this.pauseMenu.ResumeTarget;
         }
 
-        OperationQueue.GetInstance().EnqueueValue(this.pauseMenu.Config);
+        OperationQueue.GetInstance().EnqueueValue(this.pauseMenu.ResumeTarget);
         return TaskExtensions.CompletedTrue;
     }
 
@@ -347,7 +347,7 @@ public abstract partial class DocumentSession : IRunnable
         /// <summary>
         /// Does the same as ReturnToSessionAsync, but from the choice menu's context.
         /// </summary>
-        internal Task SaveAsync()
+        internal Task ReturnToSessionAsync()
         {
             OperationQueue.GetInstance().EnqueueValue(Owner);
             return TaskExtensions.CompletedTrue;
@@ -356,7 +356,7 @@ public abstract partial class DocumentSession : IRunnable
         /// <summary>
         /// Does the same as OpenPauseMenuAsync, but from the choice menu's context.
         /// </summary>
-        internal Task CloseAsync()
+        internal Task OpenPauseMenuAsync()
         {
             OperationQueue.GetInstance().EnqueueValue(Owner.pauseMenu.GetHost());
             return TaskExtensions.CompletedTrue;
@@ -365,10 +365,10 @@ public abstract partial class DocumentSession : IRunnable
         /// <summary>
         /// Does the same as OpenOverlayAsync, but from the choice menu's context.
         /// </summary>
-        internal async Task LoadAsync()
+        internal async Task OpenOverlayAsync()
         {
             await Owner.MainView.ExitAsync();
-            Owner.Metrics.Options = Owner.overlay;
+            Owner.Metrics.Sequence = Owner.overlay;
             OperationQueue.GetInstance().EnqueueValue(Owner.overlay);
         }
     }

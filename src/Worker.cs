@@ -4,16 +4,16 @@ using System.Threading.Tasks;
 /// <summary>
 /// A step the queue runs (a menu page, a board, a clip). It is loaded when it first becomes the
 /// current one and keeps its state until it is released (FinishAsync), so leaving it for the pause
-/// menu and resuming keeps it as it was. Entering hands its View to the session's StatusChanged.
+/// menu and resuming keeps it as it was. Entering hands its View to the session's ShowView.
 /// </summary>
 public abstract class Worker : IRunnable
 {
     private string[] names;
     private bool loaded;
-    public ActionSequence Options;
+    public ActionSequence Sequence;
     public DocumentSession Context;
-    public Vector2 Size = new Vector2();
-    public Action Completed;
+    public Vector2 Pointer = new Vector2();
+    public Action PointerMoved;
 
     public void Names(string[] names)
     {
@@ -27,17 +27,17 @@ public abstract class Worker : IRunnable
 
     protected abstract Task LoadAsync();
 
-    protected abstract void Setup();
+    protected abstract void ClearReferences();
 
     protected abstract object View { get; }
 
     /// <summary>
-    /// Keeps the last pointer position in the view and lets Completed set the cursor.
+    /// Keeps the last pointer position in the view and lets PointerMoved set the cursor.
     /// </summary>
-    public virtual void SetSize(Vector2 size)
+    public virtual void SetPointer(Vector2 position)
     {
-        Size = size;
-        Completed?.Invoke();
+        Pointer = position;
+        PointerMoved?.Invoke();
     }
 
     /// <summary>
@@ -52,12 +52,12 @@ public abstract class Worker : IRunnable
         Context.ApplyPreset(DocumentSession.CursorKind.Busy);
         await LoadAsync();
         loaded = true;
-        Context.ApplyStyle();
+        Context.UpdatePointer();
     }
 
     public virtual Task ProcessAsync()
     {
-        Context.StatusChanged?.Invoke(View);
+        Context.ShowView?.Invoke(View);
         return Task.CompletedTask;
     }
 
@@ -77,7 +77,7 @@ public abstract class Worker : IRunnable
         if (loaded)
         {
             loaded = false;
-            Setup();
+            ClearReferences();
         }
     }
 }

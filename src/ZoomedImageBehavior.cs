@@ -15,17 +15,17 @@ public sealed partial class ZoomedImageBehavior : SourceBase
 		/// </summary>
 		public Task HandleAsync()
 		{
-			return Owner.SaveHandler(Owner.Region);
+			return Owner.ClickHandler(Owner.PicturePointer);
 		}
 	}
 
 	private UniformStretchPanel _panel;
 
 	/// <summary>
-	/// Maps the size into picture coordinates by removing the layout offset and then dividing by
-	/// the scale. Example: size 300, offset 50, scale 2 gives 125.
+	/// Maps the position into picture coordinates by removing the layout offset and then dividing by
+	/// the scale. Example: position 300, offset 50, scale 2 gives 125.
 	/// </summary>
-	public override void SetSize(Vector2 size)
+	public override void SetPointer(Vector2 position)
 	{
 		if (_panel.Child.Source != null)
 		{
@@ -36,10 +36,10 @@ public sealed partial class ZoomedImageBehavior : SourceBase
 				Y = _panel.Child.Source.Height
 			};
 			DoubleRect layout = root.Split(imageSize);
-			Region.X = (size.X - layout.First.X) / layout.Second.X;
-			Region.Y = (size.Y - layout.First.Y) / layout.Second.Y;
+			PicturePointer.X = (position.X - layout.First.X) / layout.Second.X;
+			PicturePointer.Y = (position.Y - layout.First.Y) / layout.Second.Y;
 		}
-		base.SetSize(size);
+		base.SetPointer(position);
 	}
 
 	protected override object View
@@ -50,7 +50,7 @@ public sealed partial class ZoomedImageBehavior : SourceBase
 		}
 	}
 
-	protected override void Setup()
+	protected override void ClearReferences()
 	{
 		_panel = null;
 	}
@@ -61,7 +61,7 @@ public sealed partial class ZoomedImageBehavior : SourceBase
 		_panel.Child.PreviewMouseLeftButtonUp += OnImageMouseUp;
 		ScaledImage image = _panel.Child;
 		IDragTarget resource = await Context.FetchResource(FileSystemStringExtensions.CombinePath(StringResolver.ResolveString(-852701566), Names()[0] + StringResolver.ResolveString(-852701247)));
-		image.Source = (System.Windows.Media.ImageSource)BitmapConversions.ToBitmapSource((System.Drawing.Bitmap)resource.GetContent());
+		image.Source = BitmapConversions.ToBitmapSource((System.Drawing.Bitmap)resource.GetContent());
 	}
 
 	/// <summary>

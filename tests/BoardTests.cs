@@ -46,7 +46,7 @@ public class BoardTests
         protected override object View => this;
         public override Task<IDragTarget> LoadPieceAsync(string path) => Context.FetchResource(path);
         public override IDragTarget CreatePiece(Point size) => new BitmapPiece(size);
-        public override void ClearPieces() => Shown++;
+        public override void ShowCurrent() => Shown++;
         public override void ApplyClue(TileNavigator cell, int time, HexColor2 color) =>
             Flashes.Add(cell.GetIndex() + " " + time + " " + color.Alpha.ToString("X2") + color.Red.ToString("X2") + color.Green.ToString("X2") + color.Blue.ToString("X2"));
     }
@@ -54,7 +54,7 @@ public class BoardTests
     sealed class Steps : ActionSequence
     {
         public override Board CreateBoard() => new TestBoard();
-        protected override ILogWriter CreateFormatter() => throw new NotSupportedException();
+        protected override ILogWriter CreateClip() => throw new NotSupportedException();
     }
 
     sealed class Probe : IRunnable
@@ -104,7 +104,7 @@ public class BoardTests
             Assert.Equal(ColorOf(Tile(0, (char)('a' + i))).ToArgb(), PixelOf(board, i % 3 * 4 + 1, i / 3 * 3 + 1).ToArgb());
         }
         Assert.Equal(1, board.Shown);
-        Assert.Same(board, OperationQueue.GetInstance().SyncRoot);
+        Assert.Same(board, OperationQueue.GetInstance().Current);
     }
 
     [Fact]
@@ -153,7 +153,7 @@ public class BoardTests
     public async Task Solved_TheNextTapFinishesTheStep_AndMovesNothing()
     {
         var board = await EnterAsync(new Session(), Prefix, "2", "1", "2", "", "", "000000 FF0000", "90");
-        var steps = board.Options;
+        var steps = board.Sequence;
 
         await board.ApplyCellAsync(At(0, 0));
         Assert.False(board.AreRulesSatisfied());
@@ -165,7 +165,7 @@ public class BoardTests
         await OperationQueue.GetInstance().Enqueue(this, () => Task.CompletedTask);
 
         Assert.Equal(2, board.Flashes.Count);
-        Assert.Same(steps.FinalStep, OperationQueue.GetInstance().SyncRoot);
+        Assert.Same(steps.FinalStep, OperationQueue.GetInstance().Current);
         Assert.Null(board.GetCells());
     }
 

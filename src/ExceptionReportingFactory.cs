@@ -4,9 +4,8 @@ public sealed class ExceptionReportingFactory : ActionSequence
 {
     public ExceptionReportingFactory()
     {
-        OperationQueue queue = OperationQueue.GetInstance();
         // Errors the queue reports are only printed to the console, with no newline.
-        queue.ErrorHandler += ex => Console.Write(ex);
+        OperationQueue.GetInstance().ErrorHandler += ex => Console.Write(ex);
     }
 
     public override Board CreateBoard()
@@ -14,7 +13,7 @@ public sealed class ExceptionReportingFactory : ActionSequence
         return new ImageViewPage();
     }
 
-    protected override ILogWriter CreateFormatter()
+    protected override ILogWriter CreateClip()
     {
         return new VideoPlayerView();
     }
