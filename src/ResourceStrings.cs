@@ -30,14 +30,13 @@ internal static class ResourceStrings
 		return false;
 	}
 
-	internal static string GetString2(string key, string defaultString)
+	internal static string GetResourceString(string key, string defaultString)
 	{
 		string text = null;
 		try
 		{
 			// A missing resource set is swallowed and leaves text null.
-			string @string = GetResourceManager().GetString(key);
-			text = @string;
+			text = GetResourceManager().GetString(key);
 		}
 		catch (MissingManifestResourceException)
 		{
@@ -121,66 +120,66 @@ internal static class ResourceStrings
 	{
 		// All message getters pass a null default, so an absent resource yields null rather than
 		// fallback text.
-		return GetString2(StringResolver.ResolveString(-852703019), null);
+		return GetResourceString(StringResolver.ResolveString(-852703019), null);
 	}
 
 	internal static string GetHashCodeNotSupportedMessage()
 	{
-		return GetString2(StringResolver.ResolveString(-852703089), null);
+		return GetResourceString(StringResolver.ResolveString(-852703089), null);
 	}
 
 	internal static string GetMessageC()
 	{
-		return GetString2(StringResolver.ResolveString(-852702338), null);
+		return GetResourceString(StringResolver.ResolveString(-852702338), null);
 	}
 
 	internal static string GetMessageD()
 	{
-		return GetString2(StringResolver.ResolveString(-852702423), null);
+		return GetResourceString(StringResolver.ResolveString(-852702423), null);
 	}
 
 	internal static string GetMessageE()
 	{
-		return GetString2(StringResolver.ResolveString(-852702460), null);
+		return GetResourceString(StringResolver.ResolveString(-852702460), null);
 	}
 
 	internal static string GetMessageF()
 	{
-		return GetString2(StringResolver.ResolveString(-852702447), null);
+		return GetResourceString(StringResolver.ResolveString(-852702447), null);
 	}
 
 	internal static string GetMessageG()
 	{
-		return GetString2(StringResolver.ResolveString(-852702219), null);
+		return GetResourceString(StringResolver.ResolveString(-852702219), null);
 	}
 
 	internal static string GetMessageH()
 	{
-		return GetString2(StringResolver.ResolveString(-852702249), null);
+		return GetResourceString(StringResolver.ResolveString(-852702249), null);
 	}
 
 	internal static string GetMessageI()
 	{
-		return GetString2(StringResolver.ResolveString(-852702327), null);
+		return GetResourceString(StringResolver.ResolveString(-852702327), null);
 	}
 
 	internal static string GetMessageJ()
 	{
-		return GetString2(StringResolver.ResolveString(-852702619), null);
+		return GetResourceString(StringResolver.ResolveString(-852702619), null);
 	}
 
 	internal static string GetMessageK()
 	{
-		return GetString2(StringResolver.ResolveString(-852702650), null);
+		return GetResourceString(StringResolver.ResolveString(-852702650), null);
 	}
 
 	internal static string GetMessageL()
 	{
-		return GetString2(StringResolver.ResolveString(-852702658), null);
+		return GetResourceString(StringResolver.ResolveString(-852702658), null);
 	}
 
 	internal static string GetMessageM()
 	{
-		return GetString2(StringResolver.ResolveString(-852702718), null);
+		return GetResourceString(StringResolver.ResolveString(-852702718), null);
 	}
 }

@@ -17,7 +17,7 @@ internal static class ResourceStrings3
 
   internal static string GetLocalizedString(string key, string defaultValue)
   {
-    string str = (string) null;
+    string str = null;
     try
     {
       str = GetResourceManager().GetString(key);
@@ -65,6 +65,6 @@ internal static class ResourceStrings3
 
   internal static string GetDefaultMessage()
   {
-    return GetLocalizedString(StringResolver.ResolveString(-852703201), (string) null);
+    return GetLocalizedString(StringResolver.ResolveString(-852703201), null);
   }
 }

@@ -91,10 +91,7 @@ internal static partial class NumberConverter
 
     private static uint ParseDigits(SpanView<byte> digits, int count)
     {
-        int start = 0;
-        int length = count;
-
-        NumberParsing.TryParse(digits.Slice(start, length), out uint value, out int consumed, 'D');
+        NumberParsing.TryParse(digits.Slice(0, count), out uint value, out int consumed, 'D');
 
         return value;
     }
@@ -334,19 +331,17 @@ public static partial class UIntCodec
 
     public static uint SwapBytes(this uint value)
     {
-        uint bits = value;
-
         return (uint)((ByteMath.ToInt32(
-                                   (byte)(bits >> 24)
+                                   (byte)(value >> 24)
                                   ) & 0xff) +
                                   ((ByteMath.ToInt32(
-                                             (byte)(bits << 8 >> 24)
+                                             (byte)(value << 8 >> 24)
                                             ) & 0xff) << 8) +
                                   ((ByteMath.ToInt32(
-                                             (byte)(bits << 16 >> 24)
+                                             (byte)(value << 16 >> 24)
                                             ) & 0xff) << 16) +
                                   ((ByteMath.ToInt32(
-                                             (byte)(bits << 24 >> 24)
+                                             (byte)(value << 24 >> 24)
                                             ) & 0xff) << 24));
     }
 

@@ -85,9 +85,9 @@ public static class VarintExtensions
 		return (long)NumericEncoding.ReadFixedUInt64<IOException>(stream);
 	}
 
-	public static long ReadFixedInt64(ref NativeSpan<byte> stream)
+	public static long ReadFixedInt64(ref NativeSpan<byte> span)
 	{
-		return (long)NumericEncoding.ReadFixedUInt64<IOException>(ref stream);
+		return (long)NumericEncoding.ReadFixedUInt64<IOException>(ref span);
 	}
 
 	public static unsafe void WriteTo(this long value, byte* bytes)
