@@ -195,7 +195,7 @@ public abstract class Board : Worker
     }
     private void UpdateCursor()
     {
-        if (DocumentSession.Current.Metrics.thirdSplit.Contains(Pointer) || DocumentSession.Current.Metrics.fourthSplit.Contains(Pointer) || DocumentSession.Current.Metrics.fifthSplit.Contains(Pointer) || DocumentSession.Current.Metrics.sixthSplit.Contains(Pointer) || DocumentSession.Current.Metrics.seventhSplit.Contains(Pointer) || DocumentSession.Current.Metrics.eighthSplit.Contains(Pointer))
+        if (DocumentSession.Current.Metrics.rightBottomSlot.Contains(Pointer) || DocumentSession.Current.Metrics.leftBottomSlot.Contains(Pointer) || DocumentSession.Current.Metrics.leftTopSlot.Contains(Pointer) || DocumentSession.Current.Metrics.rightTopSlot.Contains(Pointer) || DocumentSession.Current.Metrics.leftMiddleSlot.Contains(Pointer) || DocumentSession.Current.Metrics.rightMiddleSlot.Contains(Pointer))
         {
             DocumentSession.Current.ApplyPreset(DocumentSession.CursorKind.Hand);
             return;

@@ -6,15 +6,15 @@ public sealed class BoundaryCalculator
     public ActionSequence Sequence;
     public Double Scale;
     public Parameters parameters = new Parameters();
-    public DoubleRect firstSplit = new DoubleRect();
+    public DoubleRect leftPanel = new DoubleRect();
     public DoubleRect result = new DoubleRect();
-    public DoubleRect secondSplit = new DoubleRect();
-    public DoubleRect thirdSplit = new DoubleRect();
-    public DoubleRect fourthSplit = new DoubleRect();
-    public DoubleRect fifthSplit = new DoubleRect();
-    public DoubleRect sixthSplit = new DoubleRect();
-    public DoubleRect seventhSplit = new DoubleRect();
-    public DoubleRect eighthSplit = new DoubleRect();
+    public DoubleRect rightPanel = new DoubleRect();
+    public DoubleRect rightBottomSlot = new DoubleRect();
+    public DoubleRect leftBottomSlot = new DoubleRect();
+    public DoubleRect leftTopSlot = new DoubleRect();
+    public DoubleRect rightTopSlot = new DoubleRect();
+    public DoubleRect leftMiddleSlot = new DoubleRect();
+    public DoubleRect rightMiddleSlot = new DoubleRect();
     /// <summary>
     /// Lays out an outer area, a left and a right side panel, square slots inside each panel, and a
     /// result rectangle centred in the middle strip.
@@ -40,92 +40,92 @@ public sealed class BoundaryCalculator
             area.Second.Y = parameters.Base.Y;
             area.First.X = (parameters.Base.X - area.Second.X) / 2;
         }
-        firstSplit.First = area.First;
-        firstSplit.Second.X = area.Second.X * parameters.Coefficient;
-        firstSplit.Second.Y = area.Second.Y;
+        leftPanel.First = area.First;
+        leftPanel.Second.X = area.Second.X * parameters.Coefficient;
+        leftPanel.Second.Y = area.Second.Y;
 
         DoubleRect middle = new DoubleRect();
-        middle.First.X = firstSplit.First.X + firstSplit.Second.X;
+        middle.First.X = leftPanel.First.X + leftPanel.Second.X;
         middle.First.Y = area.First.Y;
-        middle.Second.X = area.Second.X - 2 * firstSplit.Second.X;
+        middle.Second.X = area.Second.X - 2 * leftPanel.Second.X;
         middle.Second.Y = area.Second.Y;
 
-        secondSplit.First.X = middle.First.X + middle.Second.X;
-        secondSplit.First.Y = area.First.Y;
-        secondSplit.Second.X = firstSplit.Second.X;
-        secondSplit.Second.Y = area.Second.Y;
+        rightPanel.First.X = middle.First.X + middle.Second.X;
+        rightPanel.First.Y = area.First.Y;
+        rightPanel.Second.X = leftPanel.Second.X;
+        rightPanel.Second.Y = area.Second.Y;
 
-        fourthSplit.First.X = firstSplit.First.X;
+        leftBottomSlot.First.X = leftPanel.First.X;
         // Square slot at the bottom of the left panel, its side equal to the panel width.
-        fourthSplit.First.Y = firstSplit.First.Y + firstSplit.Second.Y - firstSplit.Second.X;
+        leftBottomSlot.First.Y = leftPanel.First.Y + leftPanel.Second.Y - leftPanel.Second.X;
         if (Sequence.ShowProgress)
         {
             // Hidden slots get zero size but keep their position.
-            fourthSplit.Second = new Vector2();
+            leftBottomSlot.Second = new Vector2();
         }
         else
         {
-            fourthSplit.Second.X = firstSplit.Second.X;
-            fourthSplit.Second.Y = firstSplit.Second.X;
+            leftBottomSlot.Second.X = leftPanel.Second.X;
+            leftBottomSlot.Second.Y = leftPanel.Second.X;
         }
 
-        fifthSplit.First.X = firstSplit.First.X;
+        leftTopSlot.First.X = leftPanel.First.X;
         // Square slot at the top of the left panel. It is always sized.
-        fifthSplit.First.Y = firstSplit.First.Y;
-        fifthSplit.Second.X = firstSplit.Second.X;
-        fifthSplit.Second.Y = firstSplit.Second.X;
+        leftTopSlot.First.Y = leftPanel.First.Y;
+        leftTopSlot.Second.X = leftPanel.Second.X;
+        leftTopSlot.Second.Y = leftPanel.Second.X;
 
-        seventhSplit.First.X = firstSplit.First.X;
+        leftMiddleSlot.First.X = leftPanel.First.X;
         if (Sequence.ShowProgress)
         {
-            seventhSplit.Second = new Vector2();
+            leftMiddleSlot.Second = new Vector2();
         }
         else
         {
-            seventhSplit.Second.X = firstSplit.Second.X;
-            seventhSplit.Second.Y = firstSplit.Second.X;
+            leftMiddleSlot.Second.X = leftPanel.Second.X;
+            leftMiddleSlot.Second.Y = leftPanel.Second.X;
         }
         // Must follow the size assignment: centres vertically using the slot's own height, so a
         // zero-size slot sits at the panel's midpoint.
-        seventhSplit.First.Y = firstSplit.First.Y + (firstSplit.Second.Y - seventhSplit.Second.Y) / 2;
+        leftMiddleSlot.First.Y = leftPanel.First.Y + (leftPanel.Second.Y - leftMiddleSlot.Second.Y) / 2;
 
-        thirdSplit.First.X = secondSplit.First.X;
+        rightBottomSlot.First.X = rightPanel.First.X;
         // The right panel mirrors the left: bottom square only when RepeatEnabled, top square only
         // when HasNextStep, centred square hidden by ShowProgress.
-        thirdSplit.First.Y = secondSplit.First.Y + secondSplit.Second.Y - secondSplit.Second.X;
+        rightBottomSlot.First.Y = rightPanel.First.Y + rightPanel.Second.Y - rightPanel.Second.X;
         if (Sequence.RepeatEnabled)
         {
-            thirdSplit.Second.X = secondSplit.Second.X;
-            thirdSplit.Second.Y = secondSplit.Second.X;
+            rightBottomSlot.Second.X = rightPanel.Second.X;
+            rightBottomSlot.Second.Y = rightPanel.Second.X;
         }
         else
         {
-            thirdSplit.Second = new Vector2();
+            rightBottomSlot.Second = new Vector2();
         }
 
-        sixthSplit.First.X = secondSplit.First.X;
-        sixthSplit.First.Y = secondSplit.First.Y;
+        rightTopSlot.First.X = rightPanel.First.X;
+        rightTopSlot.First.Y = rightPanel.First.Y;
         if (Sequence.HasNextStep())
         {
-            sixthSplit.Second.X = secondSplit.Second.X;
-            sixthSplit.Second.Y = secondSplit.Second.X;
+            rightTopSlot.Second.X = rightPanel.Second.X;
+            rightTopSlot.Second.Y = rightPanel.Second.X;
         }
         else
         {
-            sixthSplit.Second = new Vector2();
+            rightTopSlot.Second = new Vector2();
         }
 
-        eighthSplit.First.X = secondSplit.First.X;
+        rightMiddleSlot.First.X = rightPanel.First.X;
         if (Sequence.ShowProgress)
         {
-            eighthSplit.Second = new Vector2();
+            rightMiddleSlot.Second = new Vector2();
         }
         else
         {
-            eighthSplit.Second.X = secondSplit.Second.X;
-            eighthSplit.Second.Y = secondSplit.Second.X;
+            rightMiddleSlot.Second.X = rightPanel.Second.X;
+            rightMiddleSlot.Second.Y = rightPanel.Second.X;
         }
-        eighthSplit.First.Y = secondSplit.First.Y + (secondSplit.Second.Y - eighthSplit.Second.Y) / 2;
+        rightMiddleSlot.First.Y = rightPanel.First.Y + (rightPanel.Second.Y - rightMiddleSlot.Second.Y) / 2;
 
         // With the default ResultAspect equal to MiddleAspect, the middle's ratio matches ResultAspect up to
         // rounding and result fills the middle. Otherwise it is fitted by width or height and

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 
 /// <summary>
 /// The concrete board. Its view is an OverlayPanel that shows the board picture; a left click on
-/// a cell advances it, a right click flashes its hint, and a click on the pause slot (sixthSplit,
+/// a cell advances it, a right click flashes its hint, and a click on the pause slot (rightTopSlot,
 /// shown while the sequence has a NextStep) opens the pause menu.
 /// </summary>
 public sealed class ImageViewPage : Board
@@ -37,7 +37,7 @@ public sealed class ImageViewPage : Board
     private void Tap(Func<Vector2, Task> action)
     {
         BoundaryCalculator metrics = DocumentSession.Current.Metrics;
-        if (metrics.sixthSplit.Contains(Pointer))
+        if (metrics.rightTopSlot.Contains(Pointer))
         {
             // A block, not an expression: a job that awaited the switch queued behind it would never end.
             OperationQueue.GetInstance().Enqueue(this, () => { OperationQueue.GetInstance().EnqueueValue(Sequence.NextStep); });

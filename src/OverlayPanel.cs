@@ -24,15 +24,14 @@ public sealed class OverlayPanel : System.Windows.Controls.Panel, ISurfaceHandle
 		BoundaryCalculator.Parameters parameters = DocumentSession.Current.Metrics.parameters;
 		parameters.Base = new Vector2 { X = availableSize.Width, Y = availableSize.Height };
 		DocumentSession.Current.Metrics.Compute();
-		// The tile-to-region pairing is not in numeric order, such as Tile2 with fifthSplit. It
-		// must match the pairing in ArrangeOverride.
+		// The tile-to-region pairing must match the pairing in ArrangeOverride.
 		Tile1.Measure(SizeExtensions.ToSize(DocumentSession.Current.Metrics.result.Second));
-		Tile2.Measure(SizeExtensions.ToSize(DocumentSession.Current.Metrics.fifthSplit.Second));
-		Tile3.Measure(SizeExtensions.ToSize(DocumentSession.Current.Metrics.sixthSplit.Second));
-		Tile4.Measure(SizeExtensions.ToSize(DocumentSession.Current.Metrics.fourthSplit.Second));
-		Tile5.Measure(SizeExtensions.ToSize(DocumentSession.Current.Metrics.thirdSplit.Second));
-		Tile6.Measure(SizeExtensions.ToSize(DocumentSession.Current.Metrics.seventhSplit.Second));
-		Tile7.Measure(SizeExtensions.ToSize(DocumentSession.Current.Metrics.eighthSplit.Second));
+		Tile2.Measure(SizeExtensions.ToSize(DocumentSession.Current.Metrics.leftTopSlot.Second));
+		Tile3.Measure(SizeExtensions.ToSize(DocumentSession.Current.Metrics.rightTopSlot.Second));
+		Tile4.Measure(SizeExtensions.ToSize(DocumentSession.Current.Metrics.leftBottomSlot.Second));
+		Tile5.Measure(SizeExtensions.ToSize(DocumentSession.Current.Metrics.rightBottomSlot.Second));
+		Tile6.Measure(SizeExtensions.ToSize(DocumentSession.Current.Metrics.leftMiddleSlot.Second));
+		Tile7.Measure(SizeExtensions.ToSize(DocumentSession.Current.Metrics.rightMiddleSlot.Second));
 		return availableSize;
 	}
 	protected override System.Windows.Size ArrangeOverride(System.Windows.Size finalSize) {
@@ -40,12 +39,12 @@ public sealed class OverlayPanel : System.Windows.Controls.Panel, ISurfaceHandle
 		parameters.Base = new Vector2 { X = finalSize.Width, Y = finalSize.Height };
 		DocumentSession.Current.Metrics.Compute();
 		Tile1.Arrange(RectExtensions.GetBounds(DocumentSession.Current.Metrics.result));
-		Tile2.Arrange(RectExtensions.GetBounds(DocumentSession.Current.Metrics.fifthSplit));
-		Tile3.Arrange(RectExtensions.GetBounds(DocumentSession.Current.Metrics.sixthSplit));
-		Tile4.Arrange(RectExtensions.GetBounds(DocumentSession.Current.Metrics.fourthSplit));
-		Tile5.Arrange(RectExtensions.GetBounds(DocumentSession.Current.Metrics.thirdSplit));
-		Tile6.Arrange(RectExtensions.GetBounds(DocumentSession.Current.Metrics.seventhSplit));
-		Tile7.Arrange(RectExtensions.GetBounds(DocumentSession.Current.Metrics.eighthSplit));
+		Tile2.Arrange(RectExtensions.GetBounds(DocumentSession.Current.Metrics.leftTopSlot));
+		Tile3.Arrange(RectExtensions.GetBounds(DocumentSession.Current.Metrics.rightTopSlot));
+		Tile4.Arrange(RectExtensions.GetBounds(DocumentSession.Current.Metrics.leftBottomSlot));
+		Tile5.Arrange(RectExtensions.GetBounds(DocumentSession.Current.Metrics.rightBottomSlot));
+		Tile6.Arrange(RectExtensions.GetBounds(DocumentSession.Current.Metrics.leftMiddleSlot));
+		Tile7.Arrange(RectExtensions.GetBounds(DocumentSession.Current.Metrics.rightMiddleSlot));
 		// The overlay is only measured here. Handle sets its position.
 		FadeOverlay.Measure(finalSize);
 		return finalSize;

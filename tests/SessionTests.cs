@@ -343,11 +343,11 @@ public partial class SessionTests
         metrics.parameters.Base = At(1920, 1080);
         metrics.Compute();
 
-        Assert.Equal(1920, metrics.firstSplit.Second.X + metrics.result.Second.X + metrics.secondSplit.Second.X, 6);
-        Assert.Equal(metrics.firstSplit.Second.X, metrics.thirdSplit.Second.Y, 6);
-        Assert.Equal(metrics.result.First.Y + metrics.result.Second.Y, metrics.thirdSplit.First.Y + metrics.thirdSplit.Second.Y, 6);
-        Assert.Equal(metrics.firstSplit.Second.X, metrics.seventhSplit.Second.X, 6);
-        Assert.Equal(metrics.firstSplit.Second.X, metrics.sixthSplit.Second.X, 6);
+        Assert.Equal(1920, metrics.leftPanel.Second.X + metrics.result.Second.X + metrics.rightPanel.Second.X, 6);
+        Assert.Equal(metrics.leftPanel.Second.X, metrics.rightBottomSlot.Second.Y, 6);
+        Assert.Equal(metrics.result.First.Y + metrics.result.Second.Y, metrics.rightBottomSlot.First.Y + metrics.rightBottomSlot.Second.Y, 6);
+        Assert.Equal(metrics.leftPanel.Second.X, metrics.leftMiddleSlot.Second.X, 6);
+        Assert.Equal(metrics.leftPanel.Second.X, metrics.rightTopSlot.Second.X, 6);
         var board = new TestBoard { Width = 3, Height = 2 };
         var cell = new TileNavigator { grid = board };
         cell.SetIndex(4);
@@ -360,12 +360,12 @@ public partial class SessionTests
         steps.NextStep = null;
         metrics.Compute();
 
-        Assert.Equal(0, metrics.fourthSplit.Second.X);
-        Assert.Equal(0, metrics.thirdSplit.Second.X);
-        Assert.Equal(0, metrics.sixthSplit.Second.X);
-        Assert.Equal(0, metrics.eighthSplit.Second.Y);
-        Assert.Equal(540, metrics.seventhSplit.First.Y, 6);
-        Assert.Equal(metrics.firstSplit.Second.X, metrics.fifthSplit.Second.Y, 6);
+        Assert.Equal(0, metrics.leftBottomSlot.Second.X);
+        Assert.Equal(0, metrics.rightBottomSlot.Second.X);
+        Assert.Equal(0, metrics.rightTopSlot.Second.X);
+        Assert.Equal(0, metrics.rightMiddleSlot.Second.Y);
+        Assert.Equal(540, metrics.leftMiddleSlot.First.Y, 6);
+        Assert.Equal(metrics.leftPanel.Second.X, metrics.leftTopSlot.Second.Y, 6);
     }
 
     [Fact]
