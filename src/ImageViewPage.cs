@@ -68,7 +68,7 @@ public sealed class ImageViewPage : Board
     /// </summary>
     public override void ShowCurrent()
     {
-        panel.Tile1.Source = BitmapConversions.ToBitmapSource((Bitmap)Current.GetContent());
+        panel.BoardImage.Source = BitmapConversions.ToBitmapSource((Bitmap)Current.GetContent());
     }
 
     public override void ApplyClue(TileNavigator cell, int durationMilliseconds, HexColor2 color)
